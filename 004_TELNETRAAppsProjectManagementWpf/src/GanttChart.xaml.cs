@@ -7,7 +7,6 @@ using System.Windows.Media;
 using TELNETRA.ZENDELIA.Model.Management;
 using TELNETRA.Apps.ProjectManagement;
 using System.Windows.Shapes;
-using TELNETRA.ZENDELIA.Model.Security;
 using System.Windows.Controls.Primitives;
 
 namespace TELNETRA.Apps.ProjectManagement.WpfDisplay
