@@ -10,15 +10,15 @@ public class TELNETRACloudServiceClient : System.ServiceModel.ClientBase<ICSMSCl
     }
     
     public TELNETRACloudServiceClient(string endpointConfigurationName) : 
-            base(endpointConfigurationName) {
+            this() {
     }
     
     public TELNETRACloudServiceClient(string endpointConfigurationName, string remoteAddress) : 
-            base(endpointConfigurationName, remoteAddress) {
+            base(new System.ServiceModel.BasicHttpBinding(), new System.ServiceModel.EndpointAddress(remoteAddress)) {
     }
     
     public TELNETRACloudServiceClient(string endpointConfigurationName, System.ServiceModel.EndpointAddress remoteAddress) : 
-            base(endpointConfigurationName, remoteAddress) {
+            base(new System.ServiceModel.BasicHttpBinding(), remoteAddress) {
     }
     
     public TELNETRACloudServiceClient(System.ServiceModel.Channels.Binding binding, System.ServiceModel.EndpointAddress remoteAddress) : 

@@ -227,7 +227,7 @@ namespace TELNETRA.ZENDELIA.Controller
         /// </summary>
         public ParsingResults ParseCSharpRoslyn(string filename)
         {
-            RoslynCSharpParser roslynCSharpParser = new RoslynCSharpParser();
+            RoslynCSharpParser roslynCSharpParser = new RoslynCSharpParser { AllowErrors = allowErrors };
             try
             {
                 roslynCSharpParser.ParseSource(filename);
@@ -280,7 +280,7 @@ namespace TELNETRA.ZENDELIA.Controller
         /// </summary>
         public ParsingResults ParseVBRoslyn(string filename)
         {
-            RoslynVBParser roslynVBParser = new RoslynVBParser();
+            RoslynVBParser roslynVBParser = new RoslynVBParser { AllowErrors = allowErrors };
             try
             {
                 roslynVBParser.ParseSource(filename);
