@@ -8,6 +8,9 @@ namespace TELNETRA.ZENDELIA.API.Service
     {
         private WsProxy mWebServiceProxy;
 
+        /// <summary>The address of the cloud service, from the settings' ServerLocation.</summary>
+        public string ServerLocation { get; set; }
+
         public CloudServiceCalls()
         {
             mWebServiceProxy = new WsProxy();
@@ -20,7 +23,7 @@ namespace TELNETRA.ZENDELIA.API.Service
 
         public bool ConnectToDatabase(string connectionString, string encryptedPassword)
         {
-            TELNETRACloudServiceClient client = new TELNETRACloudServiceClient();
+            TELNETRACloudServiceClient client = new TELNETRACloudServiceClient(new System.ServiceModel.BasicHttpBinding(), new System.ServiceModel.EndpointAddress(ServerLocation));
             client.Open();
             // If this call throws, Close is not reached and the exception reaches the caller.
             bool connected = client.ConnectToDatabase(connectionString, encryptedPassword);
@@ -30,7 +33,7 @@ namespace TELNETRA.ZENDELIA.API.Service
 
         public object QueryDatabase(string query)
         {
-            TELNETRACloudServiceClient client = new TELNETRACloudServiceClient();
+            TELNETRACloudServiceClient client = new TELNETRACloudServiceClient(new System.ServiceModel.BasicHttpBinding(), new System.ServiceModel.EndpointAddress(ServerLocation));
             client.Open();
             object result = client.QueryDatabase(query);
             client.Close();

@@ -373,6 +373,10 @@ namespace TELNETRA.ZENDELIA.API.Service
             set
             {
                 mServerLocation = value;
+                if (mTelnetraHostCalls != null)
+                {
+                    mTelnetraHostCalls.ServerLocation = value;
+                }
                 // ChangedServerInfo fires on every set, even when the value is unchanged.
                 if (ChangedServerInfo != null)
                 {
