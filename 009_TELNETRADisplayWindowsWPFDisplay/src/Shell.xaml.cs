@@ -10,7 +10,7 @@ using AvalonDock;
 using System.Windows.Controls.Primitives;
 using System.IO;
 using System.Diagnostics;
-using Microsoft.Windows.Controls.Ribbon;
+using System.Windows.Controls.Ribbon;
 using System.Threading;
 using System.Windows.Input;
 using Microsoft.Win32;
@@ -20,7 +20,7 @@ using System.Xml;
 
 namespace TELNETRA.Display.Windows.WPFDisplay
 {
-	public partial class Shell : Microsoft.Windows.Controls.Ribbon.RibbonWindow
+	public partial class Shell : System.Windows.Controls.Ribbon.RibbonWindow
 	{
 		/// <summary>
 		/// Stripped from file names for display and appended again when a recent entry is clicked;
@@ -180,17 +180,17 @@ namespace TELNETRA.Display.Windows.WPFDisplay
 			if (thisUc.AddTab)
 			{
 				//add ribbon tab
-				Microsoft.Windows.Controls.Ribbon.RibbonTab rt = new Microsoft.Windows.Controls.Ribbon.RibbonTab();
+				System.Windows.Controls.Ribbon.RibbonTab rt = new System.Windows.Controls.Ribbon.RibbonTab();
 				rt.Name = thisUc.Name + "rt";
 				rt.Header = thisUc.CleanName;
-				Microsoft.Windows.Controls.Ribbon.RibbonGroup rg = new Microsoft.Windows.Controls.Ribbon.RibbonGroup();
+				System.Windows.Controls.Ribbon.RibbonGroup rg = new System.Windows.Controls.Ribbon.RibbonGroup();
 				rg.Name = thisUc.Name + "rg";
 				rg.Header = thisUc.CleanName;
 
 				foreach (GenericRibbonButtons grb in thisUc.RibbonButtons)
 				{
 					//create the RibbonButton
-					Microsoft.Windows.Controls.Ribbon.RibbonButton rb = new Microsoft.Windows.Controls.Ribbon.RibbonButton();
+					System.Windows.Controls.Ribbon.RibbonButton rb = new System.Windows.Controls.Ribbon.RibbonButton();
 					rb.Name = grb.Name;
 					rb.LargeImageSource = grb.Image;
 					rb.Label = grb.Text;
@@ -212,20 +212,20 @@ namespace TELNETRA.Display.Windows.WPFDisplay
 				if (!string.IsNullOrEmpty(thisUc.AssociatedCSMSUC))
 					foreach (UIElement uie in Ribbon.Items)
 					{
-						if (uie is Microsoft.Windows.Controls.Ribbon.RibbonTab)
+						if (uie is System.Windows.Controls.Ribbon.RibbonTab)
 						{
-							Microsoft.Windows.Controls.Ribbon.RibbonTab tempRt = uie as Microsoft.Windows.Controls.Ribbon.RibbonTab;
+							System.Windows.Controls.Ribbon.RibbonTab tempRt = uie as System.Windows.Controls.Ribbon.RibbonTab;
 							if (tempRt.Name == thisUc.AssociatedCSMSUC + "rt")
 							{
 								//add ribbon tab
-								Microsoft.Windows.Controls.Ribbon.RibbonGroup rg = new Microsoft.Windows.Controls.Ribbon.RibbonGroup();
+								System.Windows.Controls.Ribbon.RibbonGroup rg = new System.Windows.Controls.Ribbon.RibbonGroup();
 								rg.Name = thisUc.Name + "rg";
 								rg.Header = thisUc.CleanName;
 
 								foreach (GenericRibbonButtons grb in thisUc.RibbonButtons)
 								{
 									//create the RibbonButton
-									Microsoft.Windows.Controls.Ribbon.RibbonButton rb = new Microsoft.Windows.Controls.Ribbon.RibbonButton();
+									System.Windows.Controls.Ribbon.RibbonButton rb = new System.Windows.Controls.Ribbon.RibbonButton();
 									rb.Name = grb.Name;
 									rb.LargeImageSource = grb.Image;
 									rb.Label = grb.Text;
@@ -246,7 +246,7 @@ namespace TELNETRA.Display.Windows.WPFDisplay
 		private void grb_Collapse(object sender, object ribbonButton)
 		{
 			GenericRibbonButtons grb = sender as GenericRibbonButtons;
-			Microsoft.Windows.Controls.Ribbon.RibbonButton rb = ribbonButton as Microsoft.Windows.Controls.Ribbon.RibbonButton;
+			System.Windows.Controls.Ribbon.RibbonButton rb = ribbonButton as System.Windows.Controls.Ribbon.RibbonButton;
 			if (grb.IsCollapsed())
 				rb.Visibility = Visibility.Collapsed;
 			else
@@ -259,7 +259,7 @@ namespace TELNETRA.Display.Windows.WPFDisplay
 		/// </summary>
 		void rb_Click(object sender, RoutedEventArgs e)
 		{
-			Microsoft.Windows.Controls.Ribbon.RibbonButton rb = e.OriginalSource as Microsoft.Windows.Controls.Ribbon.RibbonButton;
+			System.Windows.Controls.Ribbon.RibbonButton rb = e.OriginalSource as System.Windows.Controls.Ribbon.RibbonButton;
 			foreach (TELNETRAUserControl user in registeredUc.UserControls)
 			{
 				if (user.RibbonButtons != null)
@@ -295,9 +295,9 @@ namespace TELNETRA.Display.Windows.WPFDisplay
 			{
 				foreach (UIElement uiElement in rtNavigation.Items)
 				{
-					if (uiElement is Microsoft.Windows.Controls.Ribbon.RibbonGroup)
+					if (uiElement is System.Windows.Controls.Ribbon.RibbonGroup)
 					{
-						Microsoft.Windows.Controls.Ribbon.RibbonGroup uiRg = uiElement as Microsoft.Windows.Controls.Ribbon.RibbonGroup;
+						System.Windows.Controls.Ribbon.RibbonGroup uiRg = uiElement as System.Windows.Controls.Ribbon.RibbonGroup;
 						if (uiRg.Name == user.Name + "ClsGroup")
 						{
 							uiRg.Visibility = Visibility.Visible;
@@ -308,12 +308,12 @@ namespace TELNETRA.Display.Windows.WPFDisplay
 				}
 				if (!clsGroupExists)
 				{
-					Microsoft.Windows.Controls.Ribbon.RibbonButton rb = new Microsoft.Windows.Controls.Ribbon.RibbonButton();
+					System.Windows.Controls.Ribbon.RibbonButton rb = new System.Windows.Controls.Ribbon.RibbonButton();
 					rb.Name = user.ClosedRibbonButton.Name;
 					rb.Click += new RoutedEventHandler(clsButton_Click);
 					rb.LargeImageSource = user.ClosedRibbonButton.Image;
 					rb.Label = user.ClosedRibbonButton.Text;
-					Microsoft.Windows.Controls.Ribbon.RibbonGroup rg = new Microsoft.Windows.Controls.Ribbon.RibbonGroup();
+					System.Windows.Controls.Ribbon.RibbonGroup rg = new System.Windows.Controls.Ribbon.RibbonGroup();
 					rg.Name = user.Name + "ClsGroup";
 					rg.Items.Add(rb);
 					rtNavigation.Items.Add(rg);
@@ -324,9 +324,9 @@ namespace TELNETRA.Display.Windows.WPFDisplay
 			{//output window is special and is dynamically added and removed
 				foreach (UIElement uiElement in rtNavigation.Items)
 				{
-					if (uiElement is Microsoft.Windows.Controls.Ribbon.RibbonGroup)
+					if (uiElement is System.Windows.Controls.Ribbon.RibbonGroup)
 					{
-						Microsoft.Windows.Controls.Ribbon.RibbonGroup uiRg = uiElement as Microsoft.Windows.Controls.Ribbon.RibbonGroup;
+						System.Windows.Controls.Ribbon.RibbonGroup uiRg = uiElement as System.Windows.Controls.Ribbon.RibbonGroup;
 						if (uiRg.Name == "OutputPaneClsGroup")
 							uiRg.Visibility = Visibility.Visible;
 					}
@@ -340,8 +340,8 @@ namespace TELNETRA.Display.Windows.WPFDisplay
 		/// </summary>
 		private void clsButton_Click(object sender, RoutedEventArgs e)
 		{
-			Microsoft.Windows.Controls.Ribbon.RibbonButton rb = e.OriginalSource as Microsoft.Windows.Controls.Ribbon.RibbonButton;
-			Microsoft.Windows.Controls.Ribbon.RibbonGroup parentRg = rb.Parent as Microsoft.Windows.Controls.Ribbon.RibbonGroup;
+			System.Windows.Controls.Ribbon.RibbonButton rb = e.OriginalSource as System.Windows.Controls.Ribbon.RibbonButton;
+			System.Windows.Controls.Ribbon.RibbonGroup parentRg = rb.Parent as System.Windows.Controls.Ribbon.RibbonGroup;
 			foreach (TELNETRAUserControl user in registeredUc.UserControls)
 			{
 				if (user.ClosedRibbonButton != null)
@@ -696,9 +696,9 @@ namespace TELNETRA.Display.Windows.WPFDisplay
 		{
 			for (int i = 0; i < Ribbon.Items.Count; i++)
 			{
-				if (Ribbon.Items[i] is Microsoft.Windows.Controls.Ribbon.RibbonTab)
+				if (Ribbon.Items[i] is System.Windows.Controls.Ribbon.RibbonTab)
 				{
-					Microsoft.Windows.Controls.Ribbon.RibbonTab rt = Ribbon.Items[i] as Microsoft.Windows.Controls.Ribbon.RibbonTab;
+					System.Windows.Controls.Ribbon.RibbonTab rt = Ribbon.Items[i] as System.Windows.Controls.Ribbon.RibbonTab;
 					if (rt.Name != "rtNavigation")//keep this one
 					{
 						Ribbon.Items.Remove(rt);
@@ -816,8 +816,8 @@ namespace TELNETRA.Display.Windows.WPFDisplay
 		/// </summary>
 		private void Ribbon_SelectionChanged(object sender, System.Windows.Controls.SelectionChangedEventArgs e)
 		{
-			Microsoft.Windows.Controls.Ribbon.Ribbon rb = sender as Microsoft.Windows.Controls.Ribbon.Ribbon;
-			foreach (Microsoft.Windows.Controls.Ribbon.RibbonTab rt in rb.Items)
+			System.Windows.Controls.Ribbon.Ribbon rb = sender as System.Windows.Controls.Ribbon.Ribbon;
+			foreach (System.Windows.Controls.Ribbon.RibbonTab rt in rb.Items)
 			{
 				if (rt.IsSelected)
 				{
@@ -870,7 +870,7 @@ namespace TELNETRA.Display.Windows.WPFDisplay
 		/// </summary>
 		private void ViewOutput_Click(object sender, RoutedEventArgs e)
 		{
-			Microsoft.Windows.Controls.Ribbon.RibbonGroup rg = this.btnShowOutput.Parent as Microsoft.Windows.Controls.Ribbon.RibbonGroup;
+			System.Windows.Controls.Ribbon.RibbonGroup rg = this.btnShowOutput.Parent as System.Windows.Controls.Ribbon.RibbonGroup;
 			bool outputExists = false;
 			foreach (DockableContent dc in mDocks.dockManager.DockableContents)
 			{

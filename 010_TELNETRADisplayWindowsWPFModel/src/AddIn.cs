@@ -6,7 +6,6 @@ using System.IO;
 using System.Runtime.ExceptionServices;
 using System.Windows;
 using System.Windows.Controls.Ribbon;
-using Annotations;
 
 namespace TELNETRA.Display.Windows.WPFModel
 {

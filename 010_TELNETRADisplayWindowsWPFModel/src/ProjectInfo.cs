@@ -154,7 +154,7 @@ namespace TELNETRA.Display.Windows.WPFModel
             //Read file to string
             StreamReader r = new StreamReader(filename);
             string line = r.ReadToEnd();
-            string unencrypted = TELNETRA.ZENDELIA.Security.Cryptography.Decrypt(line, "");
+            string unencrypted = TELNETRA.ZENDELIA.Security.Cryptography.Decrypt(line, "<ENCRYPTION_KEY>");
             r.Close();
 
             //Get Rid of Copy

@@ -39,6 +39,9 @@ namespace TELNETRA.ZENDELIA.Model
         public object Image { get; set; }
     }
 
+    /// <summary>A ribbon tab as the API names it; the sender of the Shell's ChangeRibbon.</summary>
+    public class RibbonTab { }
+
     public class StatusUpdate
     {
         public string StatusName { get; set; }
