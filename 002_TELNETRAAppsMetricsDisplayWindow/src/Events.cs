@@ -1,8 +1,15 @@
 using TELNETRA.Display.Windows.WPFModel;
-using TELNETRA.Apps.Metrics.Spec;
 
 namespace TELNETRA.Apps.Metrics.Display.Windows.WPFDisplay
 {
+    public delegate void SetMetricResultToTrendHandler(TELNETRA.ZENDELIA.Model.MetricResults metricResults);
+    public delegate void SetMetricResultToGraphHandler(TELNETRA.ZENDELIA.Model.MetricResults metricResults);
+    public delegate void ShowDocksHandler(object sender, System.Windows.RoutedEventArgs e);
+    public delegate void SourceSelectedHandler(object sender, System.Windows.RoutedEventArgs e);
+    public delegate void ScriptSelectedHandler(object sender, System.Windows.RoutedEventArgs e);
+    public delegate void ShowGraphHandler(string calcName, System.Windows.RoutedEventArgs e);
+    public delegate void ShowResultsHandler();
+
     public class Events
     {
         private static Events _instance;

@@ -15,7 +15,7 @@ namespace TELNETRA.Apps.Metrics.Display.Windows.WPFDisplay
     public partial class GraphView : TELNETRAUserControl
     {
         private GraphViewSize mGraphViewSize;
-        private RibbonButtons mRibbonButtons = RibbonButtons.Instance;
+        private RibbonButtons mRibbonButtons = TELNETRA.Apps.Metrics.Display.Windows.WPFDisplay.RibbonButtons.Instance;
         private Events mEvents = Events.Instance;
         private bool newLine = true;
 

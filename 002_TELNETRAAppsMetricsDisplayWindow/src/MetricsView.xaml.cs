@@ -348,13 +348,19 @@ namespace TELNETRA.Apps.Metrics.Display.Windows.WPFDisplay
         }
 
         /// <summary>
-        /// Placeholder method needed for TELNETRAUserControls that pass down events.
+        /// Shows every dock of this add-in through the registry.
         /// </summary>
         /// <param name="sender">ignored</param>
         /// <param name="e">ignored</param>
         private void ShowDocksRouted(object sender, RoutedEventArgs e)
         {
-            //Just needed to pass the event down
+            foreach (TELNETRAUserControl uc in mRegisteredUC.UserControls)
+            {
+                if (uc.GetType().Assembly == GetType().Assembly && mRegisteredUC.ShowDock != null)
+                {
+                    mRegisteredUC.ShowDock(uc.Name, null);
+                }
+            }
         }
 
         /// <summary>

@@ -22,7 +22,7 @@ namespace TELNETRA.Apps.Metrics.Display.Windows.WPFDisplay
     public partial class ScriptsUI : TELNETRAUserControl
     {
         ObservableCollections mObservableCollections;
-        private RibbonButtons mRibbonButtons = RibbonButtons.Instance;
+        private RibbonButtons mRibbonButtons = TELNETRA.Apps.Metrics.Display.Windows.WPFDisplay.RibbonButtons.Instance;
         private RegisteredUC mRegisteredUC = RegisteredUC.Instance;
         private ProjectInfo mProjectInfo;
 
@@ -361,9 +361,9 @@ namespace TELNETRA.Apps.Metrics.Display.Windows.WPFDisplay
         // Returns if the file has been included once already. 
         private bool DoesNotExist(string filename)
         {
-            foreach (Sources source in this.lvMetrics.Items)
+            foreach (Scripts script in this.lvMetrics.Items)
             {
-                if (source.Path == filename)
+                if (script.FileLocation == filename)
                 {
                     return false;
                 }

@@ -22,7 +22,7 @@ namespace TELNETRA.Apps.Metrics.Display.Windows.WPFDisplay
 {
     public partial class SourceEditor : TELNETRAUserControl
     {
-        private RibbonButtons mRibbonButtons = RibbonButtons.Instance;
+        private RibbonButtons mRibbonButtons = TELNETRA.Apps.Metrics.Display.Windows.WPFDisplay.RibbonButtons.Instance;
         private ObservableCollections mObservableCollections;
         private TELNETRA.ZENDELIA.API.Control mApiController = TELNETRA.ZENDELIA.API.Control.Instance();
         private List<ListInfo> mIntellesense;

@@ -18,10 +18,10 @@ using TELNETRA.Apps.Metrics;
 
 using System.Windows.Controls.DataVisualization.Charting;
 using System.Text.RegularExpressions;
-using System.Windows.Controls.DataVisualization.Charting.Primitives;
 using System.Xml;
 using Microsoft.Win32;
 using Control = TELNETRA.ZENDELIA.API.Control;
+using Excel = Microsoft.Office.Interop.Excel;
 
 namespace TELNETRA.Apps.Metrics.Display.Windows.WPFDisplay
 {
@@ -621,8 +621,104 @@ namespace TELNETRA.Apps.Metrics.Display.Windows.WPFDisplay
             }
         }
 
+        /// <summary>
+        /// Saves every trend tab to a workbook: a pair of columns per trend, its name over the
+        /// dates and "Value" over the values.
+        /// </summary>
+        private void SaveExcelPressed(object sender, RoutedEventArgs e)
+        {
+            SaveFileDialog sfd = new SaveFileDialog();
+            sfd.FileName = System.IO.Path.GetFileNameWithoutExtension(mDefaultProjXml) + "Trends.xlsx";
+            sfd.Filter = "Excel Files|*.xlsx";
+            if (sfd.ShowDialog() != true)
+            {
+                return;
+            }
+            try
+            {
+                // The trends as Save XML would store them, one Trend per tab.
+                XmlDocument doc = new XmlDocument();
+                XmlNode trends = doc.AppendChild(doc.CreateNode(XmlNodeType.Element, "TELNETRATrends", null));
+                AppendTrendToXml(doc, trends);
+
+                Excel.Application excel = new Excel.Application();
+                Excel.Workbook book = excel.Workbooks.Add();
+                Excel.Worksheet sheet = (Excel.Worksheet)book.Worksheets[1];
+                int column = 1;
+                foreach (XmlNode trend in trends.ChildNodes)
+                {
+                    sheet.Cells[1, column] = trend.Attributes["name"].Value;
+                    sheet.Cells[1, column + 1] = "Value";
+                    for (int row = 0; row < trend.ChildNodes[0].ChildNodes.Count; row++)
+                    {
+                        sheet.Cells[row + 2, column] = AddDateFromXml(trend.ChildNodes[0].ChildNodes[row]);
+                        sheet.Cells[row + 2, column + 1] = AddValFromXml(trend.ChildNodes[1].ChildNodes[row]);
+                    }
+                    column += 2;
+                }
+                book.SaveAs(sfd.FileName);
+                book.Close();
+                excel.Quit();
+            }
+            catch (Exception ex)
+            {
+                ReportExcelError(sfd.FileName, ex);
+            }
+        }
+
+        /// <summary>
+        /// Reads a workbook written by Save to Excel back into trend tabs, the way Import XML
+        /// reads a trends file.
+        /// </summary>
         private void ImportExcelPressed(object sender, RoutedEventArgs e)
         {
+            OpenFileDialog ofd = new OpenFileDialog();
+            ofd.Filter = "Excel Files|*.xlsx";
+            if (ofd.ShowDialog() != true)
+            {
+                return;
+            }
+            try
+            {
+                Excel.Application excel = new Excel.Application();
+                Excel.Workbook book = excel.Workbooks.Open(ofd.FileName);
+                Excel.Worksheet sheet = (Excel.Worksheet)book.Worksheets[1];
+                XmlDocument doc = new XmlDocument();
+                for (int column = 1; sheet.Cells[1, column].Value != null; column += 2)
+                {
+                    XmlElement trend = doc.CreateElement("Trend");
+                    trend.SetAttribute("name", Convert.ToString(sheet.Cells[1, column].Value));
+                    XmlNode dates = trend.AppendChild(doc.CreateElement("Dates"));
+                    XmlNode values = trend.AppendChild(doc.CreateElement("Value"));
+                    for (int row = 2; sheet.Cells[row, column].Value != null; row++)
+                    {
+                        XmlElement date = doc.CreateElement("date");
+                        date.SetAttribute("value", Convert.ToString(sheet.Cells[row, column].Value));
+                        dates.AppendChild(date);
+                        XmlElement val = doc.CreateElement("val");
+                        val.SetAttribute("value", Convert.ToString(sheet.Cells[row, column + 1].Value));
+                        values.AppendChild(val);
+                    }
+                    AddTrendFromXml(trend);
+                }
+                book.Close();
+                excel.Quit();
+            }
+            catch (Exception ex)
+            {
+                ReportExcelError(ofd.FileName, ex);
+            }
+        }
+
+        private void ReportExcelError(string fileName, Exception ex)
+        {
+            Output op = new Output();
+            op.TypeEnum = OutputType.ERROR;
+            op.Position = 0;
+            op.LineNumber = 0;
+            op.File = op.FilePath = fileName;
+            op.Message = "Excel file error: " + ex.Message;
+            ReportErrors(op);
         }
 
         /// <summary>
