@@ -16,7 +16,8 @@ namespace TELNETRA.Apps.ProjectManagement
         Burndown,
         GroupManagement,
         ProjectManagement,
-        TaskRecording
+        TaskRecording,
+        TeamManagement
     }
 
 }

@@ -1,4 +1,5 @@
 using Microsoft.Office.Interop.Excel;
+using Range = Microsoft.Office.Interop.Excel.Range;
 using System;
 using System.Collections.Generic;
 using System.Drawing;
@@ -20,10 +21,9 @@ namespace TELNETRA.Apps.ProjectManagement.WpfDisplay
     /// </summary>
     public delegate void ChangeUserControlHandler(NavObject aObject);
     /// <summary>
-    /// Raised with the name of the button that changed the project and the editor mode it was
-    /// changed in.
+    /// Raised when a screen changes the project.
     /// </summary>
-    public delegate void ModifiedProjectHandler(string aButtonName, EditorMode aMode);
+    public delegate void ModifiedProjectHandler();
     #endregion
 
     /// <summary>
@@ -228,14 +228,61 @@ namespace TELNETRA.Apps.ProjectManagement.WpfDisplay
                 RegisteredUC aUC = RegisteredUC.Instance;
                 if (aUC.DisplayWaitCursor != null)
                     aUC.DisplayWaitCursor();
+                Microsoft.Win32.SaveFileDialog aDialog = new Microsoft.Win32.SaveFileDialog();
+                aDialog.Filter = "Excel Files|*.xlsx";
+                aDialog.FileName = "Project Management.xlsx";
+                if (aDialog.ShowDialog() != true)
+                {
+                    mExcelIsSaving = false;
+                    if (aUC.DisplayDefaultCursor != null)
+                        aUC.DisplayDefaultCursor();
+                    return;
+                }
+                string aFileName = aDialog.FileName;
                 if (aUC.ReportProgress != null)
                     aUC.ReportProgress(0, "Creating Worksheets...");
-                // The first task has an empty body. The continuation runs once it completes and
-                // restores the cursor, reports 100 percent, and reports an error only when error
-                // is set.
-                System.Threading.Tasks.Task.Factory.StartNew(() => { }) //Kicks off the task
-                    .ContinueWith(delegate { //Happens after Task
-                        
+                // The first task writes every project into one worksheet through the helpers. The
+                // continuation runs once it completes and restores the cursor, reports 100
+                // percent, and reports an error only when error is set.
+                System.Threading.Tasks.Task.Factory.StartNew(() =>
+                    {
+                        error = mProjectInfo.Projects.Count == 0;
+                        if (error)
+                            return;
+                        Microsoft.Office.Interop.Excel.Application xlApp = new Microsoft.Office.Interop.Excel.Application();
+                        Workbook xlWorkBook = xlApp.Workbooks.Add();
+                        Worksheet xlWorkSheet = (Worksheet)xlWorkBook.Worksheets[1];
+                        int Row = 1;
+                        foreach (ZENDELIA.Model.Management.Project project in mProjectInfo.Projects)
+                        {
+                            bool writeProjHeader = true;
+                            // The budget series exist once the budget view has computed them.
+                            if (project.ExpectedBudget != null && project.ActualBudget != null && project.BudgetThreshold != null)
+                            {
+                                SaveExcel_Budget(ref Row, xlWorkSheet, project, writeProjHeader);
+                                writeProjHeader = false;
+                            }
+                            foreach (Group group in project.Groups)
+                            {
+                                SaveExcel_Group(ref Row, xlWorkSheet, project, group, writeProjHeader);
+                                writeProjHeader = false;
+                            }
+                            SaveExcel_IterateTasks(ref Row, xlWorkSheet, project, writeProjHeader);
+                        }
+                        xlWorkBook.SaveAs(aFileName);
+                        xlWorkBook.Close();
+                        xlApp.Quit();
+                        foreach (object aComObject in new object[] { xlWorkSheet, xlWorkBook, xlApp })
+                        {
+                            if (Marshal.IsComObject(aComObject))
+                                releaseObject(aComObject);
+                        }
+                    })
+                    .ContinueWith(aTask => { //Happens after Task
+                        mExcelIsSaving = false;
+                        if (aTask.Exception != null && aUC.ReportErrors != null)
+                            aUC.ReportErrors(new Output() { TypeEnum = OutputType.GENERICERROR, Message = "Excel export failed: " + aTask.Exception.InnerException.Message });
+
                         if (aUC.DisplayDefaultCursor != null)
                             aUC.DisplayDefaultCursor();
                                 
@@ -300,7 +347,7 @@ namespace TELNETRA.Apps.ProjectManagement.WpfDisplay
         /// row 1, "Projected Budget" on row 2, column titles on row 3, data on rows 4 to 6, and
         /// IndexEnd is 7. Rows 2 to 6 are grouped, and Row becomes 8, leaving row 7 blank.
         /// </summary>
-        private void SaveExcel_Budget(ref int Row, Worksheet xlWorkSheet, Project project, bool writeProjHeader)
+        private void SaveExcel_Budget(ref int Row, Worksheet xlWorkSheet, ZENDELIA.Model.Management.Project project, bool writeProjHeader)
         {
             //If the worksheet should have the project name and header then lets add it to the worksheet
             if (writeProjHeader)
@@ -469,7 +516,7 @@ namespace TELNETRA.Apps.ProjectManagement.WpfDisplay
         /// All of them are put into one outline group. Row is passed by ref and ends one past the
         /// last written row.
         /// </summary>
-        private void SaveExcel_Group(ref int Row, Worksheet xlWorkSheet, Project project, Group group, bool writeProjHeader)
+        private void SaveExcel_Group(ref int Row, Worksheet xlWorkSheet, ZENDELIA.Model.Management.Project project, Group group, bool writeProjHeader)
         {
             //If the worksheet should have the project name and header then lets add it to the worksheet
             if (writeProjHeader)
@@ -539,7 +586,7 @@ namespace TELNETRA.Apps.ProjectManagement.WpfDisplay
         /// Only the first task written gets the project header. The flag is cleared after it, and
         /// dependents of the first task never get it either.
         /// </summary>
-        private void SaveExcel_IterateTasks(ref int Row, Worksheet xlWorkSheet, Project project, bool writeProjectHeader)
+        private void SaveExcel_IterateTasks(ref int Row, Worksheet xlWorkSheet, ZENDELIA.Model.Management.Project project, bool writeProjectHeader)
         {
             foreach (Task aTask in project.Tasks)
             {
@@ -560,7 +607,7 @@ namespace TELNETRA.Apps.ProjectManagement.WpfDisplay
         /// dependent tasks, each with its own outline group. Row is passed by ref and ends one past
         /// the block.
         /// </summary>
-        private void SaveExcel_Task(ref int Row, Worksheet xlWorkSheet, Project project, Task task, bool writeProjHeader)
+        private void SaveExcel_Task(ref int Row, Worksheet xlWorkSheet, ZENDELIA.Model.Management.Project project, Task task, bool writeProjHeader)
         {
             //If the worksheet should have the project name and header then lets add it to the worksheet
             if (writeProjHeader)

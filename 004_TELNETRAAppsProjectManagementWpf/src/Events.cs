@@ -3,6 +3,12 @@ using System.Collections.ObjectModel;
 
 namespace TELNETRA.Apps.ProjectManagement.WpfDisplay
 {
+    public delegate void RequestRetrieveDataHandler();
+    public delegate void PushChangesToMetricsHandler();
+    public delegate void ViewMetricTrendsHandler(ZENDELIA.Model.Management.AssociatedSource source);
+    public delegate void PushErrorsHandler(Output output);
+    public delegate void SetTaskViewHeightHandler(double height);
+
     /*   Event responder classes for Project Management Workbench
 
     */

@@ -516,16 +516,15 @@ namespace TELNETRA.Display.Windows.WPFDisplay
 				}
 			}
 			mDocks.EndInit();
-			// Each pass adds at most one missing dock; buttons-only controls lower the target
-			// because they never get a dock.
-			int i = registeredUc.UserControls.Count;
+			// Each pass adds at most one missing dock; buttons-only controls never get a dock, so
+			// they are not counted.
+			int i = registeredUc.UserControls.Count(c => !c.ButtonsOnly);
 			while (mDocks.dockManager.DockableContents.Count - 1 < i)
 			{//The number of dockable controls does not match the count of the controls
 				foreach (TELNETRAUserControl c in registeredUc.UserControls)
 				{
 					if (c.ButtonsOnly)
 					{//this is a buttons only control and should not be in the docks
-						i--;
 					}
 					else
 					{
