@@ -53,7 +53,7 @@ namespace TELNETRA.Apps.ProjectManagement.WpfDisplay
                     button.RouteEvent = false;
                 }
             }
-            SetViewButtons(CommonEventsButtons(true));
+            CommonEventsButtons(true);
             mCommonEvents.ChangeUC = ChangeUC;
             mEvents.PushChangesToMetrics = ExchangeSourcesWithMetrics;
             mEvents.RequestRetreiveData = ExchangeSourcesWithMetrics;
@@ -77,7 +77,7 @@ namespace TELNETRA.Apps.ProjectManagement.WpfDisplay
         }
 
         /// <summary>Adds or removes the CommonEvents handlers of the view buttons.</summary>
-        private string[] CommonEventsButtons(bool wire)
+        private void CommonEventsButtons(bool wire)
         {
             foreach (GenericRibbonButtons button in RibbonButtons ?? new List<GenericRibbonButtons>())
             {
@@ -94,7 +94,6 @@ namespace TELNETRA.Apps.ProjectManagement.WpfDisplay
                         button.ButtonPress += handler;
                 }
             }
-            return new string[0];
         }
 
         /// <summary>Shows the named view buttons and collapses the other ones.</summary>
