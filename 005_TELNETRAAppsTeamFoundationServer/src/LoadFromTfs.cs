@@ -5,6 +5,7 @@ using System.Windows;
 using System.Windows.Threading;
 using Microsoft.TeamFoundation.WorkItemTracking.Client;
 using TELNETRA.Apps.ProjectManagement;
+using ProjectInfo = TELNETRA.Apps.ProjectManagement.ProjectInfo;
 using System.Threading.Tasks;
 using TELNETRA.Apps.TeamFoundationServer.Model;
 using TELNETRA.ZENDELIA.Model;
@@ -271,7 +272,7 @@ namespace TELNETRA.Apps.TeamFoundationServer
         /// <param name="wi">The Work Item.</param>
         /// <param name="t">The task optional if new.</param>
         /// <returns>The New or Updated task.</returns>
-        private ZENDELIA.Model.Management.Task UpdateOrAddDataFromTFS(WorkItem wi, ZENDELIA.Model.Management.Task t = null)
+        internal ZENDELIA.Model.Management.Task UpdateOrAddDataFromTFS(WorkItem wi, ZENDELIA.Model.Management.Task t = null)
         {
             // The new-task path runs only when no task is passed in; UpdateAllTasks always passes
             // one.

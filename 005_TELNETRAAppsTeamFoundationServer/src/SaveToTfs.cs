@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Microsoft.TeamFoundation.WorkItemTracking.Client;
 using TELNETRA.Apps.ProjectManagement;
+using ProjectInfo = TELNETRA.Apps.ProjectManagement.ProjectInfo;
 using Task = System.Threading.Tasks.Task;
 using TELNETRA.ZENDELIA.Model;
 using TELNETRA.Apps.TeamFoundationServer.Model;
