@@ -44,15 +44,6 @@ namespace TELNETRA.Apps.ProjectManagement.WpfDisplay
         /// <summary>Wires the ribbon buttons it took over from Project, and shows the default content.</summary>
         public override void ResyncEvents()
         {
-            foreach (GenericRibbonButtons button in RibbonButtons ?? new List<GenericRibbonButtons>())
-            {
-                if (button.Name == "btnProjBack" || button.Name == "btnProjForward")
-                {
-                    button.ButtonPress += button.Name == "btnProjBack" ? mCommonEvents.BackNavPressed : mCommonEvents.ForwardNavPressed;
-                    // Project keeps the same buttons: one press must move the history once.
-                    button.RouteEvent = false;
-                }
-            }
             CommonEventsButtons(true);
             mCommonEvents.ChangeUC = ChangeUC;
             mEvents.PushChangesToMetrics = ExchangeSourcesWithMetrics;
@@ -62,13 +53,6 @@ namespace TELNETRA.Apps.ProjectManagement.WpfDisplay
 
         public override void ReleaseEvents()
         {
-            foreach (GenericRibbonButtons button in RibbonButtons ?? new List<GenericRibbonButtons>())
-            {
-                if (button.Name == "btnProjBack")
-                    button.ButtonPress -= mCommonEvents.BackNavPressed;
-                else if (button.Name == "btnProjForward")
-                    button.ButtonPress -= mCommonEvents.ForwardNavPressed;
-            }
             CommonEventsButtons(false);
             SetViewButtons();
             mCommonEvents.ChangeUC = null;
@@ -76,12 +60,14 @@ namespace TELNETRA.Apps.ProjectManagement.WpfDisplay
             mEvents.RequestRetreiveData = null;
         }
 
-        /// <summary>Adds or removes the CommonEvents handlers of the view buttons.</summary>
+        /// <summary>Adds or removes the CommonEvents handlers of the buttons taken over from Project.</summary>
         private void CommonEventsButtons(bool wire)
         {
             foreach (GenericRibbonButtons button in RibbonButtons ?? new List<GenericRibbonButtons>())
             {
-                ButtonPressHandler handler = button.Name == "btnAddNewGroup" ? mCommonEvents.btnAddNewGroup_Click
+                ButtonPressHandler handler = button.Name == "btnProjBack" ? mCommonEvents.BackNavPressed
+                    : button.Name == "btnProjForward" ? mCommonEvents.ForwardNavPressed
+                    : button.Name == "btnAddNewGroup" ? mCommonEvents.btnAddNewGroup_Click
                     : button.Name == "btnTaskSettings" ? mCommonEvents.btnTaskSettings_Click
                     : button.Name == "btnAddTask" ? mCommonEvents.btnAddTask_Click
                     : button.Name == "btnViewAgile" ? mCommonEvents.btnViewAgile_Click
@@ -89,6 +75,8 @@ namespace TELNETRA.Apps.ProjectManagement.WpfDisplay
                     : button.Name == "btnProjSaveExcel" ? mCommonEvents.SaveExcel_Pressed : null;
                 if (handler != null)
                 {
+                    // Project keeps the same buttons: one press must act once.
+                    button.RouteEvent = false;
                     button.ButtonPress -= handler;
                     if (wire)
                         button.ButtonPress += handler;
