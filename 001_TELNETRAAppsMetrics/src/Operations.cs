@@ -60,11 +60,11 @@ namespace TELNETRA.Apps.Metrics
                             ReportProgressCall(100, "Stopped");
                             break;
                         }
-                        // Scripts with RunScript off still advance progress. With 3 scripts this
-                        // reports 33.3, 66.7 and 100, while "Gathering Metrics" reports 0, 33.3
-                        // and 66.7.
-                        progress2++;
+                        // Scripts with RunScript off still advance progress. With 3 scripts both
+                        // "Executing Scripts" and "Gathering Metrics" report 0, 33.3 and 66.7, so
+                        // only the final report reaches 100, after the last script has run.
                         ReportProgressCall(progress2 / scripts.Count() * 100, "Executing Scripts");
+                        progress2++;
                         if (script.RunScript)
                         {
                                 mApiController.Execute_Script(script.FileLocation);

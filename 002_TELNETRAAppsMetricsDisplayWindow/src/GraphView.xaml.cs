@@ -1063,9 +1063,60 @@ namespace TELNETRA.Apps.Metrics.Display.Windows.WPFDisplay
 
         }
 
-        private void drawIndividualCatchStatement(CatchStatements catchStatement, bool isSwitchNested, int sibS, double dummyVar)
+        /// <summary>
+        /// The same placement rules as drawIndividualIfStatement, drawn as a square offset wide.
+        /// </summary>
+        private void drawIndividualCatchStatement(CatchStatements catchStatement, bool isSwitchNested, int sibS, int tier, double dummyVar)
         {
-           
+            double xLoc = 0;
+            double yLoc = 0;
+            if (catchStatement.IsNested is true && isSwitchNested is true)
+            {
+                yLoc = getLocFromList();
+                xLoc = getLocFromList();
+                drawLine(xLoc, yLoc, sibS, tier, dummyVar);
+                yLoc = getLineLoc();
+                xLoc = getLineLoc();
+            }
+            else if (catchStatement.IsNested is true && isSwitchNested is false)
+            {
+                yLoc = getLocFromList2();
+                xLoc = getLocFromList2();
+                drawLine(xLoc, yLoc, sibS, tier, dummyVar);
+                yLoc = getLineLoc();
+                xLoc = getLineLoc();
+            }
+            else if (catchStatement.IsNested is false)
+            {
+                xLoc = GraphView.GraphData.xLoc;
+                yLoc = GraphView.GraphData.yLoc;
+            }
+
+            Rectangle catchShape = new Rectangle();
+            catchShape.Stroke = Brushes.Black;
+            catchShape.Fill = Brushes.Orange;
+            catchShape.StrokeThickness = 1;
+            catchShape.Width = GraphView.GraphData.offset;
+            catchShape.Height = GraphView.GraphData.offset;
+            csTest.Children.Add(catchShape);
+            Canvas.SetTop(catchShape, yLoc);
+            Canvas.SetLeft(catchShape, xLoc - (GraphView.GraphData.offset / 2));
+
+            int numAdded = catchStatement.Nested.Count;
+            while (numAdded > 0)
+            {
+                numAdded--;
+                GraphView.GraphData.locList2.Add(xLoc);
+                GraphView.GraphData.locList2.Add(yLoc + GraphView.GraphData.offset);
+            }
+
+            int bdSib = 0;
+            GraphView.GraphData.maxChildren = 0;
+            foreach (BaseDecisions bd in catchStatement.Nested)
+            {
+                drawNested(bd, bdSib, tier + 1);
+                bdSib++;
+            }
         }
 
         /// <summary>
@@ -1102,7 +1153,7 @@ namespace TELNETRA.Apps.Metrics.Display.Windows.WPFDisplay
             { drawIndividualElseStatement(bd as ElseStatement, false, bdSib, tier, dummyVar); }
 
             if (bd is CatchStatements)
-            { drawIndividualCatchStatement(bd as CatchStatements, false, bdSib, dummyVar); }
+            { drawIndividualCatchStatement(bd as CatchStatements, false, bdSib, tier, dummyVar); }
         }
 
         /// <summary>
@@ -1137,7 +1188,7 @@ namespace TELNETRA.Apps.Metrics.Display.Windows.WPFDisplay
             { drawIndividualElseStatement(bd as ElseStatement, true, bdSib, tier, dummyVar); }
 
             if (bd is CatchStatements)
-            { drawIndividualCatchStatement(bd as CatchStatements, true, bdSib, dummyVar); }
+            { drawIndividualCatchStatement(bd as CatchStatements, true, bdSib, tier, dummyVar); }
         }
 
         /// <summary>

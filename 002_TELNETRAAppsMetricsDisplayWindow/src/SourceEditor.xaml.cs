@@ -461,7 +461,7 @@ namespace TELNETRA.Apps.Metrics.Display.Windows.WPFDisplay
             if (mDialogResult == true && saveFileDialog.FileName.Length > 0)
             {
                 rtbSource.Save(saveFileDialog.FileName);
-                string mScriptPath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) + "\\Resources\\Scripts\\";
+                string mScriptPath = Path.GetDirectoryName(Assembly.GetEntryAssembly().Location) + "\\Resources\\Scripts\\";
                 // Only .ipy files saved outside the application's Resources\Scripts folder lead to
                 // the offer to load them from there.
                 if (System.IO.Path.GetExtension(saveFileDialog.FileName) == ".ipy" && saveFileDialog.InitialDirectory != mScriptPath)

@@ -74,11 +74,11 @@ namespace TELNETRA.Apps.Metrics.Display.Windows.WPFDisplay
                 {
                     TabItem ti = u as TabItem;
                     string branch = CleanTabName(mRes.CalculatedOn);
-                    // A tab's name is "td" plus the metric name and the cleaned CalculatedOn, all
+                    // A tab's name is "td" plus the cleaned metric name and CalculatedOn, all
                     // upper-cased. Example: metric "loc" on "src/a.cs" gives "tdLOCSRCACS".
                     // UpdateExistingTrends and tab creation must build the same key, or a result
                     // opens a second tab for the same trend.
-                    if (ti.Name == "td" + (mRes.MetricsName + branch).ToUpper())
+                    if (ti.Name == "td" + CleanTabName(mRes.MetricsName + branch).ToUpper())
                     {
                         Grid gr = ti.Content as Grid;
                         foreach (UIElement grU in gr.Children)
@@ -102,7 +102,7 @@ namespace TELNETRA.Apps.Metrics.Display.Windows.WPFDisplay
             {
                 TabItem tTabItem = new TabItem();
                 string branch = CleanTabName(mRes.CalculatedOn);
-                tTabItem.Name = "td" + (mRes.MetricsName + branch).ToUpper();
+                tTabItem.Name = "td" + CleanTabName(mRes.MetricsName + branch).ToUpper();
                 tTabItem.Header = (mRes.MetricsName + " " + mRes.CalculatedOn).ToUpper();
 
                 Grid tmpGrid = new Grid();
@@ -214,8 +214,8 @@ namespace TELNETRA.Apps.Metrics.Display.Windows.WPFDisplay
                         string branch = CleanTabName(met.CalculatedOn);
                         // The match ignores case because tabs read back from XML take their names
                         // from the cleaned, already upper-cased series title. Upper-casing here
-                        // only covers the metric name, so the cleaned branch may differ in case.
-                        if (ti.Name.Equals("td" + met.MetricsName.ToUpper() + branch, StringComparison.CurrentCultureIgnoreCase))
+                        // only covers the cleaned metric name, so the branch may differ in case.
+                        if (ti.Name.Equals("td" + CleanTabName(met.MetricsName).ToUpper() + branch, StringComparison.CurrentCultureIgnoreCase))
                         {
                             Grid gr = ti.Content as Grid;
                             foreach (UIElement grU in gr.Children)
@@ -248,12 +248,12 @@ namespace TELNETRA.Apps.Metrics.Display.Windows.WPFDisplay
                     // A new tab is only made when the result's Source matches a source marked
                     // AttachedToTrend. Results from other sources get a chart only if a tab for
                     // them already exists.
-                    if (doneTs.Contains("td" + (met.MetricsName + branch).ToUpper()) == false)
+                    if (doneTs.Contains("td" + CleanTabName(met.MetricsName + branch).ToUpper()) == false)
                     {
                         if (ss.AttachedToTrend && met.Source == ss.Path)
                         {
                             TabItem tTabItem = new TabItem();
-                            tTabItem.Name = "td" + (met.MetricsName + branch).ToUpper();
+                            tTabItem.Name = "td" + CleanTabName(met.MetricsName + branch).ToUpper();
                             tTabItem.Header = (met.MetricsName + " " + met.CalculatedOn).ToUpper();
 
                             Grid tmpGrid = new Grid();
@@ -379,10 +379,11 @@ namespace TELNETRA.Apps.Metrics.Display.Windows.WPFDisplay
                                 // Dates are written with the default DateTime.ToString and read
                                 // back with Convert.ToDateTime, both in the current culture. A
                                 // file saved under one culture may fail to parse or compare under
-                                // another. Values written this way also drop sub-second precision,
-                                // so a new point in the same second counts as already saved.
+                                // another. Values written this way drop sub-second precision, so
+                                // they are compared with the point's time cut to whole seconds,
+                                // and a new point in the same second counts as already saved.
                                 DateTime dt = Convert.ToDateTime(datesNode.Attributes[0].Value);
-                                if (dt.CompareTo(kvp.Key) == 0)
+                                if (dt.CompareTo(kvp.Key.AddTicks(-(kvp.Key.Ticks % TimeSpan.TicksPerSecond))) == 0)
                                 {
                                     bAdd = true;
                                     break;
@@ -468,7 +469,7 @@ namespace TELNETRA.Apps.Metrics.Display.Windows.WPFDisplay
                     if (u is TabItem)
                     {
                         TabItem ti = u as TabItem;
-                        if (ti.Name == "td" + (ad.MetricResult.MetricsName + "Average").ToUpper())
+                        if (ti.Name == "td" + CleanTabName(ad.MetricResult.MetricsName + "Average").ToUpper())
                         {
                             Grid gr = ti.Content as Grid;
                             foreach (UIElement grU in gr.Children)
@@ -509,7 +510,7 @@ namespace TELNETRA.Apps.Metrics.Display.Windows.WPFDisplay
                 if (!bFound)
                 {
                     TabItem tTabItem = new TabItem();
-                    tTabItem.Name = "td" + (ad.MetricResult.MetricsName + "Average").ToUpper();
+                    tTabItem.Name = "td" + CleanTabName(ad.MetricResult.MetricsName + "Average").ToUpper();
                     tTabItem.Header = (ad.MetricResult.MetricsName + " Average").ToUpper();
 
                     Grid tmpGrid = new Grid();
@@ -737,11 +738,11 @@ namespace TELNETRA.Apps.Metrics.Display.Windows.WPFDisplay
         {
             XmlDocument doc = new XmlDocument();
             doc.XmlResolver = null;
-            // Export copies the whole saved project file, not the in-memory charts. Points added
-            // since the last project save are not included.
+            // Export writes the trends as the charts hold them, in the layout Import XML reads.
             if (mDefaultProjXml.Length > 0)
             {
-                doc.Load(mDefaultProjXml);
+                XmlNode trends = doc.AppendChild(doc.CreateNode(XmlNodeType.Element, "TELNETRATrends", null));
+                AppendTrendToXml(doc, trends);
             }
             else
             {

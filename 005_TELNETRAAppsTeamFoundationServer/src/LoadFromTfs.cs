@@ -134,9 +134,9 @@ namespace TELNETRA.Apps.TeamFoundationServer
                     {
                         if (registeredUc.ReportProgress != null)
                         {
-                            // Progress grows by 10 per item and is not capped, so with more than
-                            // ten items the value passes 100 before the final report.
-                            registeredUc.ReportProgress(((wiCollection.Count - wiCount) * 10), "Obtaining Work Item ID: " + wi.Id + "...");
+                            // Progress is the share of items already obtained, so it stays below
+                            // 100 until the final report.
+                            registeredUc.ReportProgress(((wiCollection.Count - wiCount) * 100.0 / wiCollection.Count), "Obtaining Work Item ID: " + wi.Id + "...");
                         }
                         // Contains compares WorkItem references, so this only skips an item if the
                         // store hands back the same instance it returned earlier.

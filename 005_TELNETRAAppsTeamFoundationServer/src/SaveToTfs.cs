@@ -64,13 +64,14 @@ namespace TELNETRA.Apps.TeamFoundationServer
                     RecusriveTasks.GetRecursiveTasks(ref allTasks, t);
                 }
 
-                // Counts down per task so progress rises by 10 per task, with no cap at 100.
+                // Counts down per task; progress is the share of tasks already saved, so it stays
+                // below 100 until the final report.
                 int taskCount = allTasks.Count;
                 foreach (ZENDELIA.Model.Management.Task t in allTasks)
                 {
                     // Called without a null check, unlike the other callbacks, so ReportProgress
                     // must be set before saving.
-                    registeredUC.ReportProgress(((allTasks.Count - taskCount) * 10), "Saving Task:" +
+                    registeredUC.ReportProgress(((allTasks.Count - taskCount) * 100.0 / allTasks.Count), "Saving Task:" +
                         t.Name + "to Work Item...");
                     // A task with no links gets one new work item per assigned person in every
                     // selected team project.
@@ -326,6 +327,12 @@ namespace TELNETRA.Apps.TeamFoundationServer
                                     // Each created item is recorded on the task with its person,
                                     // so later saves update it instead of creating another.
                                     t.SourceControlLinkage.Add(new SourceControlData() { SourceControlID = newWI.Id, AssignedPerson = p.PersonGuid });
+                                    // The project file was written before this link came, so the
+                                    // project is marked modified to keep it at the next save.
+                                    if (registeredUc.ModifiedProject != null)
+                                    {
+                                        registeredUc.ModifiedProject(true);
+                                    }
 
                                 }
                                 catch (ValidationException)

@@ -34,7 +34,7 @@ namespace TELNETRA.Display.Windows.WPFDisplay
             string url = e.Uri.AbsoluteUri;
             try
             {
-                ProcessStartInfo sInfo = new ProcessStartInfo(url);
+                ProcessStartInfo sInfo = new ProcessStartInfo(url) { UseShellExecute = true };
                 Process.Start(sInfo);
 
             }

@@ -1001,6 +1001,11 @@ namespace TELNETRA.Display.Windows.WPFDisplay
                     String DocumentName = wpfDock.Name.Substring(0, (wpfDock.Name.Length - 2));
                     if (ucName == DocumentName)
                     {
+                        // A closed dock is shown again before it is focused.
+                        if (wpfDock.State == DockableContentState.Hidden)
+                        {
+                            wpfDock.Show();
+                        }
                         // If the requested dock shares a pane with the caller's dock, it is not
                         // focused, so the caller's tab stays in front. Only the first name match
                         // is considered.

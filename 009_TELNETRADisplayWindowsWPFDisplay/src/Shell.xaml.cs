@@ -413,7 +413,7 @@ namespace TELNETRA.Display.Windows.WPFDisplay
 			String URL = "http://www.telrora.com/index.php?page=help";
 			try
 			{
-				System.Diagnostics.Process.Start(new ProcessStartInfo(URL));
+				System.Diagnostics.Process.Start(new ProcessStartInfo(URL) { UseShellExecute = true });
 			}
 			catch (Exception ex)
 			{
@@ -488,6 +488,7 @@ namespace TELNETRA.Display.Windows.WPFDisplay
 		private void LoadDocks()
 		{
 			mDocks.BeginInit();
+			List<TELNETRAUserControl> loaded = new List<TELNETRAUserControl>();
 			string myDir = Assembly.GetEntryAssembly().Location;
 			myDir = myDir.Replace(Path.GetFileName(myDir), "");
 			myDir += @"\Addons";//passed in from shell
@@ -508,12 +509,18 @@ namespace TELNETRA.Display.Windows.WPFDisplay
 						{
 							TELNETRAUserControl user = Activator.CreateInstance(type) as TELNETRAUserControl;
 							user.Owner = this;//used to communicate back to shell, if necessary
-							registeredUc.UserControls.Add(user);
-							user.SwapDisplay += new SwapDisplays(mDocks.registeredUc_SwapDisplay);
+							loaded.Add(user);
 						}
 						catch { }
 					}
 				}
+			}
+			// Controls that make their own ribbon tab are registered first, so that a control
+			// joining another's tab (AssociatedCSMSUC) finds it when its dock is added.
+			foreach (TELNETRAUserControl user in loaded.OrderBy(c => !c.AddTab))
+			{
+				registeredUc.UserControls.Add(user);
+				user.SwapDisplay += new SwapDisplays(mDocks.registeredUc_SwapDisplay);
 			}
 			mDocks.EndInit();
 			// Each pass adds at most one missing dock; buttons-only controls never get a dock, so
@@ -582,8 +589,6 @@ namespace TELNETRA.Display.Windows.WPFDisplay
 			ned.ShowDialog();
 			if (ned.ProjectName != null && ned.ProjectName.Length > 0)
 			{
-				Content.SetValue(Grid.ColumnSpanProperty, 2);
-				Content.Children.Clear();
 				string findControls = Assembly.GetEntryAssembly().Location;
 				findControls = findControls.Replace(Path.GetFileName(findControls), "");
 				// Example: "C:\App\" + "Projects\" + "Alpha" + ".telnetra".
@@ -659,7 +664,10 @@ namespace TELNETRA.Display.Windows.WPFDisplay
 						LoadDocks();
 					}
 					if (recent == null)
+					{
 						recent = new RecentProjects();
+						recent.LoadRecent();
+					}
 					recent.InsertUpdateRecent(path);//update recent list
 					mRecentThread = new Thread(new ThreadStart(GetRecentThread));
 					this.ppRecent.IsOpen = true;
@@ -780,11 +788,15 @@ namespace TELNETRA.Display.Windows.WPFDisplay
 				mRecentThread.Join();
 				this.ppRecent.IsOpen = false;
 				ShowRecentProjs(mRecentProjects);
-				if (File.Exists(sfd.FileName))
+				// Saving onto the open file is an ordinary save: nothing is deleted or copied.
+				if (!string.Equals(Path.GetFullPath(sfd.FileName), Path.GetFullPath(mProjInfo.ProjectFullPath), StringComparison.OrdinalIgnoreCase))
 				{
-					File.Delete(sfd.FileName);
+					if (File.Exists(sfd.FileName))
+					{
+						File.Delete(sfd.FileName);
+					}
+					File.Copy(mProjInfo.ProjectFullPath, sfd.FileName);
 				}
-				File.Copy(mProjInfo.ProjectFullPath, sfd.FileName);
 				mProjInfo.ProjectName = Path.GetFileName(sfd.FileName);
 				mProjInfo.ProjectFullPath = sfd.FileName;
 				mProjInfo.DecryptFile(mProjInfo.ProjectFullPath);

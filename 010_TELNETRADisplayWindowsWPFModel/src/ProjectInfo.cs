@@ -99,6 +99,8 @@ namespace TELNETRA.Display.Windows.WPFModel
         {
             XmlDocument doc = new XmlDocument();
             doc.XmlResolver = null;
+            this.SourceFiles = new List<string>();
+            this.ActivatedMetrics = new List<string>();
 
             if (System.IO.File.Exists(path))
             {
@@ -106,9 +108,6 @@ namespace TELNETRA.Display.Windows.WPFModel
 
                 if (doc.GetElementsByTagName("TELNETRAProject").Count == 0)
                     return false;
-
-                this.SourceFiles = new List<string>();
-                this.ActivatedMetrics = new List<string>();
 
                 LoadSources(doc.GetElementsByTagName("Sources")[0]);
                 LoadActivatedMetrics(doc.GetElementsByTagName("MetricsChecked")[0]);

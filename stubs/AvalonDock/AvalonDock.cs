@@ -1,11 +1,13 @@
 // Plain stand-in for the AvalonDock docking library, which is not served here: only the members
 // the program uses. Panes stack their contents; a content shows and hides in its pane and raises
-// StateChanged when its state changes. Floating, auto-hide and document states are kept and
-// reported, but the content stays where it is docked.
+// StateChanged when its state changes; its title bar's close button hides it. Floating, auto-hide
+// and document states are kept and reported, but the content stays where it is docked.
 using System;
 using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Controls.Primitives;
+using System.Windows.Data;
 using System.Windows.Input;
 
 namespace AvalonDock
@@ -69,9 +71,30 @@ namespace AvalonDock
 
     public class DockableContent : ContentControl
     {
+        public static readonly DependencyProperty TitleProperty = DependencyProperty.Register("Title", typeof(string), typeof(DockableContent));
+
         private DockableContentState mState = DockableContentState.Docked;
 
-        public string Title { get; set; }
+        /// <summary>Shows the title and a close button, which hides the content, above what it holds.</summary>
+        public DockableContent()
+        {
+            FrameworkElementFactory title = new FrameworkElementFactory(typeof(TextBlock));
+            title.SetBinding(TextBlock.TextProperty, new Binding("Title") { RelativeSource = RelativeSource.TemplatedParent });
+            FrameworkElementFactory close = new FrameworkElementFactory(typeof(Button));
+            close.SetValue(ContentControl.ContentProperty, "X");
+            close.SetValue(DockPanel.DockProperty, Dock.Right);
+            close.AddHandler(ButtonBase.ClickEvent, new RoutedEventHandler((sender, e) => Hide()));
+            FrameworkElementFactory bar = new FrameworkElementFactory(typeof(DockPanel));
+            bar.SetValue(DockPanel.DockProperty, Dock.Top);
+            bar.AppendChild(close);
+            bar.AppendChild(title);
+            FrameworkElementFactory root = new FrameworkElementFactory(typeof(DockPanel));
+            root.AppendChild(bar);
+            root.AppendChild(new FrameworkElementFactory(typeof(ContentPresenter)));
+            Template = new ControlTemplate(typeof(DockableContent)) { VisualTree = root };
+        }
+
+        public string Title { get { return (string)GetValue(TitleProperty); } set { SetValue(TitleProperty, value); } }
         public DockableStyle DockableStyle { get; set; } = DockableStyle.All;
         public Size FloatingWindowSize { get; set; }
         public DockableContentState State { get { return mState; } }

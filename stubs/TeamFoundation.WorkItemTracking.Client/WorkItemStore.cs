@@ -2,7 +2,7 @@
 // item store keeps the work items of a team project collection in the collection's own file (see
 // the client stand-in), answers queries of the form "... where [field] = value and ...", with
 // @name parameters, follows related links, validates work items against the Task type and saves
-// them back to the file.
+// them back to the file one at a time, against what the file holds.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -18,6 +18,7 @@ namespace Microsoft.TeamFoundation.WorkItemTracking.Client
 {
     public class WorkItemStore
     {
+        private static readonly object SaveLock = new object();
         private readonly string mLocation;
         private readonly List<WorkItem> mItems = new List<WorkItem>();
         private readonly List<string> mProjects = new List<string>();
@@ -69,19 +70,34 @@ namespace Microsoft.TeamFoundation.WorkItemTracking.Client
             return item;
         }
 
-        /// <summary>Gives a new work item its Id and writes every work item to the collection's file.</summary>
+        /// <summary>
+        /// Saves one work item as a server would: one save at a time, against what the file holds
+        /// then. A new item gets the next Id there; the file's other items stay as they are.
+        /// </summary>
         internal void Save(WorkItem item)
         {
-            if (item.Id == 0)
+            lock (SaveLock)
             {
-                item.Fields["System.Id"].Value = mItems.Count == 0 ? 1 : mItems.Max(w => w.Id) + 1;
-                item.Fields["System.CreatedDate"].Value = DateTime.Now;
-                mItems.Add(item);
+                XDocument document = XDocument.Load(mLocation);
+                List<XElement> stored = document.Root.Elements("WorkItem").ToList();
+                if (item.Id == 0)
+                {
+                    item.Fields["System.Id"].Value = stored.Select(IdOf).DefaultIfEmpty(0).Max() + 1;
+                    item.Fields["System.CreatedDate"].Value = DateTime.Now;
+                    mItems.Add(item);
+                }
+                XElement old = stored.FirstOrDefault(e => IdOf(e) == item.Id);
+                if (old != null)
+                    old.ReplaceWith(ToElement(item));
+                else
+                    document.Root.Add(ToElement(item));
+                document.Save(mLocation);
             }
-            XDocument document = new XDocument(new XElement("TeamProjectCollection",
-                mProjects.Select(p => new XElement("Project", new XAttribute("Name", p))),
-                mItems.Select(ToElement)));
-            document.Save(mLocation);
+        }
+
+        private static int IdOf(XElement item)
+        {
+            return (int)item.Elements("Field").First(f => (string)f.Attribute("Name") == "System.Id");
         }
 
         private static XElement ToElement(WorkItem item)

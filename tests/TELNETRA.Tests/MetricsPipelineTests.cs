@@ -132,15 +132,19 @@ End Namespace";
         }
 
         [Fact]
-        public void CalcMetricsRunsTheShippedScriptAndWritesTheCsv()
+        public void CalcMetricsRunsEveryScriptBeforeCompleteAndWritesTheCsv()
         {
             string cs = Write("Square.cs", CSharpSource);
             string script = Path.Combine(AppContext.BaseDirectory, "Scripts", "CyclomaticComplexity.ipy");
+            string last = Write("Files.ipy", "import clr\nclr.AddReference('TELNETRA')\nimport TELNETRA.ZENDELIA.API\nTELNETRA.ZENDELIA.API.Control.Instance().Store_Results('Files', 1)\n");
             Operations operations = new Operations();
             ManualResetEventSlim done = new ManualResetEventSlim();
-            operations.ReportProgress = (progress, state) => { if (progress == 100 && state == "Stopped") done.Set(); };
-            operations.CalcMetrics(new List<string> { cs }, new List<Scripts> { new Scripts { FileLocation = script, RunScript = true } });
+            bool lastStoredBeforeComplete = false;
+            // The first report of 100 is the one that raises Complete in the program.
+            operations.ReportProgress = (progress, state) => { if (progress == 100 && !done.IsSet) { lastStoredBeforeComplete = mControl.CustomMetrics.ContainsKey("files"); done.Set(); } };
+            operations.CalcMetrics(new List<string> { cs }, new List<Scripts> { new Scripts { FileLocation = script, RunScript = true }, new Scripts { FileLocation = last, RunScript = true } });
             Assert.True(done.Wait(TimeSpan.FromSeconds(60)));
+            Assert.True(lastStoredBeforeComplete);
 
             Control.Results area = mControl.CustomMetrics["cyclomatic complexity"]["Area"];
             Assert.Equal(3, area.Value);

@@ -51,6 +51,18 @@ namespace TELNETRA.Tests
         }
 
         [Fact]
+        public void ANewProjectAfterOneWithSourcesStartsEmpty()
+        {
+            ProjectInfo info = new ProjectInfo { ProjectName = "Apollo" };
+            info.LoadProjectInfo(Path.Combine(mFolder, "Apollo.telnetra"));
+            info.SourceFiles.Add("/src/Square.cs");
+            info.ActivatedMetrics.Add("CyclomaticComplexity.ipy");
+            Assert.True(info.LoadProjectInfo(Path.Combine(mFolder, "Gemini.telnetra")));
+            Assert.Empty(info.SourceFiles);
+            Assert.Empty(info.ActivatedMetrics);
+        }
+
+        [Fact]
         public void RecentProjectsKeepTheNewestTenFirst()
         {
             RecentProjects recent = new RecentProjects();

@@ -61,10 +61,13 @@ namespace TELNETRA.Tests
                 Assert.Equal("http://127.0.0.1:1/", back.ServerLocation);
                 Assert.True(back.PersonalProjectChangesNotification);
                 Assert.False(back.AllProjectChangesNotification);
+                back.PollingTime = 5;
+                back.WriteObject(back);
+                Assert.Equal(5, new ConfigurationItems().ReadObject().PollingTime);
             }
             finally
             {
-                File.Delete(Assembly.GetEntryAssembly().Location + "..\\config\\TELNETRA.config");
+                Directory.Delete(Path.Combine(Path.GetDirectoryName(Assembly.GetEntryAssembly().Location), "config"), true);
             }
         }
 

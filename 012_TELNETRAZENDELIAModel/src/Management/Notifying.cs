@@ -9,12 +9,14 @@ namespace TELNETRA.ZENDELIA.Model.Management
     {
         public event PropertyChangedEventHandler PropertyChanged;
 
-        protected void Set<T>(ref T field, T value, [CallerMemberName] string name = null)
+        /// <summary>Returns whether the value changed.</summary>
+        protected bool Set<T>(ref T field, T value, [CallerMemberName] string name = null)
         {
             if (EqualityComparer<T>.Default.Equals(field, value))
-                return;
+                return false;
             field = value;
             PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(name));
+            return true;
         }
     }
 }

@@ -28,20 +28,27 @@ namespace TELNETRA.ZENDELIA.Model.Management
         private double mHours;
         private double mCurrentEffort;
         private TaskState mTasksState;
+        private string mDescription;
+        private ObservableCollection<Guid> mAssignedPersonnel;
 
-        public string Name { get { return mName; } set { Set(ref mName, value); } }
-        public DateTime StartDate { get { return mStartDate; } set { Set(ref mStartDate, value); } }
-        public DateTime ExpectedCompletionDate { get { return mExpectedCompletionDate; } set { Set(ref mExpectedCompletionDate, value); } }
+        public Task()
+        {
+            AssignedPersonnel = new ObservableCollection<Guid>();
+        }
+
+        public string Name { get { return mName; } set { if (Set(ref mName, value)) Changed(l => l.UpdateTaskName = true); } }
+        public DateTime StartDate { get { return mStartDate; } set { if (Set(ref mStartDate, value)) Changed(l => l.UpdateStartDate = true); } }
+        public DateTime ExpectedCompletionDate { get { return mExpectedCompletionDate; } set { if (Set(ref mExpectedCompletionDate, value)) Changed(l => l.UpdateExpectedCompletionDate = true); } }
         /// <summary>The expected effort.</summary>
-        public double Hours { get { return mHours; } set { Set(ref mHours, value); } }
-        public double CurrentEffort { get { return mCurrentEffort; } set { Set(ref mCurrentEffort, value); } }
+        public double Hours { get { return mHours; } set { if (Set(ref mHours, value)) Changed(l => l.UpdateHours = true); } }
+        public double CurrentEffort { get { return mCurrentEffort; } set { if (Set(ref mCurrentEffort, value)) Changed(l => l.UpdateCurrentEffort = true); } }
         /// <summary>The effort recorded in Task Recording: the current effort.</summary>
         public double ActualEffort { get { return CurrentEffort; } set { CurrentEffort = value; } }
         /// <summary>The task's name, as Task Recording lists it.</summary>
         public string ObjectName { get { return Name; } }
-        public TaskState TasksState { get { return mTasksState; } set { Set(ref mTasksState, value); } }
+        public TaskState TasksState { get { return mTasksState; } set { if (Set(ref mTasksState, value)) Changed(l => l.UpdateState = true); } }
 
-        public string Description { get; set; }
+        public string Description { get { return mDescription; } set { if (Set(ref mDescription, value)) Changed(l => l.UpdateDescription = true); } }
         public DateTime ActualCompletionDate { get; set; } = DateTime.MinValue;
         public bool IsAgileTask { get; set; }
         public bool IsDrawn { get; set; }
@@ -56,11 +63,30 @@ namespace TELNETRA.ZENDELIA.Model.Management
         public bool UpdatingFromSourceControl { get; set; }
 
         public ObservableCollection<Task> DependentTasks { get; set; } = new ObservableCollection<Task>();
-        public ObservableCollection<Guid> AssignedPersonnel { get; set; } = new ObservableCollection<Guid>();
+        public ObservableCollection<Guid> AssignedPersonnel
+        {
+            get { return mAssignedPersonnel; }
+            set
+            {
+                mAssignedPersonnel = value;
+                value.CollectionChanged += (sender, e) => Changed(l => l.UpdateAssignedPersonnel = true);
+            }
+        }
         public ObservableCollection<AssociatedSource> SourceAssociated { get; set; } = new ObservableCollection<AssociatedSource>();
         public ObservableCollection<MetricResults> AssociatedMetrics { get; set; } = new ObservableCollection<MetricResults>();
         public List<ModifiedTask> ModifiedTasks { get; set; } = new List<ModifiedTask>();
         public List<SourceControlData> SourceControlLinkage { get; set; } = new List<SourceControlData>();
+
+        /// <summary>
+        /// A change made while the task is not loading marks it on each work item link, so the
+        /// next save sends it.
+        /// </summary>
+        private void Changed(Action<SourceControlData> mark)
+        {
+            if (!Loading)
+                foreach (SourceControlData link in SourceControlLinkage)
+                    mark(link);
+        }
 
         public override string ToString()
         {

@@ -61,7 +61,7 @@ namespace TELNETRA.ZENDELIA.API.Service
 
             //Time loop for auto update notifications
             mPollingTime = 10;
-            mDefaultLocation = Assembly.GetEntryAssembly().Location + "..\\config\\TELNETRA.config";
+            mDefaultLocation = SettingsPath();
 
             //User Notification Defaults 
             mAutoUpdate = true;
@@ -113,6 +113,14 @@ namespace TELNETRA.ZENDELIA.API.Service
         
         #region WriteRead Object
         /// <summary>
+        /// The settings file: config\TELNETRA.config in the executable's folder.
+        /// </summary>
+        private static string SettingsPath()
+        {
+            return Path.Combine(Path.GetDirectoryName(Assembly.GetEntryAssembly().Location), "config", "TELNETRA.config");
+        }
+
+        /// <summary>
         /// Serializes the object passed in, not this one, to this object's mDefaultLocation. Any
         /// existing file there is replaced.
         /// </summary>
@@ -123,6 +131,7 @@ namespace TELNETRA.ZENDELIA.API.Service
             {
                 File.Delete(mDefaultLocation);
             }
+            Directory.CreateDirectory(Path.GetDirectoryName(mDefaultLocation));
             FileStream fs = new FileStream(mDefaultLocation, FileMode.Create);
             DataContractSerializer ser = new DataContractSerializer(typeof(ConfigurationItems));
             ser.WriteObject(fs, configItems);
@@ -142,7 +151,7 @@ namespace TELNETRA.ZENDELIA.API.Service
                     FileStream fs = new FileStream(mDefaultLocation, FileMode.Open);
                     DataContractSerializer ser = new DataContractSerializer(typeof(ConfigurationItems));
                     scanSettings = ser.ReadObject(fs) as ConfigurationItems;
-                    scanSettings.mDefaultLocation = Assembly.GetEntryAssembly().Location + "TELNETRA.config";
+                    scanSettings.mDefaultLocation = SettingsPath();
                     fs.Close();
 
                     return scanSettings;
