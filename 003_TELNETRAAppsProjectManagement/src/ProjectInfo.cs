@@ -169,6 +169,11 @@ namespace TELNETRA.Apps.ProjectManagement
             set { mProjects = value; }
         }
 
+        /// <summary>
+        /// The projects a login hid from the user; they are still saved.
+        /// </summary>
+        public List<Project> HiddenProjects { get; } = new List<Project>();
+
         public ObservableCollection<BasePersonel> AssignedPersonnel
         {
             get { return mAssignedPersonnel; }

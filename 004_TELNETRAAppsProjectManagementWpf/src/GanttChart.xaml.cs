@@ -1290,7 +1290,7 @@ namespace TELNETRA.Apps.ProjectManagement.WpfDisplay
         }
         
         /// <summary>
-        /// Only ASCII letters, digits, '.' and '_' are kept. Every other character, including
+        /// Only ASCII letters, digits and '_' are kept, as an element name allows. Every other character, including
         /// spaces and non-ASCII letters, is dropped, so an empty or all-symbol name yields an empty
         /// string.
         /// </summary>
@@ -1299,7 +1299,7 @@ namespace TELNETRA.Apps.ProjectManagement.WpfDisplay
             StringBuilder sb = new StringBuilder();
             foreach (char c in str)
             {
-                if ((c >= '0' && c <= '9') || (c >= 'A' && c <= 'Z') || (c >= 'a' && c <= 'z') || (c == '.') || (c == '_'))
+                if ((c >= '0' && c <= '9') || (c >= 'A' && c <= 'Z') || (c >= 'a' && c <= 'z') || (c == '_'))
                 {
                     sb.Append(c);
                 }

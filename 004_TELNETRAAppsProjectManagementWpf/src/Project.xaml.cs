@@ -62,13 +62,16 @@ namespace TELNETRA.Apps.ProjectManagement.WpfDisplay
 
             SaveDefaultXml(pInfo.ProjectFullPath, mProjectInfo.CurrentProject, ref Reset);
 
-            Reset = false;
+            // With no current project, the first project written clears the old ones.
+            Reset = mProjectInfo.CurrentProject == null;
 
-            foreach (ZENDELIA.Model.Management.Project proj in lvProjects.Items)
+            // The projects a login hides are written too.
+            foreach (ZENDELIA.Model.Management.Project proj in mProjectInfo.Projects.Concat(mProjectInfo.HiddenProjects))
             {
                 if (proj != mProjectInfo.CurrentProject)
                 {
                     SaveDefaultXml(pInfo.ProjectFullPath, proj, ref Reset);
+                    Reset = false;
                 }
             }
         }
@@ -664,6 +667,13 @@ namespace TELNETRA.Apps.ProjectManagement.WpfDisplay
         private void LoadProject(object sender, RoutedEventArgs e)
         {
             mProjectInfo.Projects.Clear();
+            // Another file starts with no current project, nobody logged in and no history.
+            mProjectInfo.CurrentProject = null;
+            mProjectInfo.LoggedInPersonnel = null;
+            mProjectInfo.HiddenProjects.Clear();
+            mProjectInfo.BackNav.Clear();
+            mProjectInfo.ForwardNav.Clear();
+            lvProjects.DataContext = mProjectInfo.Projects;
             Display.Windows.WPFModel.ProjectInfo pInfo = sender as Display.Windows.WPFModel.ProjectInfo;
             mDefaultProjPathXml = pInfo.ProjectFullPath;
 
@@ -705,7 +715,7 @@ namespace TELNETRA.Apps.ProjectManagement.WpfDisplay
                         login = true;
                         break;
                     }
-                    else if (proj.Groups != null && proj.Groups.Count > 0)
+                    else if (proj.Groups != null && proj.Groups.Any(g => g.Personel.Any(gi => gi.Personel.Count > 0)))
                     {
                         login = true;
                         break;
@@ -779,6 +789,9 @@ namespace TELNETRA.Apps.ProjectManagement.WpfDisplay
                                 CanvasDraw.WorkDays.Add(DayOfWeek.Sunday);
                             }
                         }
+                        // The date code expects the days in ascending order, whatever order
+                        // the file holds.
+                        CanvasDraw.WorkDays.Sort();
                     }
                 }
             }
@@ -1470,10 +1483,6 @@ namespace TELNETRA.Apps.ProjectManagement.WpfDisplay
                 {
                     gbtns.ButtonPress += mCommonEvents.ForwardNavPressed;
                 }
-                else if (gbtns.Name == "btnProjLogin")
-                {
-                    gbtns.ButtonPress += Login_Pressed;
-                }
                 else if (gbtns.Name == "btnProjNewProj")
                 {
                     gbtns.ButtonPress += btnAddNewProj_Click;
@@ -1517,10 +1526,6 @@ namespace TELNETRA.Apps.ProjectManagement.WpfDisplay
                 else if (gbtns.Name == "btnProjForward")
                 {
                     gbtns.ButtonPress -= mCommonEvents.ForwardNavPressed;
-                }
-                else if (gbtns.Name == "btnProjLogin")
-                {
-                    gbtns.ButtonPress -= Login_Pressed;
                 }
                 else if (gbtns.Name == "btnProjNewProj")
                 {
@@ -1588,6 +1593,7 @@ namespace TELNETRA.Apps.ProjectManagement.WpfDisplay
             loginButton.Text = mRibbonButtons.btnLoginLbl.Text;
             loginButton.Image = mRibbonButtons.btnLoginImage.Source;
             loginButton.Name = "btnProjLogin";
+            // Login stays wired while another view holds the buttons, and acts once.
             loginButton.ButtonPress += Login_Pressed;
             loginButton.RouteEvent = false;
             genericRibbonButtons.Add(loginButton);
@@ -1809,7 +1815,7 @@ namespace TELNETRA.Apps.ProjectManagement.WpfDisplay
                         login = true;
                         break;
                     }
-                    else if (project.Groups != null && project.Groups.Count > 0)
+                    else if (project.Groups != null && project.Groups.Any(g => g.Personel.Any(gi => gi.Personel.Count > 0)))
                     {
                         login = true;
                         break;
@@ -1932,6 +1938,8 @@ namespace TELNETRA.Apps.ProjectManagement.WpfDisplay
                     mProjectInfo.CurrentProject = lvProjects.SelectedItem as ZENDELIA.Model.Management.Project;
 
                     mProjectInfo.BackNav.Push(new NavObject() { UserControl = this, TypeToMod = TypeToModify.ProjectManagement });
+                    // A new path through the views: what lay forward is gone.
+                    mProjectInfo.ForwardNav.Clear();
 
                     teamManagement = new TeamManagement();
                     mProjectInfo.CurrentDisplay = teamManagement;
@@ -1977,10 +1985,10 @@ namespace TELNETRA.Apps.ProjectManagement.WpfDisplay
                     ZENDELIA.Model.Management.Project proj = lvProjects.SelectedItems[i] as ZENDELIA.Model.Management.Project;
                     if (mProjectInfo.CurrentProject == proj)
                     {
-                        mProjectInfo.Projects.Remove(proj);
                         mProjectInfo.CurrentProject = null;
-                        i--;
                     }
+                    mProjectInfo.Projects.Remove(proj);
+                    i--;
                 }
                 lvProjects.DataContext = null;
                 lvProjects.DataContext = mProjectInfo.Projects;
@@ -2007,6 +2015,8 @@ namespace TELNETRA.Apps.ProjectManagement.WpfDisplay
                 if (SwapDisplay != null)
                 {
                     mProjectInfo.BackNav.Push(new NavObject() { UserControl = this, TypeToMod = TypeToModify.ProjectManagement });
+                    // A new path through the views: what lay forward is gone.
+                    mProjectInfo.ForwardNav.Clear();
                     teamManagement = new TeamManagement();
                     mProjectInfo.CurrentDisplay = teamManagement;
                     mProjectInfo.CurrentTypeToModify = TypeToModify.TeamManagement;

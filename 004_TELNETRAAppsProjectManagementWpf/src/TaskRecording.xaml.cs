@@ -502,8 +502,10 @@ namespace TELNETRA.Apps.ProjectManagement.WpfDisplay
             else
             {
                 // HoursPerDay changes only when the window actually closes with valid input.
-                // WorkDays, by contrast, changes immediately with each check box.
+                // WorkDays, by contrast, changes immediately with each check box, in click order,
+                // and is put in ascending order here, as the date code expects.
                 CanvasDraw.HoursPerDay  = holder;
+                CanvasDraw.WorkDays.Sort();
             }
         }
     }

@@ -48,6 +48,7 @@ namespace TELNETRA.Apps.ProjectManagement.WpfDisplay
             mCommonEvents.ChangeUC = ChangeUC;
             mEvents.PushChangesToMetrics = ExchangeSourcesWithMetrics;
             mEvents.RequestRetreiveData = ExchangeSourcesWithMetrics;
+            mEvents.ViewMetricTrends = ViewMetricTrends;
             ShowDefault();
         }
 
@@ -58,6 +59,7 @@ namespace TELNETRA.Apps.ProjectManagement.WpfDisplay
             mCommonEvents.ChangeUC = null;
             mEvents.PushChangesToMetrics = null;
             mEvents.RequestRetreiveData = null;
+            mEvents.ViewMetricTrends = null;
         }
 
         /// <summary>Adds or removes the CommonEvents handlers of the buttons taken over from Project.</summary>
@@ -182,6 +184,19 @@ namespace TELNETRA.Apps.ProjectManagement.WpfDisplay
                 RecusriveTasks.GetRecursiveTasks(ref tasks, task);
             ItemsToPass = new ObservableCollection<AssociatedSource>(tasks.SelectMany(t => t.SourceAssociated));
             mRegisteredUC.RequestData(this, "SourceFilesViewer");
+        }
+
+        /// <summary>
+        /// Hands the source to the metrics add-in as the sources are handed, which attaches it to
+        /// the trends, and shows the Trends View.
+        /// </summary>
+        private void ViewMetricTrends(AssociatedSource source)
+        {
+            ItemsToPass = new ObservableCollection<AssociatedSource> { source };
+            if (mRegisteredUC.RequestData != null)
+                mRegisteredUC.RequestData(this, "SourceFilesViewer");
+            if (mRegisteredUC.ShowDock != null)
+                mRegisteredUC.ShowDock("TrendsView", null);
         }
 
         private void SourcesFromMetricsRecieved(TELNETRAUserControl from)

@@ -132,6 +132,7 @@ namespace TELNETRA.Apps.ProjectManagement.WpfDisplay
             }
 
             if (mBp.Permissions != ZENDELIA.Model.Management.PersonnelPermission.None) {
+                mPi.HiddenProjects.AddRange(mPi.Projects.Except(mAssignedProjects));
                 mPi.Projects = mAssignedProjects;
             }
 

@@ -15,6 +15,15 @@ namespace TELNETRA.Apps.ProjectManagement.WpfDisplay
         {
             InitializeComponent();
             mProjectInfo = ProjectInfo.Instance;
+
+            // The tree lists the projects with their groups; the list beside it has the groups of
+            // every project, to be added to another project.
+            tvProjects.DataContext = mProjectInfo.Projects;
+            List<ZENDELIA.Model.Management.Group> groups = new List<ZENDELIA.Model.Management.Group>();
+            foreach (ZENDELIA.Model.Management.Project p in mProjectInfo.Projects) {
+                groups.AddRange(p.Groups);
+            }
+            lbGroups.ItemsSource = groups;
         }
 
         private void miAddGroup_Click(object sender, RoutedEventArgs e)
@@ -23,17 +32,24 @@ namespace TELNETRA.Apps.ProjectManagement.WpfDisplay
 
             mGroupToAdd = lbGroups.SelectedItem as ZENDELIA.Model.Management.Group;
 
-            List<ZENDELIA.Model.Management.Group> groups = new List<ZENDELIA.Model.Management.Group>();
-            foreach (ZENDELIA.Model.Management.Project p in mProjectInfo.Projects) {
-                groups.AddRange(p.Groups);
-            }
-
+            // The group is added to the project chosen here.
             cbAddProj.DataContext = null;
-            cbAddProj.DataContext = groups;
+            cbAddProj.DataContext = mProjectInfo.Projects;
         }
 
+        /// <summary>
+        /// Takes the group selected in the tree out of the project it stands under.
+        /// </summary>
         private void miDel_Click(object sender, RoutedEventArgs e)
         {
+            foreach (ZENDELIA.Model.Management.Project p in mProjectInfo.Projects) {
+                TreeViewItem projectItem = tvProjects.ItemContainerGenerator.ContainerFromItem(p) as TreeViewItem;
+                TreeViewItem groupItem = projectItem == null || tvProjects.SelectedItem == null ? null : projectItem.ItemContainerGenerator.ContainerFromItem(tvProjects.SelectedItem) as TreeViewItem;
+                if (groupItem != null && groupItem.IsSelected) {
+                    p.Groups.Remove(tvProjects.SelectedItem as ZENDELIA.Model.Management.Group);
+                    break;
+                }
+            }
         }
 
         private void btnAddToProj_Click(object sender, RoutedEventArgs e)

@@ -8,7 +8,9 @@ namespace TELNETRA.ZENDELIA.Model.Management
     {
         private string mName;
         private string mDescription;
-        private DateTime mStartDate;
+        // Starts after every date, so the budget graph's first date moves it earlier; EndDate
+        // starts before every date.
+        private DateTime mStartDate = DateTime.MaxValue;
         private DateTime mEndDate;
         private double mBudget;
 
