@@ -74,6 +74,20 @@ namespace TELNETRA.Apps.ProjectManagement.WpfDisplay
                     Reset = false;
                 }
             }
+
+            // With no project left, the file keeps no projects.
+            if (Reset && File.Exists(pInfo.ProjectFullPath))
+            {
+                XmlDocument doc = new XmlDocument();
+                doc.XmlResolver = null;
+                doc.Load(pInfo.ProjectFullPath);
+                XmlNodeList projects = doc.GetElementsByTagName("Projects");
+                if (projects.Count > 0)
+                {
+                    projects[0].RemoveAll();
+                    doc.Save(pInfo.ProjectFullPath);
+                }
+            }
         }
 
         public void SaveDefaultXml(string projPath, ZENDELIA.Model.Management.Project proj, ref bool Reset)
@@ -710,7 +724,7 @@ namespace TELNETRA.Apps.ProjectManagement.WpfDisplay
                 foreach (ZENDELIA.Model.Management.Project project in mProjectInfo.Projects)
                 {
                     proj = project;
-                    if (proj.CatchAllGroup.Personel.Count > 0)
+                    if (proj.CatchAllGroup.Personel.Any(gi => gi.Personel.Count > 0))
                     {
                         login = true;
                         break;
@@ -728,6 +742,8 @@ namespace TELNETRA.Apps.ProjectManagement.WpfDisplay
                     popup.Owner = this.Owner as Window;
 
                     popup.ShowDialog();
+                    lvProjects.DataContext = null;
+                    lvProjects.DataContext = mProjectInfo.Projects;
                 }
             }
         }
@@ -1810,7 +1826,7 @@ namespace TELNETRA.Apps.ProjectManagement.WpfDisplay
                 bool login = false;
                 foreach (ZENDELIA.Model.Management.Project project in mProjectInfo.Projects)
                 {
-                    if (project.CatchAllGroup.Personel.Count > 0)
+                    if (project.CatchAllGroup.Personel.Any(gi => gi.Personel.Count > 0))
                     {
                         login = true;
                         break;
@@ -1828,6 +1844,8 @@ namespace TELNETRA.Apps.ProjectManagement.WpfDisplay
                     popup.Owner = this.Owner as Window;
 
                     popup.ShowDialog();
+                    lvProjects.DataContext = null;
+                    lvProjects.DataContext = mProjectInfo.Projects;
                 }
                 else
                 {

@@ -284,6 +284,8 @@ namespace TELNETRA.Apps.TeamFoundationServer
                 t.IsDrawn = true;
                 t.SourceControlLinkage.Add(new SourceControlData() { SourceControlID = wi.Id });
             }
+            // Values from the server are loaded, not edited.
+            t.Loading = true;
             t.Name = wi.Title;
             // Descriptions are stored as HTML on the server; tags are stripped before storing the
             // text on the task.
@@ -338,6 +340,7 @@ namespace TELNETRA.Apps.TeamFoundationServer
             GetAssignedTo(wi, t, mProjectInfo.CurrentProject, newTask);
 
             GetState(wi, t);
+            t.Loading = false;
 
             return t;
         }
