@@ -75,7 +75,7 @@ namespace TELNETRA.Apps.Metrics.Display.Windows.WPFDisplay
         /// <summary>
         /// If the namespace name itself matches, all of its direct methods are taken and nothing
         /// nested is searched. Otherwise the search stops at the first method whose name matches.
-        /// Classes, structs and child namespaces are searched in that order until breakOut is set.
+        /// Classes, structs, modules and child namespaces are searched in that order until breakOut is set.
         /// </summary>
         private void iterateNS(Namespace ns, string calcName, ref bool breakOut)
         {
@@ -110,6 +110,13 @@ namespace TELNETRA.Apps.Metrics.Display.Windows.WPFDisplay
                     if (breakOut)
                         break;
                     iterateStruct(str, calcName, ref breakOut);
+                }
+
+                foreach (TELNETRA.ZENDELIA.Model.Class module in ns.Modules)
+                {
+                    if (breakOut)
+                        break;
+                    iterateClass(module, calcName, ref breakOut);
                 }
 
                 foreach (Namespace nspace in ns.Namespaces)

@@ -358,16 +358,16 @@ namespace TELNETRA.Apps.Metrics.Display.Windows.WPFDisplay
                                         }
                                     }
                                 }
-                                // The class string must be a key made by SetupClassInfo, because
-                                // its members are read from both dictionaries.
+                                // Members are read from both dictionaries; a class that
+                                // SetupClassInfo did not key gives no entries.
                                 if (mListInfo.Class != null  && mListInfo.Class.Length > 0)
                                 {
-                                    foreach (var item in mMethodTypes[mListInfo.Class])
+                                    foreach (var item in mMethodTypes.GetValueOrDefault(mListInfo.Class, Enumerable.Empty<MethodInfo>()))
                                     {
                                         MethodInfo meth = item as MethodInfo;
                                         mListInfo.ListOptions.Add(meth.Name);
                                     }
-                                    foreach (var item in mPropertiesTypes[mListInfo.Class])
+                                    foreach (var item in mPropertiesTypes.GetValueOrDefault(mListInfo.Class, Enumerable.Empty<PropertyInfo>()))
                                     {
                                         PropertyInfo prop = item as PropertyInfo;
                                         mListInfo.ListOptions.Add(prop.Name);
@@ -464,7 +464,7 @@ namespace TELNETRA.Apps.Metrics.Display.Windows.WPFDisplay
                 string mScriptPath = Path.GetDirectoryName(Assembly.GetEntryAssembly().Location) + "\\Resources\\Scripts\\";
                 // Only .ipy files saved outside the application's Resources\Scripts folder lead to
                 // the offer to load them from there.
-                if (System.IO.Path.GetExtension(saveFileDialog.FileName) == ".ipy" && saveFileDialog.InitialDirectory != mScriptPath)
+                if (System.IO.Path.GetExtension(saveFileDialog.FileName) == ".ipy" && saveFileDialog.InitialDirectory != mScriptPath.TrimEnd('\\'))
                 {
                     MessageBoxResult result = MessageBox.Show("Do you wish to load this Script from hence forth?", "Static Save Option", MessageBoxButton.YesNo, MessageBoxImage.Question);
                     if (result == MessageBoxResult.Yes)

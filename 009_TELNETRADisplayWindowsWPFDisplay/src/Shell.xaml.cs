@@ -560,7 +560,7 @@ namespace TELNETRA.Display.Windows.WPFDisplay
 				{
 					dc.Show();
 				}
-				if (dc.Name == "Output")
+				if (dc.Name == "Output" && dc.State != DockableContentState.Hidden)
 				{
 					outputOpen = true;
 				}

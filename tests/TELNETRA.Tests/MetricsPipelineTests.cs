@@ -53,6 +53,12 @@ Namespace Geometry
             Return ""many""
         End Function
     End Class
+    Module Tools
+        Sub Count(ByVal n As Integer)
+            For i As Integer = 1 To n
+            Next
+        End Sub
+    End Module
 End Namespace";
 
         private readonly string mFolder = Directory.CreateTempSubdirectory("telnetra").FullName;
@@ -135,6 +141,7 @@ End Namespace";
         public void CalcMetricsRunsEveryScriptBeforeCompleteAndWritesTheCsv()
         {
             string cs = Write("Square.cs", CSharpSource);
+            string vb = Write("Circle.vb", VBSource);
             string script = Path.Combine(AppContext.BaseDirectory, "Scripts", "CyclomaticComplexity.ipy");
             string last = Write("Files.ipy", "import clr\nclr.AddReference('TELNETRA')\nimport TELNETRA.ZENDELIA.API\nTELNETRA.ZENDELIA.API.Control.Instance().Store_Results('Files', 1)\n");
             Operations operations = new Operations();
@@ -142,13 +149,15 @@ End Namespace";
             bool lastStoredBeforeComplete = false;
             // The first report of 100 is the one that raises Complete in the program.
             operations.ReportProgress = (progress, state) => { if (progress == 100 && !done.IsSet) { lastStoredBeforeComplete = mControl.CustomMetrics.ContainsKey("files"); done.Set(); } };
-            operations.CalcMetrics(new List<string> { cs }, new List<Scripts> { new Scripts { FileLocation = script, RunScript = true }, new Scripts { FileLocation = last, RunScript = true } });
+            operations.CalcMetrics(new List<string> { cs, vb }, new List<Scripts> { new Scripts { FileLocation = script, RunScript = true }, new Scripts { FileLocation = last, RunScript = true } });
             Assert.True(done.Wait(TimeSpan.FromSeconds(60)));
             Assert.True(lastStoredBeforeComplete);
 
             Control.Results area = mControl.CustomMetrics["cyclomatic complexity"]["Area"];
             Assert.Equal(3, area.Value);
             Assert.Equal(cs, area.Source);
+            // A method of a VB Module is measured too.
+            Assert.Equal(2, mControl.CustomMetrics["cyclomatic complexity"]["Count"].Value);
             string csv = Path.Combine(mFolder, "metrics.csv");
             mControl.Generate_CSV(csv);
             Assert.Contains("cyclomatic complexity,Area,3", File.ReadAllLines(csv));
