@@ -720,31 +720,7 @@ namespace TELNETRA.Apps.ProjectManagement.WpfDisplay
                     }
                 }
 
-                bool login = false;
-                foreach (ZENDELIA.Model.Management.Project project in mProjectInfo.Projects)
-                {
-                    proj = project;
-                    if (proj.CatchAllGroup.Personel.Any(gi => gi.Personel.Count > 0))
-                    {
-                        login = true;
-                        break;
-                    }
-                    else if (proj.Groups != null && proj.Groups.Any(g => g.Personel.Any(gi => gi.Personel.Count > 0)))
-                    {
-                        login = true;
-                        break;
-                    }
-                }
-
-                if (login)
-                {
-                    LoginPopup popup = new LoginPopup(mProjectInfo);
-                    popup.Owner = this.Owner as Window;
-
-                    popup.ShowDialog();
-                    lvProjects.DataContext = null;
-                    lvProjects.DataContext = mProjectInfo.Projects;
-                }
+                ShowLogin();
             }
         }
 
@@ -1819,35 +1795,44 @@ namespace TELNETRA.Apps.ProjectManagement.WpfDisplay
             }
         }
 
+        /// <summary>
+        /// Shows the login window when a project has a person to log in as, and binds the
+        /// project list to the projects the login leaves. Returns whether it was shown.
+        /// </summary>
+        private bool ShowLogin()
+        {
+            bool login = false;
+            foreach (ZENDELIA.Model.Management.Project project in mProjectInfo.Projects)
+            {
+                if (project.CatchAllGroup.Personel.Any(gi => gi.Personel.Count > 0))
+                {
+                    login = true;
+                    break;
+                }
+                else if (project.Groups != null && project.Groups.Any(g => g.Personel.Any(gi => gi.Personel.Count > 0)))
+                {
+                    login = true;
+                    break;
+                }
+            }
+
+            if (login)
+            {
+                LoginPopup popup = new LoginPopup(mProjectInfo);
+                popup.Owner = this.Owner as Window;
+
+                popup.ShowDialog();
+                lvProjects.DataContext = null;
+                lvProjects.DataContext = mProjectInfo.Projects;
+            }
+            return login;
+        }
+
         private void Login_Pressed(object sender, RoutedEventArgs e)
         {
             if (mProjectInfo.Projects != null)
             {
-                bool login = false;
-                foreach (ZENDELIA.Model.Management.Project project in mProjectInfo.Projects)
-                {
-                    if (project.CatchAllGroup.Personel.Any(gi => gi.Personel.Count > 0))
-                    {
-                        login = true;
-                        break;
-                    }
-                    else if (project.Groups != null && project.Groups.Any(g => g.Personel.Any(gi => gi.Personel.Count > 0)))
-                    {
-                        login = true;
-                        break;
-                    }
-                }
-
-                if (login)
-                {
-                    LoginPopup popup = new LoginPopup(mProjectInfo);
-                    popup.Owner = this.Owner as Window;
-
-                    popup.ShowDialog();
-                    lvProjects.DataContext = null;
-                    lvProjects.DataContext = mProjectInfo.Projects;
-                }
-                else
+                if (!ShowLogin())
                 {
                     ZENDELIA.Model.Output output = new ZENDELIA.Model.Output();
                     output.Message = "No Users Established for any Project.";
