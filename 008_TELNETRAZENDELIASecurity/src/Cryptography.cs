@@ -141,29 +141,18 @@ namespace TELNETRA.ZENDELIA.Security
             // retrieve the entire data block
             var entire = Convert.FromBase64String(ciphertext);
 
-            // extract the IV
-            var salt = entire.Take(16).ToArray();
+            // extract the salt
+            var salt = entire.Take(_saltSize).ToArray();
 
             // extract the bare cipher
-            var cipher = entire.Skip(16).Take(entire.Length - 16).ToArray();
+            var cipher = entire.Skip(_saltSize).ToArray();
 
             // create a crypto key generator
             using (var keyGenerator = new Rfc2898DeriveBytes(key, salt))
             {
-                // extract the Initialization Vector
-                var IV = salt.Take(16).ToArray();
-
-                var keyBytes = Encoding.Default.GetBytes(key);
-                var md5 = MD5.Create();
-                var hash = md5.ComputeHash(keyBytes);
-
-                var hashValue = new StringBuilder();
-                for (var i = 0; i < hash.Length; i++)
-                {
-                    hashValue.Append(hash[i].ToString("X2"));
-                }
-                var keyStr = hashValue.ToString();
-                var keyBytes1 = Encoding.UTF8.GetBytes(keyStr);
+                // derive the 256-bit key, then the Initialization Vector, as WebEncrypt does
+                var keyBytes1 = keyGenerator.GetBytes(32);
+                var IV = keyGenerator.GetBytes(16);
 
                 // create an AES object
                 using (var aesObject = new AesManaged())

@@ -25,6 +25,13 @@ namespace TELNETRA.Tests
         }
 
         [Fact]
+        public void WebDecryptGivesBackWhatWebEncryptMade()
+        {
+            var cipher = Cryptography.WebEncrypt("<project name=\"a\"/>", "key one");
+            Assert.Equal("<project name=\"a\"/>", Cryptography.WebDecrypt(cipher, "key one"));
+        }
+
+        [Fact]
         public void EmptyTextOrKeyIsRefused()
         {
             Assert.Throws<ArgumentNullException>(() => Cryptography.Encrypt("", "key"));
