@@ -166,14 +166,15 @@ namespace TELNETRA.Apps.Metrics
                 // write gives no empty message.
                 if (count == 1 && buffer[offset] == '\n') return;
                 StringBuilder sb = new StringBuilder();
-                // Each byte becomes one char. A newline clears what has been gathered so far and a
-                // carriage return is dropped, so only the text after the last newline in this
-                // buffer is passed on. For example, "a\nb\r" sends "b".
+                // Each byte becomes one char. A newline passes on the line gathered so far and a
+                // carriage return is dropped, so each line is sent on its own. For example,
+                // "a\nb\r" sends "a", then "b".
                 while (count > 0)
                 {
                     char c = (char)buffer[offset];
                     if (c == '\n')
                     {
+                        if (sb.Length > 0) OnWrite(sb.ToString());
                         sb.Length = 0;
                     }
                     else if (c == '\r')

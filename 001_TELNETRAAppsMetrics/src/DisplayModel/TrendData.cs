@@ -90,15 +90,15 @@ namespace TELNETRA.Apps.Metrics.DisplayModel
         public TrendData ReadObject(String fileName)
         {
             Console.WriteLine("Deserializing an instance of the object.");
-            FileStream fs = new FileStream(fileName,
-            FileMode.Open);
-            XmlDictionaryReader reader = XmlDictionaryReader.CreateTextReader(fs, new XmlDictionaryReaderQuotas());
-            DataContractSerializer ser = new DataContractSerializer(typeof(TrendData));
+            using (FileStream fs = new FileStream(fileName,
+            FileMode.Open))
+            using (XmlDictionaryReader reader = XmlDictionaryReader.CreateTextReader(fs, new XmlDictionaryReaderQuotas()))
+            {
+                DataContractSerializer ser = new DataContractSerializer(typeof(TrendData));
 
-            // Deserialize the data and read it from the instance.
-            TrendData td = (TrendData)ser.ReadObject(reader, true);
-            reader.Close();
-            return td;
+                // Deserialize the data and read it from the instance.
+                return (TrendData)ser.ReadObject(reader, true);
+            }
         }
     }
 }
