@@ -201,14 +201,14 @@ namespace TELNETRA.Display.Windows.WPFModel
                 return false;
             }
 
+            XmlDocument doc = new XmlDocument();
+            doc.XmlResolver = null;
+            doc.Load(ProjectFullPath);
+
             if (System.IO.File.Exists(path))
             {
                 System.IO.File.Delete(path);
             }
-
-            XmlDocument doc = new XmlDocument();
-            doc.XmlResolver = null;
-            doc.Load(ProjectFullPath);
             SaveXml(doc);
             doc.Save(path);
             return true;

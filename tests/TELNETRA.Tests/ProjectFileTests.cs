@@ -51,6 +51,19 @@ namespace TELNETRA.Tests
         }
 
         [Fact]
+        public void SaveAsOntoItsOwnFileKeepsTheProject()
+        {
+            string path = Path.Combine(mFolder, "Apollo.telnetra");
+            ProjectInfo info = new ProjectInfo { ProjectName = "Apollo", ProjectFullPath = path };
+            info.LoadProjectInfo(path);
+            info.SourceFiles.Add("/src/Square.cs");
+            Assert.True(info.SaveAs(path));
+            ProjectInfo opened = new ProjectInfo();
+            Assert.True(opened.LoadProjectInfo(path));
+            Assert.Equal(new List<string> { "/src/Square.cs" }, opened.SourceFiles);
+        }
+
+        [Fact]
         public void ANewProjectAfterOneWithSourcesStartsEmpty()
         {
             ProjectInfo info = new ProjectInfo { ProjectName = "Apollo" };
