@@ -559,7 +559,7 @@ namespace TELNETRA.Display.Windows.WPFDisplay
                     {
                         // The target is asked to handle the request first, so its ItemsToPass is
                         // current when read. Then the caller, if it listens, receives the target's
-                        // items. Last, the target receives the caller's items.
+                        // items. Last, the target receives the caller's items, if it listens.
                         uc.RequestData(caller, NameToRecieve);
                         if (caller.RecievedData != null)
                         {
@@ -568,7 +568,7 @@ namespace TELNETRA.Display.Windows.WPFDisplay
                         }
 
                         uc.ItemsRecieved = caller.ItemsToPass;
-                        uc.RecievedData(caller);
+                        if (uc.RecievedData != null) uc.RecievedData(caller);
                     }
                 }
             }
@@ -668,9 +668,9 @@ namespace TELNETRA.Display.Windows.WPFDisplay
 
         private void registeredUc_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
         {
-            // Every collection change, whatever its action, hands the last control in the list to
-            // AddControl. AddControl reuses an existing dock whose Title equals CleanName.
-            if (registeredUc.UserControls.Count > 0)
+            // Each add hands the last control in the list to AddControl. AddControl reuses an
+            // existing dock whose Title equals CleanName.
+            if (e.Action == NotifyCollectionChangedAction.Add && registeredUc.UserControls.Count > 0)
             {
                 AddControl(registeredUc.UserControls[registeredUc.UserControls.Count - 1]);
             }
@@ -760,7 +760,7 @@ namespace TELNETRA.Display.Windows.WPFDisplay
                 }
                 else if (output.TypeEnum == OutputType.Message)
                 {
-                    output.Image = System.Windows.Interop.Imaging.CreateBitmapSourceFromHIcon(System.Drawing.SystemIcons.Error.Handle, Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions());
+                    output.Image = System.Windows.Interop.Imaging.CreateBitmapSourceFromHIcon(System.Drawing.SystemIcons.Information.Handle, Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions());
                 }
 
                 mOutput.Add(output);
@@ -860,7 +860,7 @@ namespace TELNETRA.Display.Windows.WPFDisplay
                                 TELNETRAUserControl tempTelnetraUc = cdcCol.Content as TELNETRAUserControl;
                                 if (tempTelnetraUc != null)
                                 {
-                                    if (tempTelnetraUc.LeftSide == uc.LeftSide)
+                                    if (tempTelnetraUc.LeftSide == uc.LeftSide && cdcCol.Parent is DockablePane)
                                     {
                                         DockablePane rp = cdcCol.Parent as DockablePane;
                                         placed = true;

@@ -29,9 +29,10 @@ namespace TELNETRA.Display.Windows.WPFDisplay
 
         private void Button_Click(object sender, RoutedEventArgs e)
         {
-            if (tbProjName.Text.Length == 0)
+            // A pasted name is not filtered as typed input is, so it is checked here as well.
+            if (tbProjName.Text.Length == 0 || tbProjName.Text.IndexOfAny(System.IO.Path.GetInvalidFileNameChars()) != -1)
             {
-                MessageBox.Show("Please enter a name for the project.", "Error", MessageBoxButton.OK, MessageBoxImage.Hand);
+                MessageBox.Show("Please enter a valid name for the project.", "Error", MessageBoxButton.OK, MessageBoxImage.Hand);
                 return;
             }
             else

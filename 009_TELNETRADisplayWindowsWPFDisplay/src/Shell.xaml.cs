@@ -496,6 +496,7 @@ namespace TELNETRA.Display.Windows.WPFDisplay
 
 			foreach (string dll in dlls)
 			{
+				AppDomain.CurrentDomain.ReflectionOnlyAssemblyResolve -= CurrentDomain_ReflectionOnlyAssemblyResolve;
 				AppDomain.CurrentDomain.ReflectionOnlyAssemblyResolve += new ResolveEventHandler(CurrentDomain_ReflectionOnlyAssemblyResolve);
 				Assembly h = Assembly.LoadFile(Path.GetFullPath(dll));
 				foreach (Type type in h.GetTypes())
@@ -751,7 +752,9 @@ namespace TELNETRA.Display.Windows.WPFDisplay
 		private void SaveProj_Click(object sender, RoutedEventArgs e)
 		{
 			// Each control writes its state into the decrypted file through SaveFired before
-			// ProjectInfo.Save runs.
+			// ProjectInfo.Save runs. With no project open there is nothing to save.
+			if (!File.Exists(mProjInfo.ProjectFullPath))
+				return;
 			mProjInfo.DecryptFile(mProjInfo.ProjectFullPath);
 			foreach (TELNETRAUserControl user in registeredUc.UserControls)
 			{
@@ -770,7 +773,7 @@ namespace TELNETRA.Display.Windows.WPFDisplay
 		}
 
 		/// <summary>
-		/// An empty file name from a cancelled dialog skips everything. Otherwise the current file
+		/// An empty file name from a cancelled dialog, or no open project, skips everything. Otherwise the current file
 		/// is copied over the target, the project switches to the copy, and the save goes into it.
 		/// </summary>
 		private void SaveAsProj_Click(object sender, RoutedEventArgs e)
@@ -779,7 +782,7 @@ namespace TELNETRA.Display.Windows.WPFDisplay
 			sfd.Filter = "TELNETRA Files (.telnetra)|*.telnetra|All Files (*.*)|*.*";
 			sfd.FileName = "";
 			sfd.ShowDialog();
-			if (sfd.FileName.Length > 0)
+			if (sfd.FileName.Length > 0 && File.Exists(mProjInfo.ProjectFullPath))
 			{
 				recent.InsertUpdateRecent(sfd.FileName);
 				mRecentThread = new Thread(new ThreadStart(GetRecentThread));
