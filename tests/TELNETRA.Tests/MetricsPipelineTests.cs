@@ -34,6 +34,7 @@ namespace Shapes
             }
             return mSize;
         }
+        public class Corner { }
     }
 }";
 
@@ -85,8 +86,11 @@ End Namespace";
             Assert.True(mControl.Load_Files(new List<string> { cs, vb }));
             Assert.True(mControl.Parse_All_Files());
 
+            mControl.Get_Code_Model();
             var model = mControl.Get_Code_Model();
             Namespace shapes = model.Single(n => n.Name == "Shapes");
+            // A nested class is listed once, however often the model is asked for.
+            Assert.Equal(3, shapes.Classes.Count);
             Class square = shapes.Classes.Single(c => c.Name == "Shapes.Square");
             Assert.Equal(cs, square.Source);
             Assert.Equal("Shapes.Shape", Assert.Single(square.Inheritance.Class).Name);

@@ -77,6 +77,16 @@ namespace TELNETRA.Tests
             ConfigurationItems items = new ConfigurationItems { DataSource = "127.0.0.1", InitialCatalog = "projects.db" };
             items.ServerLocation = mService.Address;
             Assert.True(items.ConnectToDatabase());
+            items.WriteObject(items);
+            try
+            {
+                // Settings read back from the file reach the same service.
+                Assert.True(new ConfigurationItems().ReadObject().ConnectToDatabase());
+            }
+            finally
+            {
+                Directory.Delete(Path.Combine(Path.GetDirectoryName(Assembly.GetEntryAssembly().Location), "config"), true);
+            }
             items.InitialCatalog = "missing.db";
             Assert.False(items.ConnectToDatabase());
         }

@@ -526,7 +526,7 @@ namespace TELNETRA.ZENDELIA.API
             {
                 foreach (string calculatedOn in _customMetrics[metricName].Keys)
                 {
-                    sw.WriteLine(metricName + "," + _customMetrics[metricName][calculatedOn].CalculatedOn + "," + _customMetrics[metricName][calculatedOn].Value);
+                    sw.WriteLine(metricName + "," + _customMetrics[metricName][calculatedOn].CalculatedOn + "," + _customMetrics[metricName][calculatedOn].Value.ToString(System.Globalization.CultureInfo.InvariantCulture));
                 }
             }
             sw.Close();
@@ -559,6 +559,7 @@ namespace TELNETRA.ZENDELIA.API
                 dictVal.Add(results.CalculatedOn, results);
                 _customMetrics.Add(metricNameLower, dictVal);
             }
+            rv = true;
             return rv;
         }
 
@@ -662,7 +663,8 @@ namespace TELNETRA.ZENDELIA.API
                 List<Class> classList = ClassRecursion(ns.Classes[i]);
                 foreach (Class _class in classList)
                 {
-                    tmpClr.Add(_class);
+                    // A second call finds the nested classes listed already.
+                    if (!tmpClr.Contains(_class)) tmpClr.Add(_class);
                 }
             }
             // This assigns into the shared model object, so later readers see the flattened list.
@@ -674,7 +676,7 @@ namespace TELNETRA.ZENDELIA.API
                 List<Struct> _structList = StructRecursion(ns.Structs[i]);
                 foreach (Struct _struct in _structList)
                 {
-                    structList.Add(_struct);
+                    if (!structList.Contains(_struct)) structList.Add(_struct);
                 }
             }
             ns.Structs = structList;
@@ -705,7 +707,7 @@ namespace TELNETRA.ZENDELIA.API
                 List<Struct> _structList = StructRecursion(_class.Structs[i]);
                 foreach (Struct _struct in _structList)
                 {
-                    structList.Add(_struct);
+                    if (!structList.Contains(_struct)) structList.Add(_struct);
                 }
             }
             _class.Structs = structList;
@@ -736,7 +738,7 @@ namespace TELNETRA.ZENDELIA.API
                 List<Class> _classList = ClassRecursion(_struct.Classes[i]);
                 foreach (Class _class in _classList)
                 {
-                    classList.Add(_class);
+                    if (!classList.Contains(_class)) classList.Add(_class);
                 }
             }
             _struct.Classes = classList;

@@ -8,8 +8,8 @@ namespace TELNETRA.ZENDELIA.API.Service
 {
     /// <summary>
     /// Saved settings written with DataContractSerializer. Only DataMember properties are stored,
-    /// and deserialization skips the constructor. On an object from ReadObject, mTelnetraHostCalls is
-    /// null, the handlers are unset, and mDefaultLocation is assigned explicitly.
+    /// and deserialization skips the constructor. On an object from ReadObject the handlers are
+    /// unset, and mDefaultLocation and mTelnetraHostCalls are assigned explicitly.
     /// </summary>
     [DataContract()]
     public class ConfigurationItems
@@ -152,6 +152,7 @@ namespace TELNETRA.ZENDELIA.API.Service
                     DataContractSerializer ser = new DataContractSerializer(typeof(ConfigurationItems));
                     scanSettings = ser.ReadObject(fs) as ConfigurationItems;
                     scanSettings.mDefaultLocation = SettingsPath();
+                    scanSettings.mTelnetraHostCalls = new CloudServiceCalls { ServerLocation = scanSettings.mServerLocation };
                     fs.Close();
 
                     return scanSettings;
