@@ -80,8 +80,12 @@ namespace TELNETRA.ZENDELIA.Controller {
                     int start_of_unclosed = line.IndexOf(":");
                     int start_of_class_inherit = line.IndexOf("::");
                     // When the first ':' is the start of "::", the line is a scope qualifier, not
-                    // a section label.
-                    if (start_of_unclosed != -1 && start_of_class_inherit != start_of_unclosed) {
+                    // a section label. Only a line that ends in that ':' is a label, and the case
+                    // and default labels of a switch are not sections; every other line has its
+                    // braces counted.
+                    string label = start_of_unclosed == -1 ? "" : line.Substring(0, start_of_unclosed).Trim();
+                    if (start_of_unclosed != -1 && start_of_class_inherit != start_of_unclosed && line.Substring(start_of_unclosed + 1).Trim().Length == 0
+                        && !label.StartsWith("case ") && label != "default") {
                         string keyWord = line.Substring(start_of_unclosed + 1, line.Length - start_of_unclosed - 1).Trim();
                         // Only a line that ends in ':' opens a section. The stack is reset so it
                         // holds just the label line, which makes Count 1 mean section level.
@@ -125,10 +129,9 @@ namespace TELNETRA.ZENDELIA.Controller {
                 lines[li.Line] = li.KeyWord + " " + lines[li.Line];
             }
 
-            string final_text = "";
-            foreach (string line in lines) {
-                final_text += line + Environment.NewLine;
-            }
+            // Each line loses the carriage return the split left on it, and no line is added
+            // after the last one.
+            string final_text = String.Join(Environment.NewLine, lines.Select(line => line.TrimEnd('\r')));
             // ASCII turns each non-ASCII character into '?'.
             Byte[] byteArr = System.Text.Encoding.ASCII.GetBytes(final_text);
             var memory_stream = new System.IO.MemoryStream(byteArr);

@@ -464,12 +464,11 @@ namespace TELNETRA.ZENDELIA.Controller
                     }
                     for (int i = 0; i < tp.Inheritance.Count; i++)
                     {
-                        // The loop stops at the first inheritance entry that has nothing unknown
-                        // left. Entries after it are not tried in this pass, even if they still
-                        // have unknown names.
+                        // An inheritance entry that has nothing unknown left is passed over; the
+                        // entries after it are still tried.
                         if (tp.Inheritance[i].UnkownCount() == 0)
                         {
-                            break;
+                            continue;
                         }
                         bool found = false;
                         FindInheritance(cdItem, tp.Inheritance[i], found, usingName);
@@ -509,7 +508,7 @@ namespace TELNETRA.ZENDELIA.Controller
                             {
                                 if (tp.Inheritance[i].UnkownCount() == 0)
                                 {
-                                    break;
+                                    continue;
                                 }
                                 bool found = false;
                                 FindInheritance(cdItem, tp.Inheritance[i], found, usingName);
@@ -547,7 +546,7 @@ namespace TELNETRA.ZENDELIA.Controller
                         {
                             if (tp.Inheritance[i].UnkownCount() == 0)
                             {
-                                break;
+                                continue;
                             }
                             bool found = false;
                             FindInheritance(cdItem, tp.Inheritance[i], found, usingName);
@@ -562,7 +561,7 @@ namespace TELNETRA.ZENDELIA.Controller
                 {
                     for (int i = 0; i < tp.UserDefinedTypes.Count; i++)
                     {
-                        if (tp.UserDefinedTypes[i].IsReferenced)
+                        if (tp.UserDefinedTypes[i].IsReferenced && tp.UserDefinedTypes[i].Type != null)
                         {
                             FindReferences(cdItem, tp.UserDefinedTypes[i]);
                             if (tp.UserDefinedTypes[i].Type.IsKnownType)
@@ -586,7 +585,7 @@ namespace TELNETRA.ZENDELIA.Controller
                     for (int i = 0; i < tp.UserDefinedMethodCalls.Count; i++)
                     {
                         InvokedMethod udMethod = tp.UserDefinedMethodCalls[i];
-                        if (udMethod.Attribute.Name != null)
+                        if (udMethod.Attribute != null && udMethod.Attribute.Name != null)
                         {
                             bool isUDT = false;
                             FindAndReplaceMethodCalls(cdItem, udMethod, ref isUDT, usingName);
@@ -601,10 +600,11 @@ namespace TELNETRA.ZENDELIA.Controller
                             }
                         }
                     }
-                    // The list is scanned once more for each using entry, but usingName stays ""
-                    // here, so each repeat runs the same search as the loop above.
+                    // The list is scanned once more for each using entry, with that entry's name
+                    // as the prefix.
                     foreach (var ppUsing in cdItem.UsingList)
                     {
+                        usingName = ppUsing.LibName + ".";
                         for (int i = 0; i < tp.UserDefinedMethodCalls.Count; i++)
                         {
                             InvokedMethod udMethod = tp.UserDefinedMethodCalls[i];
@@ -799,12 +799,10 @@ namespace TELNETRA.ZENDELIA.Controller
             else if (baseClass is Method)
             {
                 Method method = baseClass as Method;
-                // Methods with a user-defined return type are marked known before the resolution
-                // pass runs. FindAndReplaceUDM then returns without searching, and the pass
-                // removes these methods right away.
+                // Methods with a user-defined return type are resolved by FindAndReplaceUDM in the
+                // resolution pass.
                 if (method.ReturnType.IsUserDefined)
                 {
-                    method.ReturnType.IsKnownType = true;
                     threadParams.UserDefinedMethod.Add(method);
                 }
                 foreach (var acsVar in method.AccessedVariables)
@@ -1085,11 +1083,11 @@ namespace TELNETRA.ZENDELIA.Controller
                             {
                                 if (UDMethodCall.Parameters.Count > i)
                                 {
-                                    // A candidate is rejected only when the call's argument type
-                                    // is still unknown (null) and the declared parameter has a
-                                    // name. Argument types that are known are never compared, and
-                                    // extra call arguments beyond the parameter count are ignored.
-                                    if (UDMethodCall.Parameters[i].Type.Name == null && param.Type.Name != UDMethodCall.Parameters[i].Type.Name)
+                                    // A candidate is rejected when a known argument type differs
+                                    // from the declared parameter's. Unknown (null) argument types
+                                    // match any parameter, and extra call arguments beyond the
+                                    // parameter count are ignored.
+                                    if (UDMethodCall.Parameters[i].Type.Name != null && param.Type.Name != UDMethodCall.Parameters[i].Type.Name)
                                     {
                                         found = false;
                                         break;
@@ -1190,17 +1188,14 @@ namespace TELNETRA.ZENDELIA.Controller
                 else if (baseClass is Class || baseClass is Struct)
                 {
                     Class cls = baseClass as Class;
-                    foreach (var umethod in cls.Methods)
+                    // The return type names this class, with the using prefix or the class's own
+                    // namespace, and resolves to the class's full name.
+                    string clsNamespace = cls.Name.Substring(0, cls.Name.Length - cls.Name.Split('.')[cls.Name.Split('.').Count() - 1].Count());
+                    if (usingName + UDM.ReturnType.Name == cls.Name || clsNamespace + UDM.ReturnType.Name == cls.Name)
                     {
-                        // This matches when another method in the class has the same return type
-                        // name after prefixing, and the resolved name becomes the class name plus
-                        // that return type.
-                        if (usingName + UDM.ReturnType.Name == umethod.ReturnType.Name)
-                        {
-                            UDM.ReturnType.Name = cls.Name + "." + umethod.ReturnType.Name;
-                            UDM.ReturnType.IsKnownType = true;
-                            return;
-                        }
+                        UDM.ReturnType.Name = cls.Name;
+                        UDM.ReturnType.IsKnownType = true;
+                        return;
                     }
                     foreach (var strc in cls.Structs)
                     {
@@ -1437,7 +1432,7 @@ namespace TELNETRA.ZENDELIA.Controller
                 {
                     // Accessed variables that are themselves references are skipped, so a
                     // reference is never resolved from another unresolved reference.
-                    if (!accVar.IsReferenced)
+                    if (accVar != null && !accVar.IsReferenced)
                     {
                         if (_refVar.Name == accVar.Name)
                         {

@@ -18,7 +18,7 @@ namespace TELNETRA.Tests
         private const string CSharpSource = @"using System;
 namespace Shapes
 {
-    public class Shape { public int Sides; }
+    public class Shape { public int Sides; public Square Next() { return null; } }
     public class Square : Shape
     {
         private int mSize;
@@ -82,8 +82,9 @@ End Namespace";
         {
             string cs = Write("Square.cs", CSharpSource);
             string vb = Write("Circle.vb", VBSource);
+            string solids = Write("Cube.cs", "namespace Solids { public class Block { } public class Cube : Block { int Size() { return Tools.Edge(2); } } public class Tools { public static int Edge(int n) { return n; } } }");
             mControl.Initialize();
-            Assert.True(mControl.Load_Files(new List<string> { cs, vb }));
+            Assert.True(mControl.Load_Files(new List<string> { cs, vb, solids }));
             Assert.True(mControl.Parse_All_Files());
 
             mControl.Get_Code_Model();
@@ -95,6 +96,13 @@ End Namespace";
             Assert.Equal(cs, square.Source);
             Assert.Equal("Shapes.Shape", Assert.Single(square.Inheritance.Class).Name);
             Assert.Empty(square.Inheritance.UnkownInheritance);
+            // A base in a later file is found after Square's base was.
+            Class cube = model.Single(n => n.Name == "Solids").Classes.Single(c => c.Name == "Solids.Cube");
+            Assert.Equal("Solids.Block", Assert.Single(cube.Inheritance.Class).Name);
+            // A call whose argument type is not known yet still finds its method's class.
+            Assert.Equal("Solids.Tools", Assert.Single(cube.Methods.Single().InvokedMethods).Attribute.Type.Name);
+            // A user-defined return type resolves to its class.
+            Assert.Equal("Shapes.Square", shapes.Classes.Single(c => c.Name == "Shapes.Shape").Methods.Single().ReturnType.Name);
 
             Method area = Assert.Single(square.Methods);
             Assert.Equal("Area", area.Name);
