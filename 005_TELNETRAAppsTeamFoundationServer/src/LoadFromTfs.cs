@@ -138,9 +138,9 @@ namespace TELNETRA.Apps.TeamFoundationServer
                             // 100 until the final report.
                             registeredUc.ReportProgress(((wiCollection.Count - wiCount) * 100.0 / wiCollection.Count), "Obtaining Work Item ID: " + wi.Id + "...");
                         }
-                        // Contains compares WorkItem references, so this only skips an item if the
-                        // store hands back the same instance it returned earlier.
-                        if (processedWi.Contains(wi) == false)
+                        // Items are compared by Id, since the store hands back a new instance for
+                        // each query.
+                        if (processedWi.Any(p => p.Id == wi.Id) == false)
                         {
                             UpdateAllTasks(wi, mAllTasks, mTfsWIData);
                             foreach (var relWi in wi.Links)
@@ -160,11 +160,22 @@ namespace TELNETRA.Apps.TeamFoundationServer
                 }
             }).ContinueWith((c) =>
             {
-                // Runs whether the fetch succeeded or faulted; the exception is never observed
-                // here, so a failed query still reports "Done".
+                // Runs whether the fetch succeeded or faulted; a fault is reported and ends it.
                 if (registeredUc.DisplayDefaultCursor != null)
                 {
                     registeredUc.DisplayDefaultCursor();
+                }
+                if (c.IsFaulted)
+                {
+                    Output tempOutput = new Output();
+                    tempOutput.Message = c.Exception.InnerException.Message;
+                    tempOutput.FilePath = tempOutput.File = "TELNETRA.Apps.ProjectManagement";
+                    tempOutput.TypeEnum = OutputType.Error;
+                    if (registeredUc.ReportErrors != null)
+                    {
+                        registeredUc.ReportErrors(tempOutput);
+                    }
+                    return;
                 }
                 if (registeredUc.ReportProgress != null)
                 {
@@ -237,16 +248,12 @@ namespace TELNETRA.Apps.TeamFoundationServer
                                     scd.Block = wi.Fields["Microsoft.VSTS.CMMI.Blocked"].Value.ToString() == "Yes";
                                 }
                                 UpdateOrAddDataFromTFS(wi, t);
-                                // Stops at the first link on the first task with this Id; any
-                                // later task linked to the same Id is not updated.
+                                // Stops at the task's first link with this Id; every other task
+                                // linked to the same Id is updated too.
                                 break;
                             }
                         }
 
-                    }
-                    if (!newTask)
-                    {
-                        break;
                     }
                 }
             }

@@ -82,7 +82,8 @@ namespace TELNETRA.Apps.TeamFoundationServer
                     }
                     else
                     {
-                        foreach (var scd in t.SourceControlLinkage)
+                        // A copy is walked, since AddNewWI adds links to the task.
+                        foreach (var scd in t.SourceControlLinkage.ToList())
                         {
                             // Only links flagged with at least one pending change are fetched and
                             // written; Block alone does not trigger a write.
@@ -224,6 +225,14 @@ namespace TELNETRA.Apps.TeamFoundationServer
                 {
                     registeredUC.DisplayDefaultCursor();
                 }
+                // A fault of the background task is reported like a validation error.
+                if (t.IsFaulted)
+                {
+                    error = true;
+                    output.Message = t.Exception.InnerException.Message;
+                    output.FilePath = output.File = "TELNETRA.Apps.ProjectManagement";
+                    output.TypeEnum = OutputType.Error;
+                }
                 if (registeredUC.ReportProgress != null)
                 {
                     registeredUC.ReportProgress(100, "Done Saving Work Items!");
@@ -326,6 +335,10 @@ namespace TELNETRA.Apps.TeamFoundationServer
                                     newWI.Save();
                                     // Each created item is recorded on the task with its person,
                                     // so later saves update it instead of creating another.
+                                    if (t.SourceControlLinkage == null)
+                                    {
+                                        t.SourceControlLinkage = new List<SourceControlData>();
+                                    }
                                     t.SourceControlLinkage.Add(new SourceControlData() { SourceControlID = newWI.Id, AssignedPerson = p.PersonGuid });
                                     // The project file was written before this link came, so the
                                     // project is marked modified to keep it at the next save.
