@@ -307,11 +307,11 @@ namespace TELNETRA.Apps.Metrics.Display.Windows.WPFDisplay
             {
                 dummyVar = Convert.ToDouble(i.Nested.Count);
 
-                // The loop stops at the first nested entry in the list. Entries after it in the
-                // same list are not drawn at this level.
+                // A nested entry is drawn under its parent, so it is passed over here and the
+                // entries after it are still drawn at this level.
                 if (i.IsNested is true)
                 {
-                    return;
+                    continue;
                 }
 
                 if(i.Nested.Count > 0)
@@ -429,7 +429,7 @@ namespace TELNETRA.Apps.Metrics.Display.Windows.WPFDisplay
 
                 if (i.IsNested is true)
                 {
-                    return;
+                    continue;
                 }
 
                 if (i.Nested.Count > 0)
@@ -525,7 +525,7 @@ namespace TELNETRA.Apps.Metrics.Display.Windows.WPFDisplay
 
                 if (i.IsNested is true)
                 {
-                    return;
+                    continue;
                 }
 
                 if (i.Nested.Count > 0)
@@ -621,7 +621,7 @@ namespace TELNETRA.Apps.Metrics.Display.Windows.WPFDisplay
 
                 if (i.IsNested is true)
                 {
-                    return;
+                    continue;
                 }
 
                 if (i.Nested.Count > 0)
@@ -720,7 +720,7 @@ namespace TELNETRA.Apps.Metrics.Display.Windows.WPFDisplay
                 GraphView.GraphData.tierChildren.Add(dummyVar);
                 if (i.IsNested is true)
                 {
-                    return;
+                    continue;
                 }
 
                 if (i.Nested.Count > 0)
@@ -869,7 +869,7 @@ namespace TELNETRA.Apps.Metrics.Display.Windows.WPFDisplay
 
                 if (i.IsNested is true)
                 {
-                    return;
+                    continue;
                 }
 
                 if (i.Nested.Count > 0)
@@ -965,7 +965,7 @@ namespace TELNETRA.Apps.Metrics.Display.Windows.WPFDisplay
 
                 if (i.IsNested is true)
                 {
-                    return;
+                    continue;
                 }
 
                 if (i.Nested.Count > 0)

@@ -71,9 +71,9 @@ namespace TELNETRA.Apps.Metrics.Display.Windows.WPFDisplay
             Events e = Events.Instance;
             e.ShowDocks += new ShowDocksHandler(ShowDocksRouted);
 
-            // Errors are allowed by default. This matches the ribbon state, where the "allow"
-            // button starts hidden and the "do not allow" button is shown.
-            mApiController.SetAllowErrors = true;
+            // Errors are not allowed at first. This matches the ribbon state, where the "allow"
+            // button starts shown and the "do not allow" button is hidden.
+            mApiController.SetAllowErrors = false;
 
             // Handlers are chained onto any delegates already set on the base control, not put in
             // their place.

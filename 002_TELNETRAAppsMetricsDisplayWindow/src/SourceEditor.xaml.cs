@@ -405,14 +405,19 @@ namespace TELNETRA.Apps.Metrics.Display.Windows.WPFDisplay
             {
                 DocumentLine line = rtbSource.Document.GetLineByOffset(rtbSource.CaretOffset);
                 string txt = rtbSource.Document.GetText(line);
-                // Splitting on spaces and dots lets any name on the line open completion. One
-                // window opens for each stored entry whose key matches a token.
+                // Splitting on spaces and dots lets any name on the line open completion. Each
+                // stored entry whose key matches a token opens a window in place of the one
+                // before, so the last match on the line stays open.
                 string[] tokens = txt.Split(new Char[] { ' ', '.' });
                 foreach (string str in tokens)
                 {
                     IEnumerable<ListInfo> possForKeys = mIntellesense.Where(i => i.Key == str);
                     foreach (ListInfo s in possForKeys)
                     {
+                        if (completionWindow != null)
+                        {
+                            completionWindow.Close();
+                        }
                         completionWindow = new CompletionWindow(rtbSource.TextArea);
                         IList<ICompletionData> data = completionWindow.CompletionList.CompletionData;
                         foreach (string value in s.ListOptions)
@@ -469,14 +474,13 @@ namespace TELNETRA.Apps.Metrics.Display.Windows.WPFDisplay
                     MessageBoxResult result = MessageBox.Show("Do you wish to load this Script from hence forth?", "Static Save Option", MessageBoxButton.YesNo, MessageBoxImage.Question);
                     if (result == MessageBoxResult.Yes)
                     {
-                        // The name comes from the file that was opened, not from the name just
-                        // chosen in the dialog.
-                        saveFileDialog.FileName = mScriptPath + Path.GetFileName(mCurrentFileName);
+                        // The name is the one just chosen in the dialog.
+                        saveFileDialog.FileName = mScriptPath + Path.GetFileName(saveFileDialog.FileName);
                         // If the file already exists in the scripts folder, the dialog opens there
                         // so the user can confirm or rename it rather than replace it silently.
                         if (File.Exists(saveFileDialog.FileName))
                         {
-                            saveFileDialog.FileName = Path.GetFileName(mCurrentFileName); 
+                            saveFileDialog.FileName = Path.GetFileName(saveFileDialog.FileName);
                             saveFileDialog.InitialDirectory = mScriptPath;
                             mDialogResult = saveFileDialog.ShowDialog();
                             if (mDialogResult == true && saveFileDialog.FileName.Length > 0)
@@ -521,12 +525,13 @@ namespace TELNETRA.Apps.Metrics.Display.Windows.WPFDisplay
                 if (txt.StartsWith(" "))
                 {
                     // This walks up to the nearest line that is not indented, not empty and not a
-                    // comment. That line opens the current block.
-                    DocumentLine tmpLine =  line.PreviousLine;
+                    // comment. That line opens the current block; with none above, the first line
+                    // does.
+                    DocumentLine tmpLine =  line.PreviousLine ?? line;
                     while (true)
                     {
                         string tmpTxt = rtbSource.Document.GetText(tmpLine);
-                        if (tmpTxt.StartsWith(" ") == false && tmpTxt.Length > 0 && tmpTxt.StartsWith("#") == false)
+                        if (tmpTxt.StartsWith(" ") == false && tmpTxt.Length > 0 && tmpTxt.StartsWith("#") == false || tmpLine.PreviousLine == null)
                         {
                             break;
                         }
