@@ -501,6 +501,11 @@ namespace TELNETRA.Apps.ProjectManagement.WpfDisplay
             // it from its free position to the slot it now holds.
             mMouseDown = false;
             this.Cursor = Cursors.Arrow;
+            // A release with no card pressed first has nothing to place.
+            if (mStackPanel == null)
+            {
+                return;
+            }
 
             mStackPanel.SetValue(Grid.ZIndexProperty, 0);
             Panel.SetZIndex(mStackPanel, 0);
@@ -1243,8 +1248,9 @@ namespace TELNETRA.Apps.ProjectManagement.WpfDisplay
         {
             if (mMouseDownEvent != null)
             {
+                // The task is on the card, the header's parent.
                 StackPanel sp = sender as StackPanel;
-                mMouseDownEvent(sp.Tag, e);
+                mMouseDownEvent((sp.Parent as StackPanel).Tag, e);
             }
         }
         #endregion

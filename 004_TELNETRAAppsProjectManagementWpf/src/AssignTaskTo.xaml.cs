@@ -108,8 +108,7 @@ namespace TELNETRA.Apps.ProjectManagement.WpfDisplay
                 }
                 tvAssigned.Items.Add(new System.Windows.Controls.TreeViewItem() { Header = cbi.Content, Tag = cbi.Tag });
                 cbAssignPersonel.Items.Remove(cbi);
-                // Listeners are told only when someone is assigned; the remove handlers do not
-                // raise ModifiedProject.
+                // Listeners are told of each assignment, and of each removal below.
                 CommonEvents sce = CommonEvents.Instance;
                 if(sce.ModifiedProject != null)
                 {
@@ -171,6 +170,11 @@ namespace TELNETRA.Apps.ProjectManagement.WpfDisplay
                 // be assigned again.
                 cbAssignPersonel.Items.Add(new ComboBoxItem() { Content = pm.Header, Tag = pm.Tag });
                 tvAssigned.Items.Remove(pm);
+                CommonEvents sce = CommonEvents.Instance;
+                if (sce.ModifiedProject != null)
+                {
+                    sce.ModifiedProject();
+                }
             }
         }
         
@@ -221,6 +225,11 @@ namespace TELNETRA.Apps.ProjectManagement.WpfDisplay
             }
 
             tvAssigned.Items.Clear();
+            CommonEvents sce = CommonEvents.Instance;
+            if (sce.ModifiedProject != null)
+            {
+                sce.ModifiedProject();
+            }
         }
     }
 }

@@ -409,7 +409,7 @@ namespace TELNETRA.Apps.ProjectManagement.WpfDisplay
             var aRangeBudget_Actual = xlWorkSheet.Range[xlWorkSheet.Cells[Row, 1], xlWorkSheet.Cells[Row, 5]];
             aRangeBudget_Actual.Merge(Type.Missing);
             aRangeBudget_Actual.Interior.Color = System.Drawing.ColorTranslator.ToOle(mProjColor);
-            dynamic aStyleBudget_Actual = aRangeBudget_Expected.Style;
+            dynamic aStyleBudget_Actual = aRangeBudget_Actual.Style;
             aStyleBudget_Actual.Font.Bold = true;
             aStyleBudget_Actual.Font.Size = 14;
             Row++;
@@ -474,10 +474,11 @@ namespace TELNETRA.Apps.ProjectManagement.WpfDisplay
             ChartObject myChart = xlCharts.Add(120, 20, 400, 400);
             Chart chartPage = myChart.Chart;
 
-            // These series ranges run from the section title row to IndexEnd. With the example
-            // above, that is A2:A7 and B2:B7.
-            Range xValues = xlWorkSheet.get_Range("A" + IndexProj, "A" + IndexEnd);
-            Range yValues = xlWorkSheet.get_Range("B" + IndexProj, "B" + IndexEnd);
+            // These series ranges hold a section's data rows only: below its title and column
+            // titles, up to the row before IndexEnd. With the example above, that is A4:A6 and
+            // B4:B6.
+            Range xValues = xlWorkSheet.get_Range("A" + (IndexProj + 2), "A" + (IndexEnd - 1));
+            Range yValues = xlWorkSheet.get_Range("B" + (IndexProj + 2), "B" + (IndexEnd - 1));
 
             SeriesCollection seriesCollection = chartPage.SeriesCollection(Type.Missing);
             Series series = seriesCollection.NewSeries();
@@ -488,8 +489,8 @@ namespace TELNETRA.Apps.ProjectManagement.WpfDisplay
             // set before.
             chartPage.ChartType = XlChartType.xlLine;
 
-            Range xValues1 = xlWorkSheet.get_Range("A" + IndexProj1, "A" + IndexEnd1);
-            Range yValues1 = xlWorkSheet.get_Range("B" + IndexProj1, "B" + IndexEnd1);
+            Range xValues1 = xlWorkSheet.get_Range("A" + (IndexProj1 + 2), "A" + (IndexEnd1 - 1));
+            Range yValues1 = xlWorkSheet.get_Range("B" + (IndexProj1 + 2), "B" + (IndexEnd1 - 1));
 
             SeriesCollection seriesCollection1 = chartPage.SeriesCollection(Type.Missing);
             Series series1 = seriesCollection1.NewSeries();
@@ -498,8 +499,8 @@ namespace TELNETRA.Apps.ProjectManagement.WpfDisplay
             series1.Values = yValues1;
             chartPage.ChartType = XlChartType.xlLine;
 
-            Range xValues2 = xlWorkSheet.get_Range("A" + IndexProj2, "A" + IndexEnd2);
-            Range yValues2 = xlWorkSheet.get_Range("B" + IndexProj2, "B" + IndexEnd2);
+            Range xValues2 = xlWorkSheet.get_Range("A" + (IndexProj2 + 2), "A" + (IndexEnd2 - 1));
+            Range yValues2 = xlWorkSheet.get_Range("B" + (IndexProj2 + 2), "B" + (IndexEnd2 - 1));
 
             SeriesCollection seriesCollection2 = chartPage.SeriesCollection(Type.Missing);
             Series series2 = seriesCollection2.NewSeries();

@@ -36,7 +36,11 @@ namespace TELNETRA.Apps.ProjectManagement.WpfDisplay
             foreach (Task task in mProjInfo.CurrentProject.Tasks)
             {                
                 drawChildren(task);
-                rowLoc++;
+                // Only a drawn task takes a row.
+                if (task.IsDrawn == true)
+                {
+                    rowLoc++;
+                }
             }
             // Every chart takes its week start from the first entry of CanvasDraw.TimeLoc and then
             // drops that entry. The next chart built therefore reads the following entry. The

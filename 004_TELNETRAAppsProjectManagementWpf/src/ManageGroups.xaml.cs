@@ -828,6 +828,11 @@ namespace TELNETRA.Apps.ProjectManagement.WpfDisplay
         /// </summary>
         private void tvGroups_Drop(object sender, DragEventArgs e)
         {            
+            // A drop with no tree node beneath it adds nothing.
+            if (this.mItem == null)
+            {
+                return;
+            }
             // The payload is read as BasePersonel even though the list boxes are bound to
             // GroupItems entries. When the type does not match, mObjToAdd becomes null.
             this.mObjToAdd = e.Data.GetData(typeof(BasePersonel));

@@ -1417,6 +1417,12 @@ namespace TELNETRA.Apps.ProjectManagement.WpfDisplay
             {
                 mRes.Source = att.Value;
             }
+
+            att = node.Attributes["Value"];
+            if (att != null)
+            {
+                mRes.Value = float.Parse(att.Value);
+            }
         }
 
         private void FindAssignedPersonnel(ZENDELIA.Model.Management.Task t, ZENDELIA.Model.Management.Project proj)
@@ -1440,6 +1446,7 @@ namespace TELNETRA.Apps.ProjectManagement.WpfDisplay
                 {
                     AddTaskToPersonnel(group, g, t);
                 }
+                AddTaskToPersonnel(proj.CatchAllGroup, g, t);
             }
         }
 
@@ -1871,19 +1878,29 @@ namespace TELNETRA.Apps.ProjectManagement.WpfDisplay
                     {
                         return;
                     }
+                    bool decrypted = false;
                     try
                     {
                         projInfo.DecryptFile(mDefaultProjPathXml);
+                        decrypted = true;
                         doc.Load(mDefaultProjPathXml);
                     }
                     catch (Exception ex)
                     {
+                        // A file that was decrypted is encrypted again before the error is shown.
+                        if (decrypted)
+                        {
+                            projInfo.EncryptFile(mDefaultProjPathXml);
+                        }
                         ZENDELIA.Model.Output output = new ZENDELIA.Model.Output();
                         output.TypeEnum = ZENDELIA.Model.OutputType.TFS;
                         output.Position = 0;
                         output.LineNumber = 0;
                         output.Message = ex.Message;
-                        registeredUC.ReportErrors(output);
+                        if (registeredUC.ReportErrors != null)
+                        {
+                            registeredUC.ReportErrors(output);
+                        }
                         return;
                     }
                 }

@@ -36,15 +36,22 @@ namespace TELNETRA.Apps.ProjectManagement.WpfDisplay
 
         private void tbTaskDescription_PreviewKeyDown_1(object sender, KeyEventArgs e)
         {
-            // Both keys append at the end of the text, whatever the caret position.
+            // Both keys insert at the caret, in place of any selection, and the caret follows the
+            // insert. The key is handled here, so Tab keeps the focus and Enter breaks once.
             if (e.Key == Key.Return)
             {
-                tbTaskDescription.Text += "\r\n";
+                tbTaskDescription.SelectedText = "\r\n";
             }
             else if (e.Key == Key.Tab)
             {
-                tbTaskDescription.Text += "    ";
+                tbTaskDescription.SelectedText = "    ";
             }
+            else
+            {
+                return;
+            }
+            tbTaskDescription.CaretIndex = tbTaskDescription.SelectionStart + tbTaskDescription.SelectionLength;
+            e.Handled = true;
         }
     }
 }

@@ -168,15 +168,14 @@ namespace TELNETRA.Apps.ProjectManagement.WpfDisplay {
         private void SetCorrectStartDate(Task task) {
             if (!CanvasDraw.WorkDays.Contains(task.StartDate.DayOfWeek)) {
                 int offset = 0;
-                // offset counts the work days up to this weekday and is only above zero for a gap
-                // in the middle of the week. Otherwise the loop below walks forward to the first
-                // work day.
+                // offset is the number of days to the next work day in the same week. Otherwise
+                // the loop below walks forward to the first work day.
                 if (task.StartDate.DayOfWeek < CanvasDraw.WorkDays[CanvasDraw.WorkDays.Count - 1]) {
                     foreach (DayOfWeek day in CanvasDraw.WorkDays) {
                         if (day > task.StartDate.DayOfWeek) {
+                            offset = day - task.StartDate.DayOfWeek;
                             break;
                         }
-                        offset++;
                     }
                 }
                 if (offset > 0) {
@@ -266,8 +265,10 @@ namespace TELNETRA.Apps.ProjectManagement.WpfDisplay {
                 if (ReferenceEquals(mListViewList[index], expanded)) {
                     int insertAt = index + 1;
                     foreach (Task child in expanded.DependentTasks) {
+                        // The next child goes below every row this child brought in.
+                        int rows = mListViewList.Count;
                         delOrCollapse(false, child, true, insertAt);
-                        insertAt++;
+                        insertAt += mListViewList.Count - rows;
                     }
                 }
             }
@@ -389,7 +390,13 @@ namespace TELNETRA.Apps.ProjectManagement.WpfDisplay {
         /// </summary>
         private void delOrCollapse(bool delete, Task task, bool expand, int loc = 0) {
             for (int index = 0; index < task.DependentTasks.Count; index++) {
+                // On expand each child's rows go below those of the child before it, and the task
+                // itself is inserted above them all.
+                int rows = mListViewList.Count;
                 delOrCollapse(delete, task.DependentTasks[index], expand, loc);
+                if (expand) {
+                    loc += mListViewList.Count - rows;
+                }
                 if (delete) {
                     // Deleting a child removes it from DependentTasks, so the same index now holds
                     // the next child.
@@ -446,7 +453,10 @@ namespace TELNETRA.Apps.ProjectManagement.WpfDisplay {
             } else {
                 foreach (Task child in parent.DependentTasks) {
                     if (mListViewList.Contains(child)) {
-                        index = mListViewList.IndexOf(child);
+                        // The insert goes below the child's own rows too.
+                        System.Collections.Generic.List<Task> rows = new System.Collections.Generic.List<Task>();
+                        RecusriveTasks.GetRecursiveTasks(ref rows, child);
+                        index = rows.Where(row => mListViewList.Contains(row)).Max(row => mListViewList.IndexOf(row));
                     } else {
                         if (mListViewList.Count > index + 1) {
                             mListViewList.Insert(index + 1, newTask);
@@ -733,10 +743,10 @@ namespace TELNETRA.Apps.ProjectManagement.WpfDisplay {
                     }
                     if (endDate.DayOfWeek < CanvasDraw.WorkDays[CanvasDraw.WorkDays.Count - 1]) {
                         foreach (DayOfWeek workDay in CanvasDraw.WorkDays) {
-                            if (workDay >= endDate.DayOfWeek) {
+                            if (workDay > endDate.DayOfWeek) {
+                                offset = workDay - endDate.DayOfWeek;
                                 break;
                             }
-                            offset++;
                         }
                     }
                     if (offset > 0) {
