@@ -34,21 +34,21 @@ namespace TELNETRA.Apps.Metrics
                 try
                 {
                     double progress;
-                    var integer = 0;
+                    var index = 0;
                     foreach (var file in fileNames)
                     {
                         mApiController.Load_File(file);
                         // Progress is computed before the counter moves. With 4 files it reports
                         // 0, 25, 50 and 75, and never 100 in this loop. An empty list runs no
                         // division.
-                        progress = (double)integer / fileNames.Count * 100;
+                        progress = (double)index / fileNames.Count * 100;
                         ReportProgressCall(progress, "Opening Files");
-                        integer++;
+                        index++;
                     }
                     mApiController.Parse_All_Files();
 
-                    integer = 0;
-                    double progress2 = 0;
+                    index = 0;
+                    double scriptsStarted = 0;
                     foreach (var script in scripts)
                     {
                         // Stop is only checked between scripts. File loading, parsing and a
@@ -63,15 +63,15 @@ namespace TELNETRA.Apps.Metrics
                         // Scripts with RunScript off still advance progress. With 3 scripts both
                         // "Executing Scripts" and "Gathering Metrics" report 0, 33.3 and 66.7, so
                         // only the final report reaches 100, after the last script has run.
-                        ReportProgressCall(progress2 / scripts.Count() * 100, "Executing Scripts");
-                        progress2++;
+                        ReportProgressCall(scriptsStarted / scripts.Count() * 100, "Executing Scripts");
+                        scriptsStarted++;
                         if (script.RunScript)
                         {
                                 mApiController.Execute_Script(script.FileLocation);
                         }
-                        progress = (double)integer / scripts.Count * 100;
+                        progress = (double)index / scripts.Count * 100;
                         ReportProgressCall(progress, "Gathering Metrics");
-                        integer++;
+                        index++;
                     }
 
                     ReportProgressCall(100, "Stopped");
