@@ -70,11 +70,11 @@ namespace TELNETRA.Apps.Metrics.Display.Windows.WPFDisplay
             // keep the first measured size.
             if (GraphView.GraphData.startX == 0)
             {
-                GraphView.GraphData.startX = this.csTest.ActualWidth;
+                GraphView.GraphData.startX = this.csGraph.ActualWidth;
             }
             if (GraphView.GraphData.startY == 0)
             {
-                GraphView.GraphData.startY = this.csTest.ActualHeight;
+                GraphView.GraphData.startY = this.csGraph.ActualHeight;
             }
 
             Operations op = new Operations();
@@ -142,11 +142,11 @@ namespace TELNETRA.Apps.Metrics.Display.Windows.WPFDisplay
         /// </summary>
         private void drawNewLine(Method item)
         {
-            csTest.Children.Clear();
-            csTest.MinHeight = mGraphViewSize.Height;
-            csTest.MinWidth = mGraphViewSize.Width;
-            csTest.Width = GraphView.GraphData.startX;
-            csTest.Height = GraphView.GraphData.startY;
+            csGraph.Children.Clear();
+            csGraph.MinHeight = mGraphViewSize.Height;
+            csGraph.MinWidth = mGraphViewSize.Width;
+            csGraph.Width = GraphView.GraphData.startX;
+            csGraph.Height = GraphView.GraphData.startY;
 
 
             TextBlock methodName = new TextBlock();
@@ -170,20 +170,20 @@ namespace TELNETRA.Apps.Metrics.Display.Windows.WPFDisplay
             methodName.Foreground = new SolidColorBrush(Colors.LightGreen);
             Canvas.SetLeft(methodName, GraphView.GraphData.xLoc);
             Canvas.SetTop(methodName, GraphView.GraphData.yLoc);
-            csTest.Children.Add(methodName);
-            methodName.Measure(csTest.RenderSize);
+            csGraph.Children.Add(methodName);
+            methodName.Measure(csGraph.RenderSize);
             double textWidth = methodName.DesiredSize.Width;
             double textHeight = methodName.DesiredSize.Height;
 
 
-            if (mGraphViewSize.Width > csTest.Width)
+            if (mGraphViewSize.Width > csGraph.Width)
             {
                 GraphView.GraphData.xLoc = mGraphViewSize.Width / 2;
                 GraphView.GraphData.scrollOff = GraphView.GraphData.xLoc;
             }
-            else if (mGraphViewSize.Width < csTest.Width)
+            else if (mGraphViewSize.Width < csGraph.Width)
             {
-                GraphView.GraphData.xLoc = csTest.Width / 2;
+                GraphView.GraphData.xLoc = csGraph.Width / 2;
                 GraphView.GraphData.scrollOff = GraphView.GraphData.xLoc;
             }
                 
@@ -199,13 +199,13 @@ namespace TELNETRA.Apps.Metrics.Display.Windows.WPFDisplay
             GraphView.GraphData.yLoc += textHeight;
 
             Line line = new Line();
-            line.X1 = (double)GraphView.GraphData.xLoc;
-            line.X2 = (double)GraphView.GraphData.xLoc;
-            line.Y1 = (double)GraphView.GraphData.yLoc;
-            line.Y2 = (double)GraphView.GraphData.yLoc + GraphView.GraphData.offset;
+            line.X1 = GraphView.GraphData.xLoc;
+            line.X2 = GraphView.GraphData.xLoc;
+            line.Y1 = GraphView.GraphData.yLoc;
+            line.Y2 = GraphView.GraphData.yLoc + GraphView.GraphData.offset;
             line.StrokeThickness = 1;
             line.Stroke = Brushes.Black;
-            csTest.Children.Add(line);
+            csGraph.Children.Add(line);
 
             GraphView.GraphData.yLoc += GraphView.GraphData.offset;
 
@@ -215,11 +215,11 @@ namespace TELNETRA.Apps.Metrics.Display.Windows.WPFDisplay
         /// <summary>
         /// Draws a three-part connector from a parent anchor down to a child: a short drop of
         /// offset, a horizontal run, then another drop of offset. Siblings fan out by index i: 0
-        /// stays centred, odd indices go right and even ones go left. With offset 10 and dummyVar
+        /// stays centred, odd indices go right and even ones go left. With offset 10 and spread
         /// 1, i = 1 ends at x + 10, i = 2 at x - 10, i = 3 at x + 20 and i = 4 at x - 20. The end
         /// point is pushed onto lineLocList for the caller to pop.
         /// </summary>
-        private void drawLine(double xLoc, double yLoc, int i, int tier, double dummyVar)
+        private void drawLine(double xLoc, double yLoc, int i, int tier, double spread)
         {
             double offset = Convert.ToDouble(GraphView.GraphData.offset);
             Line linepart1 = new Line();
@@ -229,13 +229,13 @@ namespace TELNETRA.Apps.Metrics.Display.Windows.WPFDisplay
             linepart1.Y2 = yLoc + offset;
             linepart1.StrokeThickness = 1;
             linepart1.Stroke = Brushes.BurlyWood;
-            csTest.Children.Add(linepart1);
+            csGraph.Children.Add(linepart1);
             yLoc += offset;
 
             Line linepart2 = new Line();
             linepart2.X1 = xLoc;
             linepart2.Y1 = yLoc;
-            double drawNewLine = 0.0;
+            double endX = 0.0;
 
             double s = Convert.ToDouble(i);
 
@@ -248,48 +248,48 @@ namespace TELNETRA.Apps.Metrics.Display.Windows.WPFDisplay
 
             // A zero spread factor would stack every sibling on the same x, so the spread is
             // floored at 1.
-            if(dummyVar == 0)
+            if(spread == 0)
             {
-                dummyVar = 1;
+                spread = 1;
             }
 
             if (i % 2 == 0)
             {
                 if(i == 0)
                 {
-                    linepart2.X2 = (double)xLoc;
-                    drawNewLine = (double)xLoc;
+                    linepart2.X2 = xLoc;
+                    endX = xLoc;
                 }
                 else if (i != 0)
                 {
-                    linepart2.X2 = (double)xLoc - ((0.5*s) * dummyVar*offset);
-                    drawNewLine = (double)xLoc - ((0.5 * s) * dummyVar * offset);
+                    linepart2.X2 = xLoc - ((0.5*s) * spread*offset);
+                    endX = xLoc - ((0.5 * s) * spread * offset);
                 }
             }
 
             if (i % 2 == 1)
             {
-                linepart2.X2 = (double)xLoc + ((0.5 * (s+1)) * dummyVar * offset);
-                drawNewLine = (double)xLoc + ((0.5 * (s+1)) * dummyVar * offset);
+                linepart2.X2 = xLoc + ((0.5 * (s+1)) * spread * offset);
+                endX = xLoc + ((0.5 * (s+1)) * spread * offset);
             }
 
             linepart2.Y2 = yLoc;
             linepart2.StrokeThickness = 1;
             linepart2.Stroke = Brushes.BurlyWood;
-            csTest.Children.Add(linepart2);
+            csGraph.Children.Add(linepart2);
 
             Line linepart3 = new Line();
-            linepart3.X1 = drawNewLine;
+            linepart3.X1 = endX;
             linepart3.Y1 = yLoc;
-            linepart3.X2 = drawNewLine;
+            linepart3.X2 = endX;
             linepart3.Y2 = yLoc + offset;
             linepart3.StrokeThickness = 1;
             linepart3.Stroke = Brushes.BurlyWood;
-            csTest.Children.Add(linepart3);
+            csGraph.Children.Add(linepart3);
 
             // Order matters: x is pushed before y, so getLineLoc, which pops the last value first,
             // gives y and then x.
-            GraphView.GraphData.lineLocList.Add(drawNewLine);
+            GraphView.GraphData.lineLocList.Add(endX);
             GraphView.GraphData.lineLocList.Add(yLoc + offset);
         }
 
@@ -302,10 +302,10 @@ namespace TELNETRA.Apps.Metrics.Display.Windows.WPFDisplay
         /// </summary>
         private void drawMasterIfStatement(List<IfStatement> IfStatements)
         {
-            double dummyVar;
+            double spread;
             foreach (IfStatement i in IfStatements)
             {
-                dummyVar = Convert.ToDouble(i.Nested.Count);
+                spread = Convert.ToDouble(i.Nested.Count);
 
                 // A nested entry is drawn under its parent, so it is passed over here and the
                 // entries after it are still drawn at this level.
@@ -321,17 +321,17 @@ namespace TELNETRA.Apps.Metrics.Display.Windows.WPFDisplay
                     // statement's own child count, and deeper tiers hold the widest node count
                     // found at that depth.
                     GraphView.GraphData.tierChildren.Clear();
-                    GraphView.GraphData.tierChildren.Add(dummyVar);
+                    GraphView.GraphData.tierChildren.Add(spread);
                     foreach(BaseDecisions bd in i.Nested)
                     {
                         findMaxChildren(bd);
                         setTierChildren(bd, 1);
-                        dummyVar += totalScalar(bd);
+                        spread += totalScalar(bd);
                     }
                     setMaxTiers();
-                    dummyVar = dummyVar / 2;
+                    spread = spread / 2;
                 }
-                drawIndividualIfStatement(i, false, 0, 0, dummyVar);
+                drawIndividualIfStatement(i, false, 0, 0, spread);
                 // Vertical space reserved per tree depends on totalTiers, which is the
                 // tierChildren count. This count is left over from the last tree built and is not
                 // reset for trees without children.
@@ -342,11 +342,11 @@ namespace TELNETRA.Apps.Metrics.Display.Windows.WPFDisplay
 
         /// <summary>
         /// Places the if shape at one of three origins. A child of a switch case takes its anchor
-        /// from locList, a child of any other shape takes it from locList2, and a top-level
+        /// from locList, a child of any other shape takes it from nestedLocList, and a top-level
         /// statement uses the shared cursor. For the nested cases, a connector is drawn first, and
         /// the shape sits at the connector's end.
         /// </summary>
-        private void drawIndividualIfStatement(IfStatement ifStatement, bool isSwitchNested, int sibS, int tier, double dummyVar)
+        private void drawIndividualIfStatement(IfStatement ifStatement, bool isSwitchNested, int sibS, int tier, double spread)
         {
             double xLoc = 0;
             double yLoc = 0;
@@ -356,15 +356,15 @@ namespace TELNETRA.Apps.Metrics.Display.Windows.WPFDisplay
             {
                 yLoc = getLocFromList();
                 xLoc = getLocFromList();
-                drawLine(xLoc, yLoc, sibS, tier, dummyVar);
+                drawLine(xLoc, yLoc, sibS, tier, spread);
                 yLoc = getLineLoc();
                 xLoc = getLineLoc();
             }
             else if (ifStatement.IsNested is true && isSwitchNested is false)
             {
-                yLoc = getLocFromList2();
-                xLoc = getLocFromList2();
-                drawLine(xLoc, yLoc, sibS, tier, dummyVar);
+                yLoc = getLocFromNestedList();
+                xLoc = getLocFromNestedList();
+                drawLine(xLoc, yLoc, sibS, tier, spread);
                 yLoc = getLineLoc();
                 xLoc = getLineLoc();
             }
@@ -390,7 +390,7 @@ namespace TELNETRA.Apps.Metrics.Display.Windows.WPFDisplay
             polygonPoints.Add(p2);
             polygonPoints.Add(p3);
             ifShape.Points = polygonPoints;
-            csTest.Children.Add(ifShape);
+            csGraph.Children.Add(ifShape);
 
             // One anchor pair is pushed for each nested child so that each drawNested call below
             // can pop its own. The pairs are all the same, so the order in which children pop them
@@ -401,8 +401,8 @@ namespace TELNETRA.Apps.Metrics.Display.Windows.WPFDisplay
                 while (numAdded > 0)
                 {
                     numAdded--;
-                    GraphView.GraphData.locList2.Add(xLoc);
-                    GraphView.GraphData.locList2.Add(yLoc + GraphView.GraphData.offset);
+                    GraphView.GraphData.nestedLocList.Add(xLoc);
+                    GraphView.GraphData.nestedLocList.Add(yLoc + GraphView.GraphData.offset);
                 }
             }
 
@@ -422,10 +422,10 @@ namespace TELNETRA.Apps.Metrics.Display.Windows.WPFDisplay
         /// </summary>
         private void drawMasterDoWhileLoop(List<DoWhileLoop> DoWhileLoops)
         {
-            double dummyVar;
+            double spread;
             foreach (DoWhileLoop i in DoWhileLoops)
             {
-                dummyVar = Convert.ToDouble(i.Nested.Count);
+                spread = Convert.ToDouble(i.Nested.Count);
 
                 if (i.IsNested is true)
                 {
@@ -436,17 +436,17 @@ namespace TELNETRA.Apps.Metrics.Display.Windows.WPFDisplay
                 {
                     GraphView.GraphData.maxChildren = i.Nested.Count;
                     GraphView.GraphData.tierChildren.Clear();
-                    GraphView.GraphData.tierChildren.Add(dummyVar);
+                    GraphView.GraphData.tierChildren.Add(spread);
                     foreach (BaseDecisions bd in i.Nested)
                     {
                         findMaxChildren(bd);
                         setTierChildren(bd, 1);
-                        dummyVar += totalScalar(bd);
+                        spread += totalScalar(bd);
                     }
                     setMaxTiers();
-                    dummyVar = dummyVar / 2;
+                    spread = spread / 2;
                 }
-                drawIndividualDoWhileLoop(i, false, 0, 0, dummyVar);
+                drawIndividualDoWhileLoop(i, false, 0, 0, spread);
                 GraphView.GraphData.yLoc += GraphView.GraphData.offset * (totalTiers()+1);
                 GraphView.GraphData.maxChildren = 0;
             }
@@ -456,7 +456,7 @@ namespace TELNETRA.Apps.Metrics.Display.Windows.WPFDisplay
         /// The same placement rules as drawIndividualIfStatement, drawn as a circle offset wide.
         /// The shape's top sits at yLoc, and it is centred on xLoc by shifting left by offset / 2.
         /// </summary>
-        private void drawIndividualDoWhileLoop(DoWhileLoop doWhileLoop, bool isSwitchNested, int sibS, int tier, double dummyVar)
+        private void drawIndividualDoWhileLoop(DoWhileLoop doWhileLoop, bool isSwitchNested, int sibS, int tier, double spread)
         {
             double xLoc = 0;
             double yLoc = 0;
@@ -464,15 +464,15 @@ namespace TELNETRA.Apps.Metrics.Display.Windows.WPFDisplay
             {
                 yLoc = getLocFromList();
                 xLoc = getLocFromList();
-                drawLine(xLoc, yLoc, sibS, tier, dummyVar);
+                drawLine(xLoc, yLoc, sibS, tier, spread);
                 yLoc = getLineLoc();
                 xLoc = getLineLoc();
             }
             else if (doWhileLoop.IsNested is true && isSwitchNested is false)
             {
-                yLoc = getLocFromList2();
-                xLoc = getLocFromList2();
-                drawLine(xLoc, yLoc, sibS, tier, dummyVar);
+                yLoc = getLocFromNestedList();
+                xLoc = getLocFromNestedList();
+                drawLine(xLoc, yLoc, sibS, tier, spread);
                 yLoc = getLineLoc();
                 xLoc = getLineLoc();
             }
@@ -488,7 +488,7 @@ namespace TELNETRA.Apps.Metrics.Display.Windows.WPFDisplay
             dowhileShape.StrokeThickness = 1;
             dowhileShape.Width = GraphView.GraphData.offset;
             dowhileShape.Height = GraphView.GraphData.offset;
-            csTest.Children.Add(dowhileShape);
+            csGraph.Children.Add(dowhileShape);
             Canvas.SetTop(dowhileShape, yLoc);
             Canvas.SetLeft(dowhileShape, xLoc - (GraphView.GraphData.offset / 2));
 
@@ -499,8 +499,8 @@ namespace TELNETRA.Apps.Metrics.Display.Windows.WPFDisplay
                 while (numAdded > 0)
                 {
                     numAdded--;
-                    GraphView.GraphData.locList2.Add(xLoc);
-                    GraphView.GraphData.locList2.Add(yLoc + GraphView.GraphData.offset);
+                    GraphView.GraphData.nestedLocList.Add(xLoc);
+                    GraphView.GraphData.nestedLocList.Add(yLoc + GraphView.GraphData.offset);
                 }
             }
 
@@ -518,10 +518,10 @@ namespace TELNETRA.Apps.Metrics.Display.Windows.WPFDisplay
         /// </summary>
         private void drawMasterWhileLoop(List<WhileLoop> WhileLoops)
         {
-            double dummyVar;
+            double spread;
             foreach (WhileLoop i in WhileLoops)
             {
-                dummyVar = Convert.ToDouble(i.Nested.Count);
+                spread = Convert.ToDouble(i.Nested.Count);
 
                 if (i.IsNested is true)
                 {
@@ -532,17 +532,17 @@ namespace TELNETRA.Apps.Metrics.Display.Windows.WPFDisplay
                 {
                     GraphView.GraphData.maxChildren = i.Nested.Count;
                     GraphView.GraphData.tierChildren.Clear();
-                    GraphView.GraphData.tierChildren.Add(dummyVar);
+                    GraphView.GraphData.tierChildren.Add(spread);
                     foreach (BaseDecisions bd in i.Nested)
                     {
                         findMaxChildren(bd);
                         setTierChildren(bd, 1);
-                        dummyVar += totalScalar(bd);
+                        spread += totalScalar(bd);
                     }
                     setMaxTiers();
-                    dummyVar = dummyVar / 2;
+                    spread = spread / 2;
                 }
-                drawIndividualWhileLoop(i, false, 0, 0, dummyVar);
+                drawIndividualWhileLoop(i, false, 0, 0, spread);
                 GraphView.GraphData.yLoc += GraphView.GraphData.offset * (totalTiers()+1);
                 GraphView.GraphData.maxChildren = 0;
             }
@@ -551,7 +551,7 @@ namespace TELNETRA.Apps.Metrics.Display.Windows.WPFDisplay
         /// <summary>
         /// The same placement rules as drawIndividualIfStatement, drawn as a circle offset wide.
         /// </summary>
-        private void drawIndividualWhileLoop(WhileLoop whileLoop, bool isSwitchNested, int sibS, int tier, double dummyVar)
+        private void drawIndividualWhileLoop(WhileLoop whileLoop, bool isSwitchNested, int sibS, int tier, double spread)
         {
             double xLoc = 0;
             double yLoc = 0;
@@ -559,16 +559,16 @@ namespace TELNETRA.Apps.Metrics.Display.Windows.WPFDisplay
             {
                 yLoc = getLocFromList();
                 xLoc = getLocFromList();
-                drawLine(xLoc, yLoc, sibS, tier, dummyVar);
+                drawLine(xLoc, yLoc, sibS, tier, spread);
                 yLoc = getLineLoc();
                 xLoc = getLineLoc();
             }
             else if (whileLoop.IsNested is true && isSwitchNested is false)
             {
-                yLoc = getLocFromList2();
-                xLoc = getLocFromList2();
+                yLoc = getLocFromNestedList();
+                xLoc = getLocFromNestedList();
                 
-                drawLine(xLoc, yLoc, sibS, tier, dummyVar);
+                drawLine(xLoc, yLoc, sibS, tier, spread);
                 yLoc = getLineLoc();
                 xLoc = getLineLoc();
             }
@@ -584,7 +584,7 @@ namespace TELNETRA.Apps.Metrics.Display.Windows.WPFDisplay
             whileShape.StrokeThickness = 1;
             whileShape.Width = GraphView.GraphData.offset;
             whileShape.Height = GraphView.GraphData.offset;
-            csTest.Children.Add(whileShape);
+            csGraph.Children.Add(whileShape);
             Canvas.SetTop(whileShape, yLoc);
             Canvas.SetLeft(whileShape, xLoc - (GraphView.GraphData.offset / 2));
 
@@ -595,8 +595,8 @@ namespace TELNETRA.Apps.Metrics.Display.Windows.WPFDisplay
                 while (numAdded > 0)
                 {
                     numAdded--;
-                    GraphView.GraphData.locList2.Add(xLoc);
-                    GraphView.GraphData.locList2.Add(yLoc + GraphView.GraphData.offset);
+                    GraphView.GraphData.nestedLocList.Add(xLoc);
+                    GraphView.GraphData.nestedLocList.Add(yLoc + GraphView.GraphData.offset);
                 }
             }
 
@@ -614,10 +614,10 @@ namespace TELNETRA.Apps.Metrics.Display.Windows.WPFDisplay
         /// </summary>
         private void drawMasterForStatement(List<ForStatement> ForStatements)
         {
-            double dummyVar;
+            double spread;
             foreach (ForStatement i in ForStatements)
             {
-                dummyVar = Convert.ToDouble(i.Nested.Count);
+                spread = Convert.ToDouble(i.Nested.Count);
 
                 if (i.IsNested is true)
                 {
@@ -628,17 +628,17 @@ namespace TELNETRA.Apps.Metrics.Display.Windows.WPFDisplay
                 {
                     GraphView.GraphData.maxChildren = i.Nested.Count;
                     GraphView.GraphData.tierChildren.Clear();
-                    GraphView.GraphData.tierChildren.Add(dummyVar);
+                    GraphView.GraphData.tierChildren.Add(spread);
                     foreach (BaseDecisions bd in i.Nested)
                     {
                         findMaxChildren(bd);
                         setTierChildren(bd, 1);
-                        dummyVar += totalScalar(bd);
+                        spread += totalScalar(bd);
                     }
                     setMaxTiers();
-                    dummyVar = dummyVar / 2;
+                    spread = spread / 2;
                 }
-                drawIndividualForStatement(i, false, 0, 0, dummyVar);
+                drawIndividualForStatement(i, false, 0, 0, spread);
                 GraphView.GraphData.yLoc += GraphView.GraphData.offset * (totalTiers()+1);
                 GraphView.GraphData.maxChildren = 0;
             }
@@ -647,7 +647,7 @@ namespace TELNETRA.Apps.Metrics.Display.Windows.WPFDisplay
         /// <summary>
         /// The same placement rules as drawIndividualIfStatement, drawn as a circle offset wide.
         /// </summary>
-        private void drawIndividualForStatement(ForStatement forStatement, bool isSwitchNested, int sibS, int tier, double dummyVar)
+        private void drawIndividualForStatement(ForStatement forStatement, bool isSwitchNested, int sibS, int tier, double spread)
         {
             double xLoc = 0;
             double yLoc = 0;
@@ -655,16 +655,16 @@ namespace TELNETRA.Apps.Metrics.Display.Windows.WPFDisplay
             {
                 yLoc = getLocFromList();
                 xLoc = getLocFromList();
-                drawLine(xLoc, yLoc, sibS, tier, dummyVar);
+                drawLine(xLoc, yLoc, sibS, tier, spread);
                 yLoc = getLineLoc();
                 xLoc = getLineLoc();
             }
             else if (forStatement.IsNested is true && isSwitchNested is false)
             {
-                yLoc = getLocFromList2();
-                xLoc = getLocFromList2();
+                yLoc = getLocFromNestedList();
+                xLoc = getLocFromNestedList();
 
-                drawLine(xLoc, yLoc, sibS, tier, dummyVar);
+                drawLine(xLoc, yLoc, sibS, tier, spread);
                 yLoc = getLineLoc();
                 xLoc = getLineLoc();
             }
@@ -674,15 +674,15 @@ namespace TELNETRA.Apps.Metrics.Display.Windows.WPFDisplay
                 yLoc = GraphView.GraphData.yLoc;
             }
 
-            Ellipse fourShape = new Ellipse();
-            fourShape.Stroke = Brushes.Black;
-            fourShape.Fill = Brushes.DarkBlue;
-            fourShape.StrokeThickness = 1;
-            fourShape.Width = GraphView.GraphData.offset;
-            fourShape.Height = GraphView.GraphData.offset;
-            csTest.Children.Add(fourShape);
-            Canvas.SetTop(fourShape, yLoc);
-            Canvas.SetLeft(fourShape, xLoc - (GraphView.GraphData.offset / 2));
+            Ellipse forShape = new Ellipse();
+            forShape.Stroke = Brushes.Black;
+            forShape.Fill = Brushes.DarkBlue;
+            forShape.StrokeThickness = 1;
+            forShape.Width = GraphView.GraphData.offset;
+            forShape.Height = GraphView.GraphData.offset;
+            csGraph.Children.Add(forShape);
+            Canvas.SetTop(forShape, yLoc);
+            Canvas.SetLeft(forShape, xLoc - (GraphView.GraphData.offset / 2));
 
 
             if (forStatement.Nested.Count > 0)
@@ -691,8 +691,8 @@ namespace TELNETRA.Apps.Metrics.Display.Windows.WPFDisplay
                 while (numAdded > 0)
                 {
                     numAdded--;
-                    GraphView.GraphData.locList2.Add(xLoc);
-                    GraphView.GraphData.locList2.Add(yLoc + GraphView.GraphData.offset);
+                    GraphView.GraphData.nestedLocList.Add(xLoc);
+                    GraphView.GraphData.nestedLocList.Add(yLoc + GraphView.GraphData.offset);
                 }
             }
 
@@ -712,12 +712,12 @@ namespace TELNETRA.Apps.Metrics.Display.Windows.WPFDisplay
         /// </summary>
         private void drawMasterSwitchStatement(List<SwitchStatement> SwitchStatements)
         {
-            double dummyVar;
+            double spread;
             foreach (SwitchStatement i in SwitchStatements)
             {
-                dummyVar = Convert.ToDouble(i.Nested.Count);
+                spread = Convert.ToDouble(i.Nested.Count);
                 GraphView.GraphData.tierChildren.Clear();
-                GraphView.GraphData.tierChildren.Add(dummyVar);
+                GraphView.GraphData.tierChildren.Add(spread);
                 if (i.IsNested is true)
                 {
                     continue;
@@ -730,12 +730,12 @@ namespace TELNETRA.Apps.Metrics.Display.Windows.WPFDisplay
                     {
                         findMaxChildren(bd);
                         setTierChildren(bd, 1);
-                        dummyVar += totalScalar(bd);
+                        spread += totalScalar(bd);
                     }
                     setMaxTiers();
-                    dummyVar = dummyVar / 2;
+                    spread = spread / 2;
                 }
-                drawIndividualSwitchStatement(i, false, 0, 0, dummyVar);
+                drawIndividualSwitchStatement(i, false, 0, 0, spread);
                 GraphView.GraphData.yLoc += GraphView.GraphData.offset * (totalTiers()+1) + 3 * GraphView.GraphData.offset;
                 GraphView.GraphData.maxChildren = 0;
             }
@@ -743,11 +743,11 @@ namespace TELNETRA.Apps.Metrics.Display.Windows.WPFDisplay
 
         /// <summary>
         /// Draws one slanted line per case, fanned out from the switch point. Even cases step left
-        /// and odd cases step right, each by dummyVar * offset per step. Nested switches use their
+        /// and odd cases step right, each by spread * offset per step. Nested switches use their
         /// anchor directly and draw no connector. Each case pushes one end point onto locList for
         /// each of its nested children, and drawSwitchNested pops them.
         /// </summary>
-        private void drawIndividualSwitchStatement(SwitchStatement switchStatement, bool isSwitchNested, int sibS, int tier, double dummyVar)
+        private void drawIndividualSwitchStatement(SwitchStatement switchStatement, bool isSwitchNested, int sibS, int tier, double spread)
         {
             int sib = 0;
             double offsetL = 0;
@@ -758,15 +758,15 @@ namespace TELNETRA.Apps.Metrics.Display.Windows.WPFDisplay
             double csWidth = this.mGraphViewSize.Width;
             double csHeight = this.mGraphViewSize.Height;
 
-            if(dummyVar == 0)
+            if(spread == 0)
             {
-                dummyVar = 1;
+                spread = 1;
             }
 
             // absoluteVar starts one step to the right, so the first even case, after its
-            // decrement, lands at 0 and hangs straight down. With dummyVar 1 and offset 10, cases
+            // decrement, lands at 0 and hangs straight down. With spread 1 and offset 10, cases
             // 0 to 3 end at x + 0, x + 10, x - 10 and x + 20.
-            double absoluteVar = (double)dummyVar * offset;
+            double absoluteVar = spread * offset;
 
             if (switchStatement.IsNested is true && isSwitchNested is true)
             {
@@ -775,8 +775,8 @@ namespace TELNETRA.Apps.Metrics.Display.Windows.WPFDisplay
             }
             else if (switchStatement.IsNested is true && isSwitchNested is false)
             {
-                yLoc = getLocFromList2();
-                xLoc = getLocFromList2();
+                yLoc = getLocFromNestedList();
+                xLoc = getLocFromNestedList();
             }
             else if (switchStatement.IsNested is false)
             {
@@ -790,7 +790,7 @@ namespace TELNETRA.Apps.Metrics.Display.Windows.WPFDisplay
                     
                 if (sib % 2 == 0)
                 {
-                    absoluteVar -= (double)dummyVar * offset;
+                    absoluteVar -= spread * offset;
                     Line caseLine = new Line();
                     caseLine.Stroke = System.Windows.Media.Brushes.Black;
                     caseLine.StrokeThickness = 1;
@@ -800,7 +800,7 @@ namespace TELNETRA.Apps.Metrics.Display.Windows.WPFDisplay
                     caseLine.X1 = xLoc;
                     caseLine.X2 = xLoc + absoluteVar;
                     caseLine.Y2 = yLoc + 2 * offset;
-                    csTest.Children.Add(caseLine);
+                    csGraph.Children.Add(caseLine);
                     sib++;
 
                     if (cs.Nested.Count > 0)
@@ -816,7 +816,7 @@ namespace TELNETRA.Apps.Metrics.Display.Windows.WPFDisplay
                 }
                 else if (sib % 2 == 1)
                 {
-                    offsetL += (dummyVar) * offset;
+                    offsetL += (spread) * offset;
                     Line caseLine = new Line();
                     caseLine.Stroke = System.Windows.Media.Brushes.Black;
                     caseLine.StrokeThickness = 1;
@@ -826,7 +826,7 @@ namespace TELNETRA.Apps.Metrics.Display.Windows.WPFDisplay
                     caseLine.Y1 = yLoc;
                     caseLine.X2 = xLoc + offsetL;
                     caseLine.Y2 = yLoc + 2 * offset;
-                    csTest.Children.Add(caseLine);
+                    csGraph.Children.Add(caseLine);
                     sib++;
 
                     if (cs.Nested.Count > 0)
@@ -862,10 +862,10 @@ namespace TELNETRA.Apps.Metrics.Display.Windows.WPFDisplay
         /// </summary>
         private void drawMasterForEachStatement(List<ForEachStatement> ForEachStatements)
         {
-            double dummyVar;
+            double spread;
             foreach (ForEachStatement i in ForEachStatements)
             {
-                dummyVar = Convert.ToDouble(i.Nested.Count);
+                spread = Convert.ToDouble(i.Nested.Count);
 
                 if (i.IsNested is true)
                 {
@@ -876,17 +876,17 @@ namespace TELNETRA.Apps.Metrics.Display.Windows.WPFDisplay
                 {
                     GraphView.GraphData.maxChildren = i.Nested.Count;
                     GraphView.GraphData.tierChildren.Clear();
-                    GraphView.GraphData.tierChildren.Add(dummyVar);
+                    GraphView.GraphData.tierChildren.Add(spread);
                     foreach (BaseDecisions bd in i.Nested)
                     {
                         findMaxChildren(bd);
                         setTierChildren(bd, 1);
-                        dummyVar += totalScalar(bd);
+                        spread += totalScalar(bd);
                     }
                     setMaxTiers();
-                    dummyVar = dummyVar / 2;
+                    spread = spread / 2;
                 }
-                drawIndividualForEachStatement(i, false, 0, 0, dummyVar);
+                drawIndividualForEachStatement(i, false, 0, 0, spread);
                 GraphView.GraphData.yLoc += GraphView.GraphData.offset * (totalTiers() + 1);
                 GraphView.GraphData.maxChildren = 0;
             }
@@ -895,7 +895,7 @@ namespace TELNETRA.Apps.Metrics.Display.Windows.WPFDisplay
         /// <summary>
         /// The same placement rules as drawIndividualIfStatement, drawn as a circle offset wide.
         /// </summary>
-        private void drawIndividualForEachStatement(ForEachStatement forEachStatement, bool isSwitchNested, int sibS, int tier, double dummyVar)
+        private void drawIndividualForEachStatement(ForEachStatement forEachStatement, bool isSwitchNested, int sibS, int tier, double spread)
         {
             double xLoc = 0;
             double yLoc = 0;
@@ -903,15 +903,15 @@ namespace TELNETRA.Apps.Metrics.Display.Windows.WPFDisplay
             {
                 yLoc = getLocFromList();
                 xLoc = getLocFromList();
-                drawLine(xLoc, yLoc, sibS, tier, dummyVar);
+                drawLine(xLoc, yLoc, sibS, tier, spread);
                 yLoc = getLineLoc();
                 xLoc = getLineLoc();
             }
             else if (forEachStatement.IsNested is true && isSwitchNested is false)
             {
-                yLoc = getLocFromList2();
-                xLoc = getLocFromList2();
-                drawLine(xLoc, yLoc, sibS, tier, dummyVar);
+                yLoc = getLocFromNestedList();
+                xLoc = getLocFromNestedList();
+                drawLine(xLoc, yLoc, sibS, tier, spread);
                 yLoc = getLineLoc();
                 xLoc = getLineLoc();
             }
@@ -927,7 +927,7 @@ namespace TELNETRA.Apps.Metrics.Display.Windows.WPFDisplay
             forEachShape.StrokeThickness = 1;
             forEachShape.Width = GraphView.GraphData.offset;
             forEachShape.Height = GraphView.GraphData.offset;
-            csTest.Children.Add(forEachShape);
+            csGraph.Children.Add(forEachShape);
             Canvas.SetTop(forEachShape, yLoc);
             Canvas.SetLeft(forEachShape, xLoc - (GraphView.GraphData.offset / 2));
 
@@ -938,8 +938,8 @@ namespace TELNETRA.Apps.Metrics.Display.Windows.WPFDisplay
                 while (numAdded > 0)
                 {
                     numAdded--;
-                    GraphView.GraphData.locList2.Add(xLoc);
-                    GraphView.GraphData.locList2.Add(yLoc + GraphView.GraphData.offset);
+                    GraphView.GraphData.nestedLocList.Add(xLoc);
+                    GraphView.GraphData.nestedLocList.Add(yLoc + GraphView.GraphData.offset);
                 }
             }
 
@@ -958,10 +958,10 @@ namespace TELNETRA.Apps.Metrics.Display.Windows.WPFDisplay
         /// </summary>
         private void drawMasterElseStatement(List<ElseStatement> ElseStatements)
         {
-            double dummyVar;
+            double spread;
             foreach (ElseStatement i in ElseStatements)
             {
-                dummyVar = Convert.ToDouble(i.Nested.Count);
+                spread = Convert.ToDouble(i.Nested.Count);
 
                 if (i.IsNested is true)
                 {
@@ -972,17 +972,17 @@ namespace TELNETRA.Apps.Metrics.Display.Windows.WPFDisplay
                 {
                     GraphView.GraphData.maxChildren = i.Nested.Count;
                     GraphView.GraphData.tierChildren.Clear();
-                    GraphView.GraphData.tierChildren.Add(dummyVar);
+                    GraphView.GraphData.tierChildren.Add(spread);
                     foreach (BaseDecisions bd in i.Nested)
                     {
                         findMaxChildren(bd);
                         setTierChildren(bd, 1);
-                        dummyVar += totalScalar(bd);
+                        spread += totalScalar(bd);
                     }
                     setMaxTiers();
-                    dummyVar = dummyVar / 2;
+                    spread = spread / 2;
                 }
-                drawIndividualElseStatement(i, false, 0, 0, dummyVar);
+                drawIndividualElseStatement(i, false, 0, 0, spread);
                 GraphView.GraphData.yLoc += GraphView.GraphData.offset * (totalTiers() + 1);
                 GraphView.GraphData.maxChildren = 0;
             }
@@ -992,7 +992,7 @@ namespace TELNETRA.Apps.Metrics.Display.Windows.WPFDisplay
         /// The same placement rules as drawIndividualIfStatement. The shape is a five-point outline
         /// from the anchor out to a box offset wide and offset tall below it.
         /// </summary>
-        private void drawIndividualElseStatement(ElseStatement elseStatement, bool isSwitchNested, int sibS, int tier, double dummyVar)
+        private void drawIndividualElseStatement(ElseStatement elseStatement, bool isSwitchNested, int sibS, int tier, double spread)
         {
             double xLoc = 0;
             double yLoc = 0;
@@ -1000,15 +1000,15 @@ namespace TELNETRA.Apps.Metrics.Display.Windows.WPFDisplay
             {
                 yLoc = getLocFromList();
                 xLoc = getLocFromList();
-                drawLine(xLoc, yLoc, sibS, tier, dummyVar);
+                drawLine(xLoc, yLoc, sibS, tier, spread);
                 yLoc = getLineLoc();
                 xLoc = getLineLoc();
             }
             else if (elseStatement.IsNested is true && isSwitchNested is false)
             {
-                yLoc = getLocFromList2();
-                xLoc = getLocFromList2();
-                drawLine(xLoc, yLoc, sibS, tier, dummyVar);
+                yLoc = getLocFromNestedList();
+                xLoc = getLocFromNestedList();
+                drawLine(xLoc, yLoc, sibS, tier, spread);
                 yLoc = getLineLoc();
                 xLoc = getLineLoc();
             }
@@ -1036,7 +1036,7 @@ namespace TELNETRA.Apps.Metrics.Display.Windows.WPFDisplay
             polygonPoints.Add(p4);
             polygonPoints.Add(p5);
             elseShape.Points = polygonPoints;
-            csTest.Children.Add(elseShape);
+            csGraph.Children.Add(elseShape);
 
             if (elseStatement.Nested.Count > 0)
             {
@@ -1044,8 +1044,8 @@ namespace TELNETRA.Apps.Metrics.Display.Windows.WPFDisplay
                 while (numAdded > 0)
                 {
                     numAdded--;
-                    GraphView.GraphData.locList2.Add(xLoc);
-                    GraphView.GraphData.locList2.Add(yLoc + GraphView.GraphData.offset);
+                    GraphView.GraphData.nestedLocList.Add(xLoc);
+                    GraphView.GraphData.nestedLocList.Add(yLoc + GraphView.GraphData.offset);
                 }
             }
 
@@ -1066,7 +1066,7 @@ namespace TELNETRA.Apps.Metrics.Display.Windows.WPFDisplay
         /// <summary>
         /// The same placement rules as drawIndividualIfStatement, drawn as a square offset wide.
         /// </summary>
-        private void drawIndividualCatchStatement(CatchStatements catchStatement, bool isSwitchNested, int sibS, int tier, double dummyVar)
+        private void drawIndividualCatchStatement(CatchStatements catchStatement, bool isSwitchNested, int sibS, int tier, double spread)
         {
             double xLoc = 0;
             double yLoc = 0;
@@ -1074,15 +1074,15 @@ namespace TELNETRA.Apps.Metrics.Display.Windows.WPFDisplay
             {
                 yLoc = getLocFromList();
                 xLoc = getLocFromList();
-                drawLine(xLoc, yLoc, sibS, tier, dummyVar);
+                drawLine(xLoc, yLoc, sibS, tier, spread);
                 yLoc = getLineLoc();
                 xLoc = getLineLoc();
             }
             else if (catchStatement.IsNested is true && isSwitchNested is false)
             {
-                yLoc = getLocFromList2();
-                xLoc = getLocFromList2();
-                drawLine(xLoc, yLoc, sibS, tier, dummyVar);
+                yLoc = getLocFromNestedList();
+                xLoc = getLocFromNestedList();
+                drawLine(xLoc, yLoc, sibS, tier, spread);
                 yLoc = getLineLoc();
                 xLoc = getLineLoc();
             }
@@ -1098,7 +1098,7 @@ namespace TELNETRA.Apps.Metrics.Display.Windows.WPFDisplay
             catchShape.StrokeThickness = 1;
             catchShape.Width = GraphView.GraphData.offset;
             catchShape.Height = GraphView.GraphData.offset;
-            csTest.Children.Add(catchShape);
+            csGraph.Children.Add(catchShape);
             Canvas.SetTop(catchShape, yLoc);
             Canvas.SetLeft(catchShape, xLoc - (GraphView.GraphData.offset / 2));
 
@@ -1106,8 +1106,8 @@ namespace TELNETRA.Apps.Metrics.Display.Windows.WPFDisplay
             while (numAdded > 0)
             {
                 numAdded--;
-                GraphView.GraphData.locList2.Add(xLoc);
-                GraphView.GraphData.locList2.Add(yLoc + GraphView.GraphData.offset);
+                GraphView.GraphData.nestedLocList.Add(xLoc);
+                GraphView.GraphData.nestedLocList.Add(yLoc + GraphView.GraphData.offset);
             }
 
             int bdSib = 0;
@@ -1121,7 +1121,7 @@ namespace TELNETRA.Apps.Metrics.Display.Windows.WPFDisplay
 
         /// <summary>
         /// Dispatches a child decision drawn under a non-switch parent, whose anchor comes from
-        /// locList2. Its spread factor comes from totalMoreThan1, so single-child chains add no
+        /// nestedLocList. Its spread factor comes from totalMoreThan1, so single-child chains add no
         /// width. The checks are separate ifs, not else-if, so a type matching several would be
         /// drawn several times.
         /// </summary>
@@ -1129,66 +1129,66 @@ namespace TELNETRA.Apps.Metrics.Display.Windows.WPFDisplay
         {
             GraphView.GraphData.maxChildren = 0;
             findMaxChildren(bd);
-            double dummyVar = totalMoreThan1(bd);
+            double spread = totalMoreThan1(bd);
 
             if (bd is IfStatement)
-            { drawIndividualIfStatement(bd as IfStatement, false, bdSib, tier, dummyVar); }
+            { drawIndividualIfStatement(bd as IfStatement, false, bdSib, tier, spread); }
 
             if (bd is DoWhileLoop)
-            { drawIndividualDoWhileLoop(bd as DoWhileLoop, false, bdSib, tier, dummyVar); }
+            { drawIndividualDoWhileLoop(bd as DoWhileLoop, false, bdSib, tier, spread); }
 
             if (bd is WhileLoop)
-            { drawIndividualWhileLoop(bd as WhileLoop, false, bdSib, tier, dummyVar); }
+            { drawIndividualWhileLoop(bd as WhileLoop, false, bdSib, tier, spread); }
 
             if (bd is ForStatement)
-            { drawIndividualForStatement(bd as ForStatement, false, bdSib, tier, dummyVar); }
+            { drawIndividualForStatement(bd as ForStatement, false, bdSib, tier, spread); }
 
             if (bd is SwitchStatement)
-            { drawIndividualSwitchStatement(bd as SwitchStatement, false, bdSib, tier, dummyVar); }
+            { drawIndividualSwitchStatement(bd as SwitchStatement, false, bdSib, tier, spread); }
 
             if (bd is ForEachStatement)
-            { drawIndividualForEachStatement(bd as ForEachStatement, false, bdSib, tier, dummyVar); }
+            { drawIndividualForEachStatement(bd as ForEachStatement, false, bdSib, tier, spread); }
 
             if (bd is ElseStatement)
-            { drawIndividualElseStatement(bd as ElseStatement, false, bdSib, tier, dummyVar); }
+            { drawIndividualElseStatement(bd as ElseStatement, false, bdSib, tier, spread); }
 
             if (bd is CatchStatements)
-            { drawIndividualCatchStatement(bd as CatchStatements, false, bdSib, tier, dummyVar); }
+            { drawIndividualCatchStatement(bd as CatchStatements, false, bdSib, tier, spread); }
         }
 
         /// <summary>
         /// The same dispatch as drawNested, for children of switch cases. Passing true makes each
-        /// shape pop its anchor from locList rather than locList2.
+        /// shape pop its anchor from locList rather than nestedLocList.
         /// </summary>
         private void drawSwitchNested(BaseDecisions bd, int bdSib, int tier)
         {
             GraphView.GraphData.maxChildren = 0;
             findMaxChildren(bd);
-            double dummyVar = totalMoreThan1(bd);
+            double spread = totalMoreThan1(bd);
 
             if (bd is IfStatement)
-            { drawIndividualIfStatement(bd as IfStatement, true, bdSib, tier, dummyVar); }
+            { drawIndividualIfStatement(bd as IfStatement, true, bdSib, tier, spread); }
 
             if (bd is DoWhileLoop)
-            { drawIndividualDoWhileLoop(bd as DoWhileLoop, true, bdSib, tier, dummyVar); }
+            { drawIndividualDoWhileLoop(bd as DoWhileLoop, true, bdSib, tier, spread); }
 
             if (bd is WhileLoop)
-            { drawIndividualWhileLoop(bd as WhileLoop, true, bdSib, tier, dummyVar); }
+            { drawIndividualWhileLoop(bd as WhileLoop, true, bdSib, tier, spread); }
 
             if (bd is ForStatement)
-            { drawIndividualForStatement(bd as ForStatement, true, bdSib, tier, dummyVar); }
+            { drawIndividualForStatement(bd as ForStatement, true, bdSib, tier, spread); }
 
             if (bd is SwitchStatement)
-            { drawIndividualSwitchStatement(bd as SwitchStatement, true, bdSib, tier, dummyVar); }
+            { drawIndividualSwitchStatement(bd as SwitchStatement, true, bdSib, tier, spread); }
 
             if (bd is ForEachStatement)
-            { drawIndividualForEachStatement(bd as ForEachStatement, true, bdSib, tier, dummyVar); }
+            { drawIndividualForEachStatement(bd as ForEachStatement, true, bdSib, tier, spread); }
 
             if (bd is ElseStatement)
-            { drawIndividualElseStatement(bd as ElseStatement, true, bdSib, tier, dummyVar); }
+            { drawIndividualElseStatement(bd as ElseStatement, true, bdSib, tier, spread); }
 
             if (bd is CatchStatements)
-            { drawIndividualCatchStatement(bd as CatchStatements, true, bdSib, tier, dummyVar); }
+            { drawIndividualCatchStatement(bd as CatchStatements, true, bdSib, tier, spread); }
         }
 
         /// <summary>
@@ -1207,16 +1207,16 @@ namespace TELNETRA.Apps.Metrics.Display.Windows.WPFDisplay
         }
 
         /// <summary>
-        /// Pops the last value from locList2, the stack of parent anchor points pushed by the loop,
+        /// Pops the last value from nestedLocList, the stack of parent anchor points pushed by the loop,
         /// if and else shapes. Pushes go x then y, so callers take y first and x second. Each
         /// parent pushes one pair per nested child, so every child drawn consumes exactly one pair.
         /// </summary>
-        private double getLocFromList2()
+        private double getLocFromNestedList()
         {
             double returnVal = 0;
-            int index = GraphView.GraphData.locList2.Count - 1;
-            returnVal = GraphView.GraphData.locList2[index];
-            GraphView.GraphData.locList2.RemoveAt(index);
+            int index = GraphView.GraphData.nestedLocList.Count - 1;
+            returnVal = GraphView.GraphData.nestedLocList[index];
+            GraphView.GraphData.nestedLocList.RemoveAt(index);
             return returnVal;
         }
 
@@ -1320,15 +1320,15 @@ namespace TELNETRA.Apps.Metrics.Display.Windows.WPFDisplay
         /// </summary>
         private double totalMultiplier(int tier)
         {
-            double dummyVar = GraphView.GraphData.tierChildren[tier];
+            double spread = GraphView.GraphData.tierChildren[tier];
             int lenVar = GraphView.GraphData.tierChildren.Count;
             lenVar -= 1;
             while (tier < lenVar)
             {
-                dummyVar += GraphView.GraphData.tierChildren[(tier + 1)] * GraphView.GraphData.tierChildren[tier];
+                spread += GraphView.GraphData.tierChildren[(tier + 1)] * GraphView.GraphData.tierChildren[tier];
                 tier++;
             }
-            return dummyVar;
+            return spread;
         }
 
         /// <summary>
@@ -1393,8 +1393,7 @@ namespace TELNETRA.Apps.Metrics.Display.Windows.WPFDisplay
                         GraphView.GraphData.totalChildren = i.Nested.Count;
                         foreach (BaseDecisions bd in i.Nested)
                         {
-                            BaseDecisions b = bd;
-                            FindTotalChildren(b);
+                            FindTotalChildren(bd);
                         }
                     }
 
@@ -1419,8 +1418,7 @@ namespace TELNETRA.Apps.Metrics.Display.Windows.WPFDisplay
                         GraphView.GraphData.totalChildren = i.Nested.Count;
                         foreach (BaseDecisions bd in i.Nested)
                         {
-                            BaseDecisions b = bd;
-                            FindTotalChildren(b);
+                            FindTotalChildren(bd);
                         }
                     }
 
@@ -1445,8 +1443,7 @@ namespace TELNETRA.Apps.Metrics.Display.Windows.WPFDisplay
                         GraphView.GraphData.totalChildren = i.Nested.Count;
                         foreach (BaseDecisions bd in i.Nested)
                         {
-                            BaseDecisions b = bd;
-                            FindTotalChildren(b);
+                            FindTotalChildren(bd);
                         }
                     }
 
@@ -1471,8 +1468,7 @@ namespace TELNETRA.Apps.Metrics.Display.Windows.WPFDisplay
                         GraphView.GraphData.totalChildren = i.Nested.Count;
                         foreach (BaseDecisions bd in i.Nested)
                         {
-                            BaseDecisions b = bd;
-                            FindTotalChildren(b);
+                            FindTotalChildren(bd);
                         }
                     }
 
@@ -1497,8 +1493,7 @@ namespace TELNETRA.Apps.Metrics.Display.Windows.WPFDisplay
                         GraphView.GraphData.totalChildren = i.Nested.Count;
                         foreach (BaseDecisions bd in i.Nested)
                         {
-                            BaseDecisions b = bd;
-                            FindTotalChildren(b);
+                            FindTotalChildren(bd);
                         }
                     }
 
@@ -1523,8 +1518,7 @@ namespace TELNETRA.Apps.Metrics.Display.Windows.WPFDisplay
                         GraphView.GraphData.totalChildren = i.Nested.Count;
                         foreach (BaseDecisions bd in i.Nested)
                         {
-                            BaseDecisions b = bd;
-                            FindTotalChildren(b);
+                            FindTotalChildren(bd);
                         }
                     }
 
@@ -1579,8 +1573,7 @@ namespace TELNETRA.Apps.Metrics.Display.Windows.WPFDisplay
                         GraphView.GraphData.tierChildren[0] = i.Nested.Count;
                         foreach (BaseDecisions bd in i.Nested)
                         {
-                            BaseDecisions b = bd;
-                            setTierChildren(b, 1);
+                            setTierChildren(bd, 1);
                         }
                     }
                 }
@@ -1595,8 +1588,7 @@ namespace TELNETRA.Apps.Metrics.Display.Windows.WPFDisplay
                         GraphView.GraphData.tierChildren[0] = i.Nested.Count;
                         foreach (BaseDecisions bd in i.Nested)
                         {
-                            BaseDecisions b = bd;
-                            setTierChildren(b, 1);
+                            setTierChildren(bd, 1);
                         }
                     }
                 }
@@ -1611,8 +1603,7 @@ namespace TELNETRA.Apps.Metrics.Display.Windows.WPFDisplay
                         GraphView.GraphData.tierChildren[0] = i.Nested.Count;
                         foreach (BaseDecisions bd in i.Nested)
                         {
-                            BaseDecisions b = bd;
-                            setTierChildren(b, 1);
+                            setTierChildren(bd, 1);
                         }
                     }
                 }
@@ -1627,8 +1618,7 @@ namespace TELNETRA.Apps.Metrics.Display.Windows.WPFDisplay
                         GraphView.GraphData.tierChildren[0] = i.Nested.Count;
                         foreach (BaseDecisions bd in i.Nested)
                         {
-                            BaseDecisions b = bd;
-                            setTierChildren(b, 1);
+                            setTierChildren(bd, 1);
                         }
                     }
                 }
@@ -1643,8 +1633,7 @@ namespace TELNETRA.Apps.Metrics.Display.Windows.WPFDisplay
                         GraphView.GraphData.tierChildren[0] = i.Nested.Count;
                         foreach (BaseDecisions bd in i.Nested)
                         {
-                            BaseDecisions b = bd;
-                            setTierChildren(b, 1);
+                            setTierChildren(bd, 1);
                         }
                     }
                 }
@@ -1659,8 +1648,7 @@ namespace TELNETRA.Apps.Metrics.Display.Windows.WPFDisplay
                         GraphView.GraphData.tierChildren[0] = i.Nested.Count;
                         foreach (BaseDecisions bd in i.Nested)
                         {
-                            BaseDecisions b = bd;
-                            setTierChildren(b, 1);
+                            setTierChildren(bd, 1);
                         }
                     }
                 }
@@ -1680,7 +1668,7 @@ namespace TELNETRA.Apps.Metrics.Display.Windows.WPFDisplay
 
         /// <summary>
         /// Layout state shared across all drawing calls. xLoc and yLoc form the drawing cursor, and
-        /// offset is the basic grid unit in pixels. locList and locList2 are x,y anchor stacks for
+        /// offset is the basic grid unit in pixels. locList and nestedLocList are x,y anchor stacks for
         /// switch-case children and other children respectively, and tierChildren holds the widest
         /// node count per depth of the current tree.
         /// </summary>
@@ -1697,7 +1685,7 @@ namespace TELNETRA.Apps.Metrics.Display.Windows.WPFDisplay
             public static double startY { get; set; }
 
             public static List<double> locList = new List<double>();
-            public static List<double> locList2 = new List<double>();
+            public static List<double> nestedLocList = new List<double>();
             ///<summary>
             ///Holds line coordinates of multiple lines, until
             ///the next line
