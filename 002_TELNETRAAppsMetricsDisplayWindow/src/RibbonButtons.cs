@@ -45,7 +45,7 @@ namespace TELNETRA.Apps.Metrics.Display.Windows.WPFDisplay
         public TextBlock btnImportExcelLbl = new TextBlock { Text = "Import Excel" };
         public Image btnImportExcelImage = new Image();
         public TextBlock btnSaveXmlLbl = new TextBlock { Text = "Save XML" };
-        public Image btnSavetXmlImage = new Image();
+        public Image btnSaveXmlImage = new Image();
         public TextBlock btnImportXmlLbl = new TextBlock { Text = "Import XML" };
         public Image btnImportXmlImage = new Image();
     }

@@ -541,8 +541,8 @@ namespace TELNETRA.Apps.Metrics.Display.Windows.WPFDisplay
                     // appends entries again, but lookups use the first entry for a key.
                     while (tmpLine != line)
                     {
-                        string mTestString = rtbSource.Document.GetText(tmpLine);
-                        SetIntellisense(mTestString);
+                        string lineText = rtbSource.Document.GetText(tmpLine);
+                        SetIntellisense(lineText);
                         tmpLine = tmpLine.NextLine;
                     }
                     SetIntellisense(rtbSource.Document.GetText(tmpLine));

@@ -210,12 +210,11 @@ namespace TELNETRA.Apps.Metrics.Display.Windows.WPFDisplay
                     TabItem ti = u as TabItem;
                     foreach (MetricResults mr in mObservableCollections.ocMetricsResults)
                     {
-                        MetricResults met = mr;
-                        string branch = CleanTabName(met.CalculatedOn);
+                        string branch = CleanTabName(mr.CalculatedOn);
                         // The match ignores case because tabs read back from XML take their names
                         // from the cleaned, already upper-cased series title. Upper-casing here
                         // only covers the cleaned metric name, so the branch may differ in case.
-                        if (ti.Name.Equals("td" + CleanTabName(met.MetricsName).ToUpper() + branch, StringComparison.CurrentCultureIgnoreCase))
+                        if (ti.Name.Equals("td" + CleanTabName(mr.MetricsName).ToUpper() + branch, StringComparison.CurrentCultureIgnoreCase))
                         {
                             Grid gr = ti.Content as Grid;
                             foreach (UIElement grU in gr.Children)
@@ -225,7 +224,7 @@ namespace TELNETRA.Apps.Metrics.Display.Windows.WPFDisplay
                                     Chart ch = grU as Chart;
                                     ColumnSeries cs = (ColumnSeries)ch.Series[0];
                                     ChartData cd = cs.DataContext as ChartData;
-                                    float f1 = Convert.ToSingle(Math.Round(met.Value, 2));
+                                    float f1 = Convert.ToSingle(Math.Round(mr.Value, 2));
                                     cd.Add(new KeyValuePair<DateTime, float>(DateTime.Now, f1));
                                     // Keys recorded here stop the second pass from creating a
                                     // duplicate tab for a result that already went into an
@@ -241,20 +240,19 @@ namespace TELNETRA.Apps.Metrics.Display.Windows.WPFDisplay
 
             foreach (MetricResults mr in mObservableCollections.ocMetricsResults)
             {
-                MetricResults met = mr;
-                string branch = CleanTabName(met.CalculatedOn);
+                string branch = CleanTabName(mr.CalculatedOn);
                 foreach (Sources ss in mObservableCollections.ocSources)
                 {
                     // A new tab is only made when the result's Source matches a source marked
                     // AttachedToTrend. Results from other sources get a chart only if a tab for
                     // them already exists.
-                    if (doneTs.Contains("td" + CleanTabName(met.MetricsName + branch).ToUpper()) == false)
+                    if (doneTs.Contains("td" + CleanTabName(mr.MetricsName + branch).ToUpper()) == false)
                     {
-                        if (ss.AttachedToTrend && met.Source == ss.Path)
+                        if (ss.AttachedToTrend && mr.Source == ss.Path)
                         {
                             TabItem tTabItem = new TabItem();
-                            tTabItem.Name = "td" + CleanTabName(met.MetricsName + branch).ToUpper();
-                            tTabItem.Header = (met.MetricsName + " " + met.CalculatedOn).ToUpper();
+                            tTabItem.Name = "td" + CleanTabName(mr.MetricsName + branch).ToUpper();
+                            tTabItem.Header = (mr.MetricsName + " " + mr.CalculatedOn).ToUpper();
 
                             Grid tmpGrid = new Grid();
 
@@ -263,9 +261,9 @@ namespace TELNETRA.Apps.Metrics.Display.Windows.WPFDisplay
                             ColumnSeries s = new ColumnSeries();
                             s.DependentValuePath = "Value";
                             s.IndependentValuePath = "Key";
-                            s.Title = (met.MetricsName + " " + met.CalculatedOn).ToUpper();
+                            s.Title = (mr.MetricsName + " " + mr.CalculatedOn).ToUpper();
                             ChartData cd = new ChartData();
-                            cd.Add(new KeyValuePair<DateTime, float>(DateTime.Now, (float)Math.Round(met.Value, 2)));
+                            cd.Add(new KeyValuePair<DateTime, float>(DateTime.Now, (float)Math.Round(mr.Value, 2)));
 
                             s.DataContext = cd;
                             s.ItemsSource = cd.ValueList;
@@ -551,37 +549,37 @@ namespace TELNETRA.Apps.Metrics.Display.Windows.WPFDisplay
         {
             List<GenericRibbonButtons> buttons = new List<GenericRibbonButtons>();
 
-            GenericRibbonButtons b2 = new GenericRibbonButtons();
-            b2.Text = mRibbonButtons.btnSaveExcelLbl.Text;
-            b2.Image = mRibbonButtons.btnSaveExcelImage.Source;
-            b2.Name = "btnTrendsSaveExcel";
-            b2.ButtonPress += new ButtonPressHandler(SaveExcelPressed);
+            GenericRibbonButtons saveExcel = new GenericRibbonButtons();
+            saveExcel.Text = mRibbonButtons.btnSaveExcelLbl.Text;
+            saveExcel.Image = mRibbonButtons.btnSaveExcelImage.Source;
+            saveExcel.Name = "btnTrendsSaveExcel";
+            saveExcel.ButtonPress += new ButtonPressHandler(SaveExcelPressed);
 
-            buttons.Add(b2);
+            buttons.Add(saveExcel);
 
-            GenericRibbonButtons b3 = new GenericRibbonButtons();
-            b3.Text = mRibbonButtons.btnImportExcelLbl.Text;
-            b3.Image = mRibbonButtons.btnImportExcelImage.Source;
-            b3.Name = "btnTrendsImportExcel";
-            b3.ButtonPress += new ButtonPressHandler(ImportExcelPressed);
+            GenericRibbonButtons importExcel = new GenericRibbonButtons();
+            importExcel.Text = mRibbonButtons.btnImportExcelLbl.Text;
+            importExcel.Image = mRibbonButtons.btnImportExcelImage.Source;
+            importExcel.Name = "btnTrendsImportExcel";
+            importExcel.ButtonPress += new ButtonPressHandler(ImportExcelPressed);
 
-            buttons.Add(b3);
+            buttons.Add(importExcel);
 
-            GenericRibbonButtons b8 = new GenericRibbonButtons();
-            b8.Text = mRibbonButtons.btnSaveXmlLbl.Text;
-            b8.Image = mRibbonButtons.btnSavetXmlImage.Source;
-            b8.Name = "btnTrendsSaveXML";
-            b8.ButtonPress += new ButtonPressHandler(SaveXmlPressed);
+            GenericRibbonButtons saveXml = new GenericRibbonButtons();
+            saveXml.Text = mRibbonButtons.btnSaveXmlLbl.Text;
+            saveXml.Image = mRibbonButtons.btnSaveXmlImage.Source;
+            saveXml.Name = "btnTrendsSaveXML";
+            saveXml.ButtonPress += new ButtonPressHandler(SaveXmlPressed);
 
-            buttons.Add(b8);
+            buttons.Add(saveXml);
 
-            GenericRibbonButtons b9 = new GenericRibbonButtons();
-            b9.Text = mRibbonButtons.btnImportXmlLbl.Text;
-            b9.Image = mRibbonButtons.btnImportXmlImage.Source;
-            b9.Name = "btnTrendsImportXML";
-            b9.ButtonPress += new ButtonPressHandler(ImportXmlPressed);
+            GenericRibbonButtons importXml = new GenericRibbonButtons();
+            importXml.Text = mRibbonButtons.btnImportXmlLbl.Text;
+            importXml.Image = mRibbonButtons.btnImportXmlImage.Source;
+            importXml.Name = "btnTrendsImportXML";
+            importXml.ButtonPress += new ButtonPressHandler(ImportXmlPressed);
 
-            buttons.Add(b9);
+            buttons.Add(importXml);
 
 
             return buttons;
