@@ -171,26 +171,26 @@ namespace TELNETRA.Apps.ProjectManagement.WpfDisplay
 
                 //add context menu
                 tempStack.ContextMenu = new ContextMenu();
-                MenuItem mi1 = new MenuItem();
-                mi1.Name = "miAssignTo";
-                mi1.Header = "Assign Task To";
+                MenuItem miAssignTo = new MenuItem();
+                miAssignTo.Name = "miAssignTo";
+                miAssignTo.Header = "Assign Task To";
                 // The task rides on the menu item's Tag, so each click handler can hand it to the
                 // listener as the sender.
-                mi1.Tag = t;
-                mi1.Click += new RoutedEventHandler(mi1_Click);
-                tempStack.ContextMenu.Items.Add(mi1);
-                MenuItem mi2 = new MenuItem();
-                mi2.Name = "miShowDescription";
-                mi2.Header = "Show/Edit Description";
-                mi2.Tag = t;
-                mi2.Click += new RoutedEventHandler(mi2_Click);
-                tempStack.ContextMenu.Items.Add(mi2);
-                MenuItem mi3 = new MenuItem();
-                mi3.Name = "miAssociate";
-                mi3.Header = "Associate Source";
-                mi3.Tag = t;
-                mi3.Click += new RoutedEventHandler(mi3_Click);
-                tempStack.ContextMenu.Items.Add(mi3);
+                miAssignTo.Tag = t;
+                miAssignTo.Click += new RoutedEventHandler(miAssignTo_Click);
+                tempStack.ContextMenu.Items.Add(miAssignTo);
+                MenuItem miShowDescription = new MenuItem();
+                miShowDescription.Name = "miShowDescription";
+                miShowDescription.Header = "Show/Edit Description";
+                miShowDescription.Tag = t;
+                miShowDescription.Click += new RoutedEventHandler(miShowDescription_Click);
+                tempStack.ContextMenu.Items.Add(miShowDescription);
+                MenuItem miAssociate = new MenuItem();
+                miAssociate.Name = "miAssociate";
+                miAssociate.Header = "Associate Source";
+                miAssociate.Tag = t;
+                miAssociate.Click += new RoutedEventHandler(miAssociate_Click);
+                tempStack.ContextMenu.Items.Add(miAssociate);
 
                 TextBlock tb = new TextBlock();
                 tb.TextWrapping = TextWrapping.WrapWithOverflow;
@@ -269,24 +269,24 @@ namespace TELNETRA.Apps.ProjectManagement.WpfDisplay
 
                 //add context menu
                 tempStack.ContextMenu = new ContextMenu();
-                MenuItem mi1 = new MenuItem();
-                mi1.Name = "miAssignTo";
-                mi1.Header = "Assign Task To";
-                mi1.Tag = t;
-                mi1.Click += new RoutedEventHandler(mi1_Click);
-                tempStack.ContextMenu.Items.Add(mi1);
-                MenuItem mi2 = new MenuItem();
-                mi2.Name = "miShowDescription";
-                mi2.Header = "Show/Edit Description";
-                mi2.Tag = t;
-                mi2.Click += new RoutedEventHandler(mi2_Click);
-                tempStack.ContextMenu.Items.Add(mi2);
-                MenuItem mi3 = new MenuItem();
-                mi3.Name = "miAssociate";
-                mi3.Header = "Associate Source";
-                mi3.Tag = t;
-                mi3.Click += new RoutedEventHandler(mi3_Click);
-                tempStack.ContextMenu.Items.Add(mi3);
+                MenuItem miAssignTo = new MenuItem();
+                miAssignTo.Name = "miAssignTo";
+                miAssignTo.Header = "Assign Task To";
+                miAssignTo.Tag = t;
+                miAssignTo.Click += new RoutedEventHandler(miAssignTo_Click);
+                tempStack.ContextMenu.Items.Add(miAssignTo);
+                MenuItem miShowDescription = new MenuItem();
+                miShowDescription.Name = "miShowDescription";
+                miShowDescription.Header = "Show/Edit Description";
+                miShowDescription.Tag = t;
+                miShowDescription.Click += new RoutedEventHandler(miShowDescription_Click);
+                tempStack.ContextMenu.Items.Add(miShowDescription);
+                MenuItem miAssociate = new MenuItem();
+                miAssociate.Name = "miAssociate";
+                miAssociate.Header = "Associate Source";
+                miAssociate.Tag = t;
+                miAssociate.Click += new RoutedEventHandler(miAssociate_Click);
+                tempStack.ContextMenu.Items.Add(miAssociate);
 
                 TextBlock tb = new TextBlock();
                 tb.TextWrapping = TextWrapping.WrapWithOverflow;
@@ -356,24 +356,24 @@ namespace TELNETRA.Apps.ProjectManagement.WpfDisplay
 
                 //add context menu
                 tempStack.ContextMenu = new ContextMenu();
-                MenuItem mi1 = new MenuItem();
-                mi1.Name = "miAssignTo";
-                mi1.Header = "Assign Task To";
-                mi1.Tag = t;
-                mi1.Click += new RoutedEventHandler(mi1_Click);
-                tempStack.ContextMenu.Items.Add(mi1);
-                MenuItem mi2 = new MenuItem();
-                mi2.Name = "miShowDescription";
-                mi2.Header = "Show/Edit Description";
-                mi2.Tag = t;                
-                mi2.Click += new RoutedEventHandler(mi2_Click);
-                tempStack.ContextMenu.Items.Add(mi2);
-                MenuItem mi3 = new MenuItem();
-                mi3.Name = "miAssociate";
-                mi3.Header = "Associate Source";
-                mi3.Tag = t;
-                mi3.Click += new RoutedEventHandler(mi3_Click);
-                tempStack.ContextMenu.Items.Add(mi3);
+                MenuItem miAssignTo = new MenuItem();
+                miAssignTo.Name = "miAssignTo";
+                miAssignTo.Header = "Assign Task To";
+                miAssignTo.Tag = t;
+                miAssignTo.Click += new RoutedEventHandler(miAssignTo_Click);
+                tempStack.ContextMenu.Items.Add(miAssignTo);
+                MenuItem miShowDescription = new MenuItem();
+                miShowDescription.Name = "miShowDescription";
+                miShowDescription.Header = "Show/Edit Description";
+                miShowDescription.Tag = t;                
+                miShowDescription.Click += new RoutedEventHandler(miShowDescription_Click);
+                tempStack.ContextMenu.Items.Add(miShowDescription);
+                MenuItem miAssociate = new MenuItem();
+                miAssociate.Name = "miAssociate";
+                miAssociate.Header = "Associate Source";
+                miAssociate.Tag = t;
+                miAssociate.Click += new RoutedEventHandler(miAssociate_Click);
+                tempStack.ContextMenu.Items.Add(miAssociate);
 
                 TextBlock tb = new TextBlock();
                 tb.TextWrapping = TextWrapping.WrapWithOverflow;
@@ -1216,7 +1216,7 @@ namespace TELNETRA.Apps.ProjectManagement.WpfDisplay
         /// Listeners get the task, taken from the menu item's Tag, as the sender rather than the
         /// menu item.
         /// </summary>
-        private void mi3_Click(object sender, RoutedEventArgs e)
+        private void miAssociate_Click(object sender, RoutedEventArgs e)
         {
             if (mAssociate != null)
             {
@@ -1225,7 +1225,7 @@ namespace TELNETRA.Apps.ProjectManagement.WpfDisplay
             }
         }
 
-        private void mi2_Click(object sender, RoutedEventArgs e)
+        private void miShowDescription_Click(object sender, RoutedEventArgs e)
         {
             if (mDescription != null)
             {
@@ -1234,7 +1234,7 @@ namespace TELNETRA.Apps.ProjectManagement.WpfDisplay
             }
         }
 
-        private void mi1_Click(object sender, RoutedEventArgs e)
+        private void miAssignTo_Click(object sender, RoutedEventArgs e)
         {
             if (mAssignTo != null)
             {

@@ -295,26 +295,26 @@ namespace TELNETRA.Apps.ProjectManagement.WpfDisplay
                     rect.MouseDown += this.curvedRect_MouseDown;
                     rect.ContextMenu = new ContextMenu();
 
-                    MenuItem mi1 = new MenuItem();
-                    mi1.Name = "miAssignTo";
-                    mi1.Header = "Assign Task To";
-                    mi1.Tag = task;
-                    mi1.Click += new RoutedEventHandler(mi1_Click);
-                    rect.ContextMenu.Items.Add(mi1);
+                    MenuItem miAssignTo = new MenuItem();
+                    miAssignTo.Name = "miAssignTo";
+                    miAssignTo.Header = "Assign Task To";
+                    miAssignTo.Tag = task;
+                    miAssignTo.Click += new RoutedEventHandler(miAssignTo_Click);
+                    rect.ContextMenu.Items.Add(miAssignTo);
 
-                    MenuItem mi2 = new MenuItem();
-                    mi2.Name = "miShowDescription";
-                    mi2.Header = "Show/Edit Description";
-                    mi2.Tag = task;
-                    mi2.Click += new RoutedEventHandler(mi2_Click);
-                    rect.ContextMenu.Items.Add(mi2);
+                    MenuItem miShowDescription = new MenuItem();
+                    miShowDescription.Name = "miShowDescription";
+                    miShowDescription.Header = "Show/Edit Description";
+                    miShowDescription.Tag = task;
+                    miShowDescription.Click += new RoutedEventHandler(miShowDescription_Click);
+                    rect.ContextMenu.Items.Add(miShowDescription);
 
-                    MenuItem mi3 = new MenuItem();
-                    mi3.Name = "miAssociate";
-                    mi3.Header = "Associate Source";
-                    mi3.Tag = task;
-                    mi3.Click += new RoutedEventHandler(mi3_Click);
-                    rect.ContextMenu.Items.Add(mi3);
+                    MenuItem miAssociate = new MenuItem();
+                    miAssociate.Name = "miAssociate";
+                    miAssociate.Header = "Associate Source";
+                    miAssociate.Tag = task;
+                    miAssociate.Click += new RoutedEventHandler(miAssociate_Click);
+                    rect.ContextMenu.Items.Add(miAssociate);
 
                     #endregion
 
@@ -417,26 +417,26 @@ namespace TELNETRA.Apps.ProjectManagement.WpfDisplay
                     rect.Tag = task;
                     rect.ContextMenu = new ContextMenu();
 
-                    MenuItem mi1 = new MenuItem();
-                    mi1.Name = "miAssignTo";
-                    mi1.Header = "Assign Task To";
-                    mi1.Tag = task;
-                    mi1.Click += new RoutedEventHandler(mi1_Click);
-                    rect.ContextMenu.Items.Add(mi1);
+                    MenuItem miAssignTo = new MenuItem();
+                    miAssignTo.Name = "miAssignTo";
+                    miAssignTo.Header = "Assign Task To";
+                    miAssignTo.Tag = task;
+                    miAssignTo.Click += new RoutedEventHandler(miAssignTo_Click);
+                    rect.ContextMenu.Items.Add(miAssignTo);
 
-                    MenuItem mi2 = new MenuItem();
-                    mi2.Name = "miShowDescription";
-                    mi2.Header = "Show/Edit Description";
-                    mi2.Tag = task;
-                    mi2.Click += new RoutedEventHandler(mi2_Click);
-                    rect.ContextMenu.Items.Add(mi2);
+                    MenuItem miShowDescription = new MenuItem();
+                    miShowDescription.Name = "miShowDescription";
+                    miShowDescription.Header = "Show/Edit Description";
+                    miShowDescription.Tag = task;
+                    miShowDescription.Click += new RoutedEventHandler(miShowDescription_Click);
+                    rect.ContextMenu.Items.Add(miShowDescription);
 
-                    MenuItem mi3 = new MenuItem();
-                    mi3.Name = "miAssociate";
-                    mi3.Header = "Associate Source";
-                    mi3.Tag = task;
-                    mi3.Click += new RoutedEventHandler(mi3_Click);
-                    rect.ContextMenu.Items.Add(mi3);
+                    MenuItem miAssociate = new MenuItem();
+                    miAssociate.Name = "miAssociate";
+                    miAssociate.Header = "Associate Source";
+                    miAssociate.Tag = task;
+                    miAssociate.Click += new RoutedEventHandler(miAssociate_Click);
+                    rect.ContextMenu.Items.Add(miAssociate);
 
                     #endregion
 
@@ -814,26 +814,26 @@ namespace TELNETRA.Apps.ProjectManagement.WpfDisplay
                         rect.Tag = task;
                         rect.ContextMenu = new ContextMenu();
 
-                        MenuItem mi1 = new MenuItem();
-                        mi1.Name = "miAssignTo";
-                        mi1.Header = "Assign Task To";
-                        mi1.Tag = task;
-                        mi1.Click += new RoutedEventHandler(mi1_Click);
-                        rect.ContextMenu.Items.Add(mi1);
+                        MenuItem miAssignTo = new MenuItem();
+                        miAssignTo.Name = "miAssignTo";
+                        miAssignTo.Header = "Assign Task To";
+                        miAssignTo.Tag = task;
+                        miAssignTo.Click += new RoutedEventHandler(miAssignTo_Click);
+                        rect.ContextMenu.Items.Add(miAssignTo);
 
-                        MenuItem mi2 = new MenuItem();
-                        mi2.Name = "miShowDescription";
-                        mi2.Header = "Show/Edit Description";
-                        mi2.Tag = task;
-                        mi2.Click += new RoutedEventHandler(mi2_Click);
-                        rect.ContextMenu.Items.Add(mi2);
+                        MenuItem miShowDescription = new MenuItem();
+                        miShowDescription.Name = "miShowDescription";
+                        miShowDescription.Header = "Show/Edit Description";
+                        miShowDescription.Tag = task;
+                        miShowDescription.Click += new RoutedEventHandler(miShowDescription_Click);
+                        rect.ContextMenu.Items.Add(miShowDescription);
 
-                        MenuItem mi3 = new MenuItem();
-                        mi3.Name = "miAssociate";
-                        mi3.Header = "Associate Source";
-                        mi3.Click += new RoutedEventHandler(mi3_Click);
-                        mi3.Tag = task;
-                        rect.ContextMenu.Items.Add(mi3);
+                        MenuItem miAssociate = new MenuItem();
+                        miAssociate.Name = "miAssociate";
+                        miAssociate.Header = "Associate Source";
+                        miAssociate.Click += new RoutedEventHandler(miAssociate_Click);
+                        miAssociate.Tag = task;
+                        rect.ContextMenu.Items.Add(miAssociate);
 
                         #endregion
 
@@ -937,26 +937,26 @@ namespace TELNETRA.Apps.ProjectManagement.WpfDisplay
                         rect.Tag = task;
                         rect.ContextMenu = new ContextMenu();
 
-                        MenuItem mi1 = new MenuItem();
-                        mi1.Name = "miAssignTo";
-                        mi1.Header = "Assign Task To";
-                        mi1.Tag = task;
-                        mi1.Click += new RoutedEventHandler(mi1_Click);
-                        rect.ContextMenu.Items.Add(mi1);
+                        MenuItem miAssignTo = new MenuItem();
+                        miAssignTo.Name = "miAssignTo";
+                        miAssignTo.Header = "Assign Task To";
+                        miAssignTo.Tag = task;
+                        miAssignTo.Click += new RoutedEventHandler(miAssignTo_Click);
+                        rect.ContextMenu.Items.Add(miAssignTo);
 
-                        MenuItem mi2 = new MenuItem();
-                        mi2.Name = "miShowDescription";
-                        mi2.Header = "Show/Edit Description";
-                        mi2.Tag = task;
-                        mi2.Click += new RoutedEventHandler(mi2_Click);
-                        rect.ContextMenu.Items.Add(mi2);
+                        MenuItem miShowDescription = new MenuItem();
+                        miShowDescription.Name = "miShowDescription";
+                        miShowDescription.Header = "Show/Edit Description";
+                        miShowDescription.Tag = task;
+                        miShowDescription.Click += new RoutedEventHandler(miShowDescription_Click);
+                        rect.ContextMenu.Items.Add(miShowDescription);
 
-                        MenuItem mi3 = new MenuItem();
-                        mi3.Name = "miAssociate";
-                        mi3.Header = "Associate Source";
-                        mi3.Click += new RoutedEventHandler(mi3_Click);
-                        mi3.Tag = task;
-                        rect.ContextMenu.Items.Add(mi3);
+                        MenuItem miAssociate = new MenuItem();
+                        miAssociate.Name = "miAssociate";
+                        miAssociate.Header = "Associate Source";
+                        miAssociate.Click += new RoutedEventHandler(miAssociate_Click);
+                        miAssociate.Tag = task;
+                        rect.ContextMenu.Items.Add(miAssociate);
                         #endregion
 
                         rect.Height = 2 * progressTime;
@@ -1067,7 +1067,7 @@ namespace TELNETRA.Apps.ProjectManagement.WpfDisplay
         /// The handlers do nothing when no one has subscribed. The menu item's Tag, which is the
         /// task, is passed as the sender.
         /// </summary>
-        void mi3_Click(object sender, RoutedEventArgs e)
+        void miAssociate_Click(object sender, RoutedEventArgs e)
         {
             if (this.mAssociate != null)
             {
@@ -1076,7 +1076,7 @@ namespace TELNETRA.Apps.ProjectManagement.WpfDisplay
             }
         }
 
-        void mi2_Click(object sender, RoutedEventArgs e)
+        void miShowDescription_Click(object sender, RoutedEventArgs e)
         {
             if (this.mDescription != null)
             {
@@ -1085,7 +1085,7 @@ namespace TELNETRA.Apps.ProjectManagement.WpfDisplay
             }
         }
 
-        void mi1_Click(object sender, RoutedEventArgs e)
+        void miAssignTo_Click(object sender, RoutedEventArgs e)
         {
             if (this.mAssignTo != null)
             {

@@ -281,7 +281,7 @@ namespace TELNETRA.Apps.ProjectManagement.WpfDisplay
             #region Target Settings
             // The check boxes start unchecked, so only the days already in WorkDays get ticked.
             // Each tick also raises its Checked handler, and the Contains guard absorbs that.
-            tbWDpW.Text = CanvasDraw.HoursPerDay.ToString();
+            tbHoursPerDay.Text = CanvasDraw.HoursPerDay.ToString();
             foreach(DayOfWeek day in CanvasDraw.WorkDays)
             {
                 switch(day)
@@ -494,7 +494,7 @@ namespace TELNETRA.Apps.ProjectManagement.WpfDisplay
                 MessageBox.Show("At least one day should be part of the work week.", "Invalid Entry", MessageBoxButton.OK, MessageBoxImage.Error);
                 e.Cancel    = true;
             }
-            else if (string.IsNullOrEmpty(tbWDpW.Text) || !(double.TryParse(tbWDpW.Text, out holder)) || holder <= 0)
+            else if (string.IsNullOrEmpty(tbHoursPerDay.Text) || !(double.TryParse(tbHoursPerDay.Text, out holder)) || holder <= 0)
             {
                 MessageBox.Show("Please supply a valid entry for Work Hours per Day.", "Invalid Entry", MessageBoxButton.OK, MessageBoxImage.Error);
                 e.Cancel    = true;
