@@ -315,7 +315,7 @@ namespace TELNETRA.ZENDELIA.API
                         // iteration counts files already stored. For 4 files finishing one after
                         // another, this reads 0, 25, 50 and 75, so it does not reach 100 inside
                         // the loop.
-                        statusUpdate.Progress = ((double)iteration / (double)_cSharpFiles.Count) * 100;
+                        statusUpdate.Progress = ((double)iteration / _cSharpFiles.Count) * 100;
                         mMessagingEvents.PushStatus(statusUpdate, null);
                     }
                 }
@@ -359,7 +359,7 @@ namespace TELNETRA.ZENDELIA.API
                     else
                     {
                         statusUpdate.StatusName = "Parsing C++ Files";
-                        statusUpdate.Progress = ((double)iteration / (double)_vBasicFiles.Count) * 100;
+                        statusUpdate.Progress = ((double)iteration / _vBasicFiles.Count) * 100;
                         mMessagingEvents.PushStatus(statusUpdate, null);
                     }
                 }
@@ -594,26 +594,19 @@ namespace TELNETRA.ZENDELIA.API
             // Top-level namespaces of every parsed file, C# files first and then VB files.
             List<Namespace> rv = new List<Namespace>();
 
-            string key;
             foreach (string k in this._cSharpOperator.AllCodeContainer.Keys)
             {
-                key = k;
-
-                foreach (Namespace ns in this._cSharpOperator.AllCodeContainer[key])
+                foreach (Namespace ns in this._cSharpOperator.AllCodeContainer[k])
                 {
-                    Namespace rootNs = ns;
-                    rv.Add(rootNs);
+                    rv.Add(ns);
                 }
             }
 
             foreach (string k in this._vBasicOperator.AllCodeContainer.Keys)
             {
-                key = k;
-
-                foreach (Namespace ns in this._vBasicOperator.AllCodeContainer[key])
+                foreach (Namespace ns in this._vBasicOperator.AllCodeContainer[k])
                 {
-                    Namespace rootNs = ns;
-                    rv.Add(rootNs);
+                    rv.Add(ns);
                 }
             }
 
@@ -656,7 +649,7 @@ namespace TELNETRA.ZENDELIA.API
             List<Namespace> rv = new List<Namespace>();
 
 
-            List<Class> tmpClr = new List<Class>();
+            List<Class> allClasses = new List<Class>();
 
             for (int i=0; i<ns.Classes.Count;i++)
             {
@@ -664,11 +657,11 @@ namespace TELNETRA.ZENDELIA.API
                 foreach (Class _class in classList)
                 {
                     // A second call finds the nested classes listed already.
-                    if (!tmpClr.Contains(_class)) tmpClr.Add(_class);
+                    if (!allClasses.Contains(_class)) allClasses.Add(_class);
                 }
             }
             // This assigns into the shared model object, so later readers see the flattened list.
-            ns.Classes = tmpClr;
+            ns.Classes = allClasses;
 
             List<Struct> structList = new List<Struct>();
             for (int i = 0; i < ns.Structs.Count; i++)
