@@ -42,7 +42,7 @@ namespace TELNETRA.ZENDELIA.Security
                     hashValue.Append(hash[i].ToString("X2"));
                 }
                 var keyStr = hashValue.ToString();
-                var keyBytes1 = Encoding.UTF8.GetBytes(keyStr);
+                var hashKeyBytes = Encoding.UTF8.GetBytes(keyStr);
 
                 // create an AES object
                 using (var aesObject = new AesManaged())
@@ -51,16 +51,16 @@ namespace TELNETRA.ZENDELIA.Security
 
                     // create an encryptor with the 
                     // specified key and IV
-                    using (var ICTransform = aesObject.CreateEncryptor(keyBytes1, IV))
+                    using (var ICTransform = aesObject.CreateEncryptor(hashKeyBytes, IV))
 
                     // create a memory stream and a 
                     // crypto stream
                     using (var memStream = new MemoryStream())
-                    using (var crytoStream = new CryptoStream(memStream, ICTransform, CryptoStreamMode.Write))
+                    using (var cryptoStream = new CryptoStream(memStream, ICTransform, CryptoStreamMode.Write))
                     {
                         // wrap the crypto stream with a stream 
                         // writer and write the plain text block
-                        using (var sWriter = new StreamWriter(crytoStream))
+                        using (var sWriter = new StreamWriter(cryptoStream))
                             sWriter.Write(plainText);
 
                         // convert the memory stream into a byte array
@@ -109,12 +109,12 @@ namespace TELNETRA.ZENDELIA.Security
                     // create a memory stream and a 
                     // crypto stream
                     using (var MemStream = new MemoryStream())
-                    using (var CrytoStream = 
+                    using (var cryptoStream = 
                         new CryptoStream(MemStream, ICTransform, CryptoStreamMode.Write))
                     {
                         // wrap the crypto stream with a stream 
                         // writer and write the plain text block
-                        using (var SWriter = new StreamWriter(CrytoStream))
+                        using (var SWriter = new StreamWriter(cryptoStream))
                             SWriter.Write(plainText);
 
                         // convert the memory stream into a byte array
@@ -151,7 +151,7 @@ namespace TELNETRA.ZENDELIA.Security
             using (var keyGenerator = new Rfc2898DeriveBytes(key, salt))
             {
                 // derive the 256-bit key, then the Initialization Vector, as WebEncrypt does
-                var keyBytes1 = keyGenerator.GetBytes(32);
+                var keyBytes = keyGenerator.GetBytes(32);
                 var IV = keyGenerator.GetBytes(16);
 
                 // create an AES object
@@ -161,16 +161,16 @@ namespace TELNETRA.ZENDELIA.Security
 
                     // create an decryptor with the 
                     // specified key and IV
-                    using (var ICTransform = aesObject.CreateDecryptor(keyBytes1, IV))
+                    using (var ICTransform = aesObject.CreateDecryptor(keyBytes, IV))
 
                     // create a memory stream and a 
                     // crypto stream
                     using (var memStream = new MemoryStream(cipher))
-                    using (var crytoStream = new CryptoStream(memStream, ICTransform, CryptoStreamMode.Read))
+                    using (var cryptoStream = new CryptoStream(memStream, ICTransform, CryptoStreamMode.Read))
                     {
                         // wrap the crypto stream with a stream 
                         // reader and read the plain text block
-                        using (var sReader = new StreamReader(crytoStream))
+                        using (var sReader = new StreamReader(cryptoStream))
                             return sReader.ReadToEnd();
                     }
                 }
@@ -209,7 +209,7 @@ namespace TELNETRA.ZENDELIA.Security
                     hashValue.Append(hash[i].ToString("X2"));
                 }
                 var keyStr = hashValue.ToString();
-                var keyBytes1 = Encoding.UTF8.GetBytes(keyStr);
+                var hashKeyBytes = Encoding.UTF8.GetBytes(keyStr);
 
                 // create an AES object
                 using (var aesObject = new AesManaged())
@@ -218,16 +218,16 @@ namespace TELNETRA.ZENDELIA.Security
 
                     // create an decryptor with the 
                     // specified key and IV
-                    using (var ICTransform = aesObject.CreateDecryptor(keyBytes1, IV))
+                    using (var ICTransform = aesObject.CreateDecryptor(hashKeyBytes, IV))
 
                     // create a memory stream and a 
                     // crypto stream
                     using (var memStream = new MemoryStream(cipher))
-                    using (var crytoStream = new CryptoStream(memStream, ICTransform, CryptoStreamMode.Read))
+                    using (var cryptoStream = new CryptoStream(memStream, ICTransform, CryptoStreamMode.Read))
                     {
                         // wrap the crypto stream with a stream 
                         // reader and read the plain text block
-                        using (var sReader = new StreamReader(crytoStream))
+                        using (var sReader = new StreamReader(cryptoStream))
                             return sReader.ReadToEnd();
                     }
                 }
