@@ -440,7 +440,7 @@ namespace TELNETRA.Display.Windows.WPFDisplay
 
             XmlAttribute nodeAttributeOrientation = doc.CreateAttribute("Orientation");
             // This is stored as the enum name so that loading can parse it back.
-            nodeAttributeOrientation.Value = ((Orientation)rp.Orientation).ToString();
+            nodeAttributeOrientation.Value = rp.Orientation.ToString();
             node.Attributes.Append(nodeAttributeOrientation);
 
             XmlAttribute nodeAttributeName = doc.CreateAttribute("Name");
@@ -862,9 +862,9 @@ namespace TELNETRA.Display.Windows.WPFDisplay
                                 {
                                     if (tempTelnetraUc.LeftSide == uc.LeftSide && cdcCol.Parent is DockablePane)
                                     {
-                                        DockablePane rp = cdcCol.Parent as DockablePane;
+                                        DockablePane pane = cdcCol.Parent as DockablePane;
                                         placed = true;
-                                        rp.Items.Add(cdc);
+                                        pane.Items.Add(cdc);
                                         break;
                                     }
                                 }
@@ -894,11 +894,11 @@ namespace TELNETRA.Display.Windows.WPFDisplay
                                 else if (item is ResizingPanel)
                                 {
                                     ResizingPanel tempRP = item as ResizingPanel;
-                                    foreach (UIElement item2 in tempRP.Children)
+                                    foreach (UIElement child in tempRP.Children)
                                     {
-                                        if (item2 is DockablePane)
+                                        if (child is DockablePane)
                                         {
-                                            DockablePane tempDP = item2 as DockablePane;
+                                            DockablePane tempDP = child as DockablePane;
                                             if (tempDP.Name == "TopLeft" && uc.LeftSide)
                                             {
                                                 tempDP.Items.Add(cdc);

@@ -498,8 +498,8 @@ namespace TELNETRA.Display.Windows.WPFDisplay
 			{
 				AppDomain.CurrentDomain.ReflectionOnlyAssemblyResolve -= CurrentDomain_ReflectionOnlyAssemblyResolve;
 				AppDomain.CurrentDomain.ReflectionOnlyAssemblyResolve += new ResolveEventHandler(CurrentDomain_ReflectionOnlyAssemblyResolve);
-				Assembly h = Assembly.LoadFile(Path.GetFullPath(dll));
-				foreach (Type type in h.GetTypes())
+				Assembly addin = Assembly.LoadFile(Path.GetFullPath(dll));
+				foreach (Type type in addin.GetTypes())
 				{
 					Type[] inter = type.GetInterfaces();
 					if (inter.Contains(typeof(AddIn)))
