@@ -64,30 +64,30 @@ namespace TELNETRA.Display.Windows.WPFModel
         public static string GetPath(DataPath dataPath)
         {
             //File Names//
-            string recentPath = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData) + @"\TELNETRA";
+            string dataFolder = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData) + @"\TELNETRA";
 
-            if (!Directory.Exists(recentPath))
+            if (!Directory.Exists(dataFolder))
             {
-                Directory.CreateDirectory(recentPath);
-                Directory.CreateDirectory(recentPath + @"\Projects\");
-                Directory.CreateDirectory(recentPath + @"\Recent\");
-                Directory.CreateDirectory(recentPath + @"\Settings\");
+                Directory.CreateDirectory(dataFolder);
+                Directory.CreateDirectory(dataFolder + @"\Projects\");
+                Directory.CreateDirectory(dataFolder + @"\Recent\");
+                Directory.CreateDirectory(dataFolder + @"\Settings\");
             }
 
             switch (dataPath)
             {
                 case DataPath.Projects:
-                    recentPath += @"\Projects\";
+                    dataFolder += @"\Projects\";
                     break;
                 case DataPath.Recent:
-                    recentPath += @"\Recent\";
+                    dataFolder += @"\Recent\";
                     break;
                 case DataPath.Settings:
-                    recentPath += @"\Settings\";
+                    dataFolder += @"\Settings\";
                     break;
             }
 
-            return recentPath;
+            return dataFolder;
         }
 
         /// <summary>

@@ -114,11 +114,11 @@ namespace TELNETRA.Display.Windows.WPFModel
             // The file is rewritten from the in-memory list each time, so its order always matches
             // the list with the newest first.
             projs.RemoveAll();
-            foreach (string path2 in mRecentProjs)
+            foreach (string recentProject in mRecentProjs)
             {
                 XmlNode proj = doc.CreateNode(XmlNodeType.Element, "RecentProject", null);
                 XmlAttribute attr = doc.CreateAttribute("path");
-                attr.Value = path2;
+                attr.Value = recentProject;
                 proj.Attributes.Append(attr);
                 projs.AppendChild(proj);
             }
