@@ -50,17 +50,17 @@ namespace TELNETRA.Apps.ProjectManagement.WpfDisplay
 
             mBorderLine1.StrokeThickness = 1;
             mBorderLine1.Stroke = Brushes.Black;
-            mBorderLine1.X1 = 250;
+            mBorderLine1.X1 = AgileTask.todoEnd;
             mBorderLine1.Y1 = 30;
-            mBorderLine1.X2 = 250;
+            mBorderLine1.X2 = AgileTask.todoEnd;
             mBorderLine1.Y2 = 400;
             agileGPGrid.Children.Add(mBorderLine1);
 
             mBorderLine2.StrokeThickness = 1;
             mBorderLine2.Stroke = Brushes.Black;
-            mBorderLine2.X1 = 501;
+            mBorderLine2.X1 = AgileTask.completedStart;
             mBorderLine2.Y1 = 30;
-            mBorderLine2.X2 = 501;
+            mBorderLine2.X2 = AgileTask.completedStart;
             mBorderLine2.Y2 = 400;
             agileGPGrid.Children.Add(mBorderLine2);
 
@@ -832,15 +832,15 @@ namespace TELNETRA.Apps.ProjectManagement.WpfDisplay
 
                 //calculate the position (State) by mouse X,Y values
                 
-                if ((mPoint.X >= 0 && mPoint.X <= 250 || mPoint.X < 0) && mTask.TasksState != TaskState.NotStarted)//250
+                if ((mPoint.X >= 0 && mPoint.X <= AgileTask.todoEnd || mPoint.X < 0) && mTask.TasksState != TaskState.NotStarted)
                 {
                     ChangeTaskByState(mTask, TaskState.NotStarted);//0
                 }
-                else if ((mPoint.X > 250 && mPoint.X <= 500) && mTask.TasksState != TaskState.InProgress)//250
+                else if ((mPoint.X > AgileTask.todoEnd && mPoint.X <= AgileTask.workingEnd) && mTask.TasksState != TaskState.InProgress)
                 {
                     ChangeTaskByState(mTask, TaskState.InProgress);//1
                 }
-                else if (mPoint.X > 500 && mTask.TasksState != TaskState.Completed)
+                else if (mPoint.X > AgileTask.workingEnd && mTask.TasksState != TaskState.Completed)
                 {
                     ChangeTaskByState(mTask, TaskState.Completed);//3
                 }
@@ -1119,19 +1119,19 @@ namespace TELNETRA.Apps.ProjectManagement.WpfDisplay
                 case TaskState.NotStarted://0
                     // The 7 here differs from the 6 used in initCoordsForXY, so a card that is
                     // re-placed can shift by one pixel from where it was first drawn.
-                    t.XLoc = t.ReferencePoint.X * (double)mAgileTask.taskWidth + (t.ReferencePoint.X == 1 ? 7 : 3);
+                    t.XLoc = t.ReferencePoint.X * mAgileTask.taskWidth + (t.ReferencePoint.X == 1 ? 7 : 3);
                     t.yLoc = t.ReferencePoint.Y * mAgileTask.taskHeight + 30;
                     Canvas.SetTop(t.TaskStackPanel, t.yLoc);
                     Canvas.SetLeft(t.TaskStackPanel, t.XLoc);
                     break;
                 case TaskState.InProgress://1
-                    t.XLoc = 251 + (t.ReferencePoint.X * (double)mAgileTask.taskWidth) + (t.ReferencePoint.X == 1 ? 7 : 3); 
+                    t.XLoc = AgileTask.workingStart + (t.ReferencePoint.X * mAgileTask.taskWidth) + (t.ReferencePoint.X == 1 ? 7 : 3); 
                     t.yLoc = t.ReferencePoint.Y * mAgileTask.taskHeight + 30;
                     Canvas.SetTop(t.TaskStackPanel, t.yLoc);
                     Canvas.SetLeft(t.TaskStackPanel, t.XLoc);
                     break;
                 case TaskState.Completed://3
-                    t.XLoc = 501 + (t.ReferencePoint.X * (double)mAgileTask.taskWidth) + (t.ReferencePoint.X == 1 ? 7 : 3);
+                    t.XLoc = AgileTask.completedStart + (t.ReferencePoint.X * mAgileTask.taskWidth) + (t.ReferencePoint.X == 1 ? 7 : 3);
                     t.yLoc = t.ReferencePoint.Y * mAgileTask.taskHeight + 30;
                     Canvas.SetTop(t.TaskStackPanel, t.yLoc);
                     Canvas.SetLeft(t.TaskStackPanel, t.XLoc);
@@ -1313,11 +1313,11 @@ namespace TELNETRA.Apps.ProjectManagement.WpfDisplay
             double adjustY = 30d;
             if (ts == TaskState.InProgress)
             {
-                adjustX = (double)(250 + 1);
+                adjustX = AgileTask.workingStart;
             }
             else if (ts == TaskState.Completed)
             {
-                adjustX = (double)(250 + 251);
+                adjustX = AgileTask.completedStart;
             }
             else
             {
@@ -1326,7 +1326,7 @@ namespace TELNETRA.Apps.ProjectManagement.WpfDisplay
             foreach (Task t in taskList)
             {
                 // The margin is 3 for the left slot and 6 for the right one.
-                t.XLoc = adjustX + (t.ReferencePoint.X * (double)mAgileTask.taskWidth) + (t.ReferencePoint.X % 2 == 0 ? 3 : 6);
+                t.XLoc = adjustX + (t.ReferencePoint.X * mAgileTask.taskWidth) + (t.ReferencePoint.X % 2 == 0 ? 3 : 6);
                 t.yLoc = adjustY + (t.ReferencePoint.Y * mAgileTask.taskHeight);
             }
         }
