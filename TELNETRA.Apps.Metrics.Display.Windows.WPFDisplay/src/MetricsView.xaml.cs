@@ -77,11 +77,11 @@ namespace TELNETRA.Apps.Metrics.Display.Windows.WPFDisplay
 
             // Handlers are chained onto any delegates already set on the base control, not put in
             // their place.
-            ProjectLoad = (RoutedEventHandler)Delegate.Combine(ProjectLoad, new RoutedEventHandler(MetricsView_Load));
-            SaveFired = (RoutedEventHandler)Delegate.Combine(SaveFired, new RoutedEventHandler(SaveProject));
-            Complete = (RoutedEventHandler)Delegate.Combine(Complete, new RoutedEventHandler(Completed));
-            RecievedData = (RecievedDataHandler)Delegate.Combine(RecievedData, new RecievedDataHandler(RecieveData));
-            RequestData = (RequestDataHandler)Delegate.Combine(RequestData, new RequestDataHandler(RequestedData));
+            ProjectLoad += new RoutedEventHandler(MetricsView_Load);
+            SaveFired += new RoutedEventHandler(SaveProject);
+            Complete += new RoutedEventHandler(Completed);
+            RecievedData += new RecievedDataHandler(RecieveData);
+            RequestData += new RequestDataHandler(RequestedData);
         }
         
         /// <summary>

@@ -905,7 +905,7 @@ namespace TELNETRA.Apps.Metrics.Display.Windows.WPFDisplay
 
             lv = e.Source as ListView;
 
-            if ((object)headerClicked != null)
+            if (headerClicked != null)
             {
                 if (headerClicked.Role != GridViewColumnHeaderRole.Padding)
                 {
@@ -939,7 +939,7 @@ namespace TELNETRA.Apps.Metrics.Display.Windows.WPFDisplay
                         headerClicked.Column.HeaderTemplate = Resources["HeaderTemplateArrowDown"] as DataTemplate;
                     }
 
-                    if ((object)_lastHeaderClicked != null && (object)_lastHeaderClicked != headerClicked)
+                    if (_lastHeaderClicked != null && _lastHeaderClicked != headerClicked)
                     {
                         _lastHeaderClicked.Column.HeaderTemplate = null;
                     }
