@@ -439,9 +439,8 @@ namespace TELNETRA.Apps.ProjectManagement.WpfDisplay
                                 // Every entry in the group with this category name receives the
                                 // person. matchFound records that at least one such entry existed,
                                 // so the block below does not create a second one.
-                                foreach (GroupItems gpItem in group.Personel)
+                                foreach (GroupItems gi in group.Personel)
                                 {
-                                    GroupItems gi = gpItem;
                                     if (gi.ObjectName == "Developers")
                                     {
                                         BasePersonel bp = this.mObjToAdd as BasePersonel;
@@ -502,9 +501,8 @@ namespace TELNETRA.Apps.ProjectManagement.WpfDisplay
                             }
                             else
                             {
-                                foreach (GroupItems gpItem in group.Personel)
+                                foreach (GroupItems gi in group.Personel)
                                 {
-                                    GroupItems gi = gpItem;
                                     if (gi.ObjectName == "Managers")
                                     {
                                         matchFound = true;
@@ -563,9 +561,8 @@ namespace TELNETRA.Apps.ProjectManagement.WpfDisplay
                             }
                             else
                             {
-                                foreach (GroupItems gpItem in group.Personel)
+                                foreach (GroupItems gi in group.Personel)
                                 {
-                                    GroupItems gi = gpItem;
                                     if (gi.ObjectName == "Quality Assurance")
                                     {
                                         matchFound = true;
@@ -619,9 +616,8 @@ namespace TELNETRA.Apps.ProjectManagement.WpfDisplay
                             }
                             else
                             {
-                                foreach (GroupItems gpItem in group.Personel)
+                                foreach (GroupItems gi in group.Personel)
                                 {
-                                    GroupItems gi = gpItem;
                                     if (gi.ObjectName == "Testers")
                                     {
                                         matchFound = true;
