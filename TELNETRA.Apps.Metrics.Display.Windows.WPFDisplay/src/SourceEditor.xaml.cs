@@ -164,15 +164,13 @@ namespace TELNETRA.Apps.Metrics.Display.Windows.WPFDisplay
                         List<string> mNormal = mSeperatedLines[0];
                         foreach (string fLine in mNormal)
                         {
-                            string _fLine = fLine;
                             // The text is split on '\n' only, so each line may still end in '\r'.
-                            SetIntellisense(_fLine.Trim(new Char[] { '\r' }));
+                            SetIntellisense(fLine.Trim(new Char[] { '\r' }));
                         }
                         List<string> mMethods = mSeperatedLines[1];
                         foreach (string fLine in mMethods)
                         {
-                            string _fLine = fLine;
-                            SetIntellisense(_fLine.Trim(new Char[] { '\r' }));
+                            SetIntellisense(fLine.Trim(new Char[] { '\r' }));
                         }
                     }
 
@@ -291,16 +289,14 @@ namespace TELNETRA.Apps.Metrics.Display.Windows.WPFDisplay
                         {
                             if (strNoDot.Count() > 0)
                             {
-                                IEnumerable<ListInfo> mResults = possForKeys;
                                 // The first entry with a matching key is always used. Later
                                 // entries for the same name are added after it and are never
                                 // picked here.
-                                ListInfo mListInfoSet = mResults.ToList()[0];
+                                ListInfo mListInfoSet = possForKeys.ToList()[0];
                                 if (mMethodTypes.Keys.Contains(mListInfoSet.Class))
                                 {
-                                    foreach (var item in mMethodTypes[mListInfoSet.Class])
+                                    foreach (MethodInfo meth in mMethodTypes[mListInfoSet.Class])
                                     {
-                                        MethodInfo meth = item as MethodInfo;
                                         // The last dotted part names the member. For
                                         // "cm.Get_Code_Model()" the parts are "cm" and
                                         // "Get_Code_Model()", and the trailing "()" is removed
@@ -339,9 +335,8 @@ namespace TELNETRA.Apps.Metrics.Display.Windows.WPFDisplay
                                 // match overwrites a class found from a method.
                                 if (mPropertiesTypes.Keys.Contains(mListInfoSet.Class))
                                 {
-                                    foreach (var item in mPropertiesTypes[mListInfoSet.Class])
+                                    foreach (PropertyInfo prop in mPropertiesTypes[mListInfoSet.Class])
                                     {
-                                        PropertyInfo prop = item as PropertyInfo;
                                         if (prop.Name == strNoDot[strNoDot.Count() - 1])
                                         {
                                             Type propType = prop.PropertyType;
@@ -362,14 +357,12 @@ namespace TELNETRA.Apps.Metrics.Display.Windows.WPFDisplay
                                 // SetupClassInfo did not key gives no entries.
                                 if (mListInfo.Class != null  && mListInfo.Class.Length > 0)
                                 {
-                                    foreach (var item in mMethodTypes.GetValueOrDefault(mListInfo.Class, Enumerable.Empty<MethodInfo>()))
+                                    foreach (MethodInfo meth in mMethodTypes.GetValueOrDefault(mListInfo.Class, Enumerable.Empty<MethodInfo>()))
                                     {
-                                        MethodInfo meth = item as MethodInfo;
                                         mListInfo.ListOptions.Add(meth.Name);
                                     }
-                                    foreach (var item in mPropertiesTypes.GetValueOrDefault(mListInfo.Class, Enumerable.Empty<PropertyInfo>()))
+                                    foreach (PropertyInfo prop in mPropertiesTypes.GetValueOrDefault(mListInfo.Class, Enumerable.Empty<PropertyInfo>()))
                                     {
-                                        PropertyInfo prop = item as PropertyInfo;
                                         mListInfo.ListOptions.Add(prop.Name);
                                     }
                                 }
