@@ -26,14 +26,14 @@ namespace TELNETRA.Apps.Metrics.Display.Windows.WPFDisplay
         /// This collects the methods that match calcName, and the dialog's list binds to it.
         /// </summary>
         List<Method> mMethods = new List<Method>();
-        private Events mSomeEvents = Events.Instance;
+        private Events mEvents = Events.Instance;
 
         public SelectMethod()
         {
             InitializeComponent();
             // The dialog subscribes to the shared ShowGraph event at construction and fills itself
             // when that event fires.
-            mSomeEvents.ShowGraph += new ShowGraphHandler(showGraphEvent);
+            mEvents.ShowGraph += new ShowGraphHandler(showGraphEvent);
 
             CanShow = true;
         }
@@ -54,9 +54,9 @@ namespace TELNETRA.Apps.Metrics.Display.Windows.WPFDisplay
                 if (mMethods.Count == 1)
                 {
                     //If there's only 1 method name, open that graph
-                    if (mSomeEvents.ShowComplexity != null)
+                    if (mEvents.ShowComplexity != null)
                     {
-                        mSomeEvents.ShowComplexity(mMethods[0], new RoutedEventArgs());
+                        mEvents.ShowComplexity(mMethods[0], new RoutedEventArgs());
                         this.Close();
                         // CanShow is set false only after the single-match graph has opened and
                         // this window has closed.
@@ -222,9 +222,9 @@ namespace TELNETRA.Apps.Metrics.Display.Windows.WPFDisplay
         private void btnGraphSelected_Click_1(object sender, RoutedEventArgs e)
         {
             // The window stays open when nothing handles ShowComplexity.
-            if (mSomeEvents.ShowComplexity != null)
+            if (mEvents.ShowComplexity != null)
             {
-                mSomeEvents.ShowComplexity(methodList.SelectedItem as Method, new RoutedEventArgs());
+                mEvents.ShowComplexity(methodList.SelectedItem as Method, new RoutedEventArgs());
                 this.Close();
             }
         }
