@@ -863,9 +863,8 @@ namespace TELNETRA.Apps.ProjectManagement.WpfDisplay
             switch (movingTask.TasksState)
             {
                 case TaskState.NotStarted://0
-                    foreach (Task t in todoTaskList)
+                    foreach (Task referenceTask in todoTaskList)
                     {
-                        Task referenceTask = t;
                         ChangeReferencePoints(referenceTask, movingTask, ref moveRight, ref moveLeft, mouseX, mouseY);
                         if ((moveLeft || moveRight))
                         {
@@ -878,9 +877,8 @@ namespace TELNETRA.Apps.ProjectManagement.WpfDisplay
                     todoTaskList = sorted;
                     break;
                 case TaskState.InProgress://1
-                    foreach (Task t in workingTaskList)
+                    foreach (Task referenceTask in workingTaskList)
                     {
-                        Task referenceTask = t;
                         ChangeReferencePoints(referenceTask, movingTask, ref moveRight, ref moveLeft, mouseX, mouseY);
                         if ((moveLeft || moveRight))
                         {
@@ -893,9 +891,8 @@ namespace TELNETRA.Apps.ProjectManagement.WpfDisplay
                     workingTaskList = sorted1;
                     break;
                 case TaskState.Completed://3
-                    foreach (Task t in completedTaskList)
+                    foreach (Task referenceTask in completedTaskList)
                     {
-                        Task referenceTask = t;
                         ChangeReferencePoints(referenceTask, movingTask, ref moveRight, ref moveLeft, mouseX, mouseY);
                         if ((moveLeft || moveRight))
                         {
@@ -957,9 +954,8 @@ namespace TELNETRA.Apps.ProjectManagement.WpfDisplay
             switch (m.TasksState)
             {
                 case TaskState.NotStarted://0
-                    foreach (Task t in todoTaskList)
+                    foreach (Task referenceTask in todoTaskList)
                     {
-                        Task referenceTask = t;
                         if (referenceTask != m)
                         {
                             ChangeOtherReferencePointsFire(referenceTask, m);
@@ -967,9 +963,8 @@ namespace TELNETRA.Apps.ProjectManagement.WpfDisplay
                     }
                     break;
                 case TaskState.InProgress://1
-                    foreach (Task t in workingTaskList)
+                    foreach (Task referenceTask in workingTaskList)
                     {
-                        Task referenceTask = t;
                         if (referenceTask != m)
                         {
                             ChangeOtherReferencePointsFire(referenceTask, m);
@@ -977,9 +972,8 @@ namespace TELNETRA.Apps.ProjectManagement.WpfDisplay
                     }
                     break;
                 case TaskState.Completed://3
-                    foreach (Task t in completedTaskList)
+                    foreach (Task referenceTask in completedTaskList)
                     {
-                        Task referenceTask = t;
                         if (referenceTask != m)
                         {
                             ChangeOtherReferencePointsFire(referenceTask, m);
@@ -1032,9 +1026,8 @@ namespace TELNETRA.Apps.ProjectManagement.WpfDisplay
         /// </summary>
         private void ChangeAllReferencePoints(List<Task> tasks, bool moveLeft, bool moveRight, Task referenceTask, Task movingTask)
         {
-            foreach (Task t in tasks)
+            foreach (Task compareTask in tasks)
             {
-                Task compareTask = t;
                 if (compareTask != referenceTask && compareTask != movingTask)
                 {
                     if (moveRight && ((compareTask.ReferencePoint.Y > referenceTask.ReferencePoint.Y) || (compareTask.ReferencePoint.Y == referenceTask.ReferencePoint.Y && compareTask.ReferencePoint.X == referenceTask.ReferencePoint.X)))
@@ -1073,9 +1066,8 @@ namespace TELNETRA.Apps.ProjectManagement.WpfDisplay
             switch (movingTask.TasksState)
             {
                 case TaskState.NotStarted://0
-                    foreach (Task t in todoTaskList)
+                    foreach (Task referenceTask in todoTaskList)
                     {
-                        Task referenceTask = t;
                         if (referenceTask != movingTask)
                         {
                             AnimationFire(referenceTask);
@@ -1083,9 +1075,8 @@ namespace TELNETRA.Apps.ProjectManagement.WpfDisplay
                     }
                     break;
                 case TaskState.InProgress://1
-                    foreach (Task t in workingTaskList)
+                    foreach (Task referenceTask in workingTaskList)
                     {
-                        Task referenceTask = t;
                         if (referenceTask != movingTask)
                         {
                             AnimationFire(referenceTask);
@@ -1093,9 +1084,8 @@ namespace TELNETRA.Apps.ProjectManagement.WpfDisplay
                     }
                     break;
                 case TaskState.Completed://3
-                    foreach (Task t in completedTaskList)
+                    foreach (Task referenceTask in completedTaskList)
                     {
-                        Task referenceTask = t;
                         if (referenceTask != movingTask)
                         {
                             AnimationFire(referenceTask);
