@@ -534,8 +534,7 @@ namespace TELNETRA.Apps.Metrics.Display.Windows.WPFDisplay
                     // appends entries again, but lookups use the first entry for a key.
                     while (tmpLine != line)
                     {
-                        string lineText = rtbSource.Document.GetText(tmpLine);
-                        SetIntellisense(lineText);
+                        SetIntellisense(rtbSource.Document.GetText(tmpLine));
                         tmpLine = tmpLine.NextLine;
                     }
                     SetIntellisense(rtbSource.Document.GetText(tmpLine));
